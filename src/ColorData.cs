@@ -1,0 +1,7 @@
+/// <summary>
+/// Purchase flag for a single colour.
+/// </summary>
+public class ColorData
+{
+    public bool ISPurchased;
+}

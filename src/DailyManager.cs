@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Start and Update have empty bodies, so this component does nothing yet.
+/// </summary>
+public class DailyManager : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+       
+    }
+	
+	// Update is called once per frame
+	void Update () {
+
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// 745: Currently does nothing, so mode buttons wired here have no effect.
+/// </summary>
+public class MapSelectionMultiplayerViewUI : MonoBehaviour
+{
+    private MapSelectionUI mapSelection;
+
+    private void Awake()
+    {
+        mapSelection = GetComponentInParent<MapSelectionUI>();
+    }
+
+    public void onClick_selectMode(int id)
+    {
+    }
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[ExecuteInEditMode]
+public class RichTextFix : MonoBehaviour
+{
+
+    public string[] Text;
+    public bool IsMirror;
+    /// <summary>
+    /// Rebuilds the text every frame, including in the editor.
+    /// </summary>
+    void Update()
+    {
+        GetComponent<Text>().text = RichText(Text, GetComponent<Text>().fontSize);
+    }
+
+    private string RichText(string[] text,int minFontSize)
+    {
+        string temp = string.Empty;
+        int fz = 0;
+        for (int k = 0; k < text.Length; k++)
+        {
+            char[] arrChar = text[k].ToCharArray();
+            for (int i = 0; i < arrChar.Length; i++)
+            {
+                    temp += "<size=" + (minFontSize+fz) + ">" + arrChar[i] + "</size>";
+                    // Each character is one size up, or down when mirrored; fontSize 20 gives 20,
+                    // 21, 22, carrying on across entries.
+                    fz += (IsMirror == false)?1:-1;
+            }
+        }
+        return temp;
+    }
+}

@@ -1,0 +1,11 @@
+using Inputs;
+using UnityEngine;
+
+/// <summary>
+/// Holds the selected colour and car indices for the store.
+/// </summary>
+public class StoreSystem : MonoBehaviour
+{
+    public int storeIndexColor;
+    public int storeIndexCar;
+}
