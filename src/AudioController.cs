@@ -8,7 +8,8 @@ using UnityEngine.UI;
 public enum SoundType
 {
 	NONE,
-	START_ENGINE
+	START_ENGINE,
+	CLICK
 }
 
 /// <summary>

@@ -1,7 +1,5 @@
 using Core;
-using Core.Challenges;
 using Core.Interface;
-using Core.Studio;
 using System;
 using System.Collections.Generic;
 using System.Linq;

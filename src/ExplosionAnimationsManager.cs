@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Develop.App.Runtime.Audio;
 using UnityEngine;
 
 public class ExplosionAnimationsManager : MonoBehaviour

@@ -1,4 +1,3 @@
-using BestHTTP;
 using System;
 using System.IO;
 using Unity.IO.Compression;

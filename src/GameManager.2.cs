@@ -186,7 +186,7 @@ public class RaceManager : MonoBehaviour
     public static void ContinueRace()
     {
         // Save-me adds time only in Infinity and Checkpoint modes.
-        if (Config.GameType == GameType.Infinity || Config.GameType == GameType.Checkpoint)
+        if (Config.GameType == GameType.Time || Config.GameType == GameType.Checkpoint)
             ScoreManager.AddRaceTime(GameData.Instance.GameDataBase.SaveMeAddTime);
         RaceFinished = false;
         CarController.Player.Respawn(true);

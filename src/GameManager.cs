@@ -1,15 +1,7 @@
 using System;
-using BestHTTP;
 using Core;
-using Core.Exceptions;
-using Core.GameplayMechanic;
-using Core.LevelGoals;
-using Core.Quests;
-using Game.Core;
-using Ignite.DevKit.Core.UI;
 using System.Collections;
 using System.Diagnostics;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;

@@ -1,11 +1,7 @@
 using UnityEngine.UI;
 using System.Collections;
-using CnControls;
-using DG.Tweening;
 using UnityEngine;
 using System.Collections.Generic;
-using Match3;
-using InControl;
 using System;
 using Newtonsoft.Json;
 

@@ -273,7 +273,7 @@ public class In_app_purchasing : MonoBehaviour, IStoreListener
                     Automobile carBought = ProfileData.CurrentAuto;
                     for (int i = 0; i < carBought.Colors.Length; i++)
                     {
-                        CarColor item = carBought.Colors[i];
+                        Colors item = carBought.Colors[i];
                         if (item.SkinId == "chameleon")
                         {
                             ProfileData.Instance.PlayerData.GetCarById(additionalData).IsColorPurchased[i] = true;

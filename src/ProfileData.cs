@@ -134,7 +134,7 @@ public class ProfileData : MonoBehaviour
             PlayerData.UnlockedCars.Add(Instance.PlayerData.GetCarById(auto.Id).Id, auto.Id == 1 || auto.GetStoreProductID() != null ? true : false);
         }
 
-        PlayerData.CarrerProgress = new DataBase.CampainProgress();
+        PlayerData.CarrerProgress = new CampainProgress();
         PlayerData.CarrerProgress.Chapters = new ProfileChapterData[GameData.Instance.GameDataBase.ChaptersCampain.Length];
         for (int i = 0; i < GameData.Instance.GameDataBase.ChaptersCampain.Length; i++)
         {

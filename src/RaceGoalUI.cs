@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Advertisements;
-using DG.Tweening;
 
 /// <summary>
 /// Shows the goal for the current race: best-score gap in single races, cup progress in campaign

@@ -182,7 +182,7 @@ public class RentBar : MonoBehaviour
         AutoStoreUIController.Instance.UpdateInfo();
         SoundSystem.Instance.AddClipAndPlay(0);
         AchivementsController.TriggerCarPurchase();
-        JsonManager.Serialize(isPriority: true);
+        JsonManager.Serialize(saveToServer: true);
     }
 
 	private void OnPurchased(string productId)

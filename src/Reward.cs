@@ -1,7 +1,4 @@
 using Core;
-using Core.GameplayMechanic;
-using Core.LevelGoals;
-using Game.Profile;
 using System;
 using UnityEngine;
 

@@ -119,7 +119,7 @@ public class RoadManager : MonoBehaviour
             roadTextures = Resources.Load<RoadTexturesContainer>("RoadTexturesContainer");
         }
 
-        if (RaceManager.Config.Mode == TrafficMode.OneDirections)
+        if (RaceManager.Config.Mode == TrafficMode.OneDirection)
         {
             roadTextures.swapTexturesToEmpty();
         }

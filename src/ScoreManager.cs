@@ -183,7 +183,7 @@ public class ScoreManager : TimerAudio
 
     private void updateTimeUI()
     {
-        if (currentType == GameType.FreeRace || currentType == GameType.Checkpoint)
+        if (currentType == GameType.Time || currentType == GameType.Checkpoint)
         {
             InGameUI.SetRaceTimeLeft((int) (Timer * 1000f));
         }

@@ -1,4 +1,3 @@
-using Inputs;
 using UnityEngine;
 
 /// <summary>

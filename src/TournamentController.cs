@@ -9,7 +9,9 @@ public enum TournamentState
     QUEST,
     SHOP,
     PODIUM,
-    FINISH
+    FINISH,
+    LEADERBOARD,
+    PARTHNERSHIP
 }
 
 public class TournamentController : MonoBehaviour

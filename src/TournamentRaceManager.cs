@@ -1,4 +1,3 @@
-using CalsaNix.DTO;
 using UnityEngine;
 
 public class TournamentRaceManager : MonoBehaviour

@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Develop.App.Runtime.Audio;
 using UnityEngine;
 
 /// <summary>

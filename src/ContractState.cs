@@ -1,0 +1,9 @@
+/// <summary>
+/// A contract's state as the contracts server reports it.
+/// </summary>
+public enum ContractState
+{
+    Available,
+    InProgress,
+    Completed
+}

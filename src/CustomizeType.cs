@@ -1,0 +1,5 @@
+public enum CustomizeType
+{
+    COLORS = 0,
+    DISKS = 1
+}

@@ -1,0 +1,7 @@
+public enum ErrorType
+{
+    CarsRequired,
+    LevelRequired,
+    InternetIsRequired,
+    LoginIsRequired
+}

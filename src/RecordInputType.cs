@@ -1,0 +1,7 @@
+public enum RecordInputType
+{
+    Brake,
+    Gas,
+    Left,
+    Right
+}

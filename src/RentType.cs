@@ -1,0 +1,7 @@
+public enum RentType
+{
+    NONE,
+    RENT,
+    FULL,
+    Default
+}

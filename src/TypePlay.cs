@@ -1,0 +1,5 @@
+public enum TypePlay
+{
+    MENU,
+    FREE_DRIFT
+}

@@ -1,0 +1,5 @@
+public enum TypeRot
+{
+    X,
+    Y
+}

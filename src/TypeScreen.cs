@@ -1,0 +1,6 @@
+/// <summary>
+/// Held by FarmBriefingUiFix for the Inspector; nothing reads it.
+/// </summary>
+public enum TypeScreen
+{
+}

@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A fresh engine world for each test: its own data folder (PlayerPrefs), no objects, no scene hook.
+/// </summary>
+public abstract class World : IDisposable
+{
+    protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+
+    protected World()
+    {
+        Directory.CreateDirectory(DataPath);
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+        Environment.SetEnvironmentVariable("FIREBASE_DB_FILE", Path.Combine(DataPath, "firebase.json"));
+        Engine.Reset();
+        UnityEngine.SceneManagement.SceneManager.Builder = null;
+        UniAndroidPermission.Missing.Clear();
+        UniAndroidPermission.Requests.Clear();
+        UniAndroidPermission.StandInUserRefuses = false;
+    }
+
+    /// <summary>Runs frames until the condition holds; fails after the given seconds of game time.</summary>
+    protected static void RunUntil(Func<bool> done, float seconds = 30f)
+    {
+        for (float t = 0; !done(); t += 1f / 60f)
+        {
+            Assert.True(t < seconds, "timed out");
+            Engine.Frames(1);
+        }
+    }
+
+    protected static T Add<T>(string name = null) where T : Component
+    {
+        return new GameObject(name ?? typeof(T).Name).AddComponent<T>();
+    }
+
+    public virtual void Dispose()
+    {
+        Engine.Reset();
+        UnityEngine.SceneManagement.SceneManager.Builder = null;
+        try { Directory.Delete(DataPath, true); } catch (IOException) { }
+    }
+}
