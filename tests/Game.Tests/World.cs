@@ -22,6 +22,28 @@ public abstract class World : IDisposable
         UniAndroidPermission.Missing.Clear();
         UniAndroidPermission.Requests.Clear();
         UniAndroidPermission.StandInUserRefuses = false;
+        InitializationManager.currentState = InitializationManager.InitializationState.FIREBASE;
+        if (StandIn.Backend.Url == null) StandIn.Backend.Start();
+    }
+
+    /// <summary>Puts a value into the Firebase tree before the game reads it, as the server would hold it.</summary>
+    protected static void ServerHolds(string path, object value)
+    {
+        Engine.Run(() => Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child(path).SetRawJsonValueAsync(Newtonsoft.Json.JsonConvert.SerializeObject(value)));
+        Engine.Frames(1);
+    }
+
+    /// <summary>
+    /// Starts the game as the start program does, from the Initialization scene, and runs it until it
+    /// reaches the garage: managers created, signed in, profile loaded, contracts requested.
+    /// </summary>
+    protected static void StartGame()
+    {
+        UnityEngine.SceneManagement.SceneManager.Builder = Scenes.Build;
+        if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != Loader.INITIALIZATION)
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Loader.INITIALIZATION);
+        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE
+            || InitializationManager.currentState == InitializationManager.InitializationState.FAILED, 60f);
     }
 
     /// <summary>Runs frames until the condition holds; fails after the given seconds of game time.</summary>

@@ -1,0 +1,57 @@
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class StartUpTests : World
+{
+    [Fact]
+    public void NewPlayerStartsWithTheDefaultProfileAndReachesTheGarage()
+    {
+        ServerHolds("currentVersionAndroid", Application.version);
+
+        SceneManager.Builder = Scenes.Build;
+        SceneManager.LoadScene(Loader.INITIALIZATION);
+        var percentage = Object.FindObjectOfType<InitializationManager>().transform.Find("loadingPercentage").GetComponent<UnityEngine.UI.Text>();
+        StartGame();
+
+        Assert.Equal(Loader.GARAGE_SCENE, SceneManager.GetActiveScene().name);
+        Assert.Equal("100%", percentage.text);
+        Assert.True(FirebaseController.Initialized);
+        var player = ProfileData.Instance.PlayerData;
+        Assert.Equal(1, player.IdCurrentCar);
+        Assert.True(player.IsCarPurchased(1));
+        Assert.True(player.version > 0);
+        Assert.Equal(player.version, JsonConvert.DeserializeObject<DataBase.PlayerData>(PlayerPrefs.GetString("ProfileDataV2")).version);
+    }
+
+    [Fact]
+    public void NewerStoreVersionStopsAtTheUpdateView()
+    {
+        ServerHolds("currentVersionAndroid", "99.0");
+
+        StartGame();
+
+        Assert.Equal(InitializationManager.InitializationState.FAILED, InitializationManager.currentState);
+        Assert.Equal(Loader.INITIALIZATION, SceneManager.GetActiveScene().name);
+        var manager = Object.FindObjectOfType<InitializationManager>();
+        Assert.True(manager.transform.Find("updateIsRequiredView").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void SecondStartLoadsTheSavedProfile()
+    {
+        ServerHolds("currentVersionAndroid", Application.version);
+        StartGame();
+        ProfileData.Instance.PlayerData.PlayerSilver = 1234;
+        JsonManager.Serialize(false);
+        long version = ProfileData.Instance.PlayerData.version;
+
+        Engine.Reset();
+        InitializationManager.currentState = InitializationManager.InitializationState.FIREBASE;
+        StartGame();
+
+        Assert.Equal(1234, ProfileData.Instance.PlayerData.PlayerSilver);
+        Assert.True(ProfileData.Instance.PlayerData.version >= version);
+    }
+}
