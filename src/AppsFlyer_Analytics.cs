@@ -60,6 +60,7 @@ public class AppsFlyer_Analytics : MonoBehaviour {
 	}
 
 	void Awake() {
+		DontDestroyOnLoad(this);
 		instance = this;
 	}
 

@@ -443,9 +443,7 @@ public class AutoStoreUIController : MonoBehaviour, IStatsUpdate
 				PanelStatistic.SetStatus(Localizator.Get("car_is_purchased"), 2);
 			}
 			PanelStatistic.StarsPanel.SetActive(true);
-			// For bought cars this returns before the speed, acceleration and clutch values below
-			// are written.
-			return;
+			break;
 		case RentType.RENT:
 			PanelStatistic.SetStatus(string.Format(Localizator.Get("rent_current"), carData.MaxIndexRent - carData.CurrentIndexRent),1);
 			PanelStatistic.StarsPanel.SetActive(true);

@@ -112,8 +112,7 @@ public class ChestModelController : MonoBehaviour
             ChestReward reward = Instance.chestData.TakenRewards[cardsIndexes[i]];
             Instance.cardsInstances[i].initialize(reward);
 
-            // Slot 1 of the card mesh holds the front face. Red has no case here, so red cards
-            // keep the front material from their prefab.
+            // Slot 1 of the card mesh holds the front face.
             Material[] matArray = Instance.cardsInstances[i].GetComponent<MeshRenderer>().materials;
             switch (reward.CardType)
             {
@@ -132,6 +131,9 @@ public class ChestModelController : MonoBehaviour
                 case CardType.Violet:
                     matArray[1] = Instance.violetCardFront;
                     break;
+                case CardType.Red:
+                    matArray[1] = Instance.redCardFront;
+                    break;
             }
 
             Instance.cardsInstances[i].GetComponent<MeshRenderer>().materials = matArray;
@@ -144,7 +146,6 @@ public class ChestModelController : MonoBehaviour
         for (var i = 0; i < CardsDummy.Length; i++)
         {
             CardModelController prefab = null;
-            // A Red reward has no case, so the prefab stays null and Instantiate throws.
             switch (chestData.TakenRewards[i].CardType)
             {
                 case CardType.Blue:
@@ -161,6 +162,9 @@ public class ChestModelController : MonoBehaviour
                     break;
                 case CardType.Violet:
                     prefab = violetCard;
+                    break;
+                case CardType.Red:
+                    prefab = redCard;
                     break;
             }
 

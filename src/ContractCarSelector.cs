@@ -359,7 +359,7 @@ public class ContractCarSelector : MonoBehaviour
 
     public string FormattedTime(TimeSpan span)
     {
-        double hours = span.TotalHours > 1 ? span.TotalHours - 1 : 0;
+        double hours = span.TotalHours > 0 ? Math.Floor(span.TotalHours) : 0;
         return string.Format("{0:00}:{1:00}:{2:00}", hours, span.Minutes, span.Seconds);
     }
 

@@ -733,9 +733,9 @@ public class CustomizationUI : MonoBehaviour
 
         if(Singleton<GameManager>.Instance.CurrentTutorial != 6)
         {
-            // Only gold-priced items can be bought with an ad, although AddPrices shows the ad
-            // button only for InGame items.
-            if (itemPriceData.MoneyType == MoneyType.Gold)
+            // Only in-game-money items can be taken for an ad; AddPrices shows the ad button only
+            // for them.
+            if (itemPriceData.MoneyType == MoneyType.InGame)
             {
                 if (disableLoaderCor != null)
                     StopCoroutine(disableLoaderCor);

@@ -64,9 +64,11 @@ public class FinishUICreator : MonoBehaviour {
 		
 		// Campaign races skip both the mode check and the track-record upload.
 		if (CampainManager.Instance.IsACampain) {
+			TraceManager.Instance.InTraceMode = InTraceMode.FINISH_ANIM;
 			var newUI = Instantiate (finishPrefabCampain, finishBackground.transform);
 			newUI.SetActive (true);
 		} else {
+			TraceManager.Instance.InTraceMode = InTraceMode.FINISH_OVER;
 			if (TournamentController.Instance.IsActiveTournament) {
 				var newUI = Instantiate (finishPrefabTournamentMode, finishBackground.transform);
 				newUI.SetActive (true);

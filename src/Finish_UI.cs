@@ -145,6 +145,7 @@ public class Finish_UI : MonoBehaviour {
 		finalScoreController.initialize (races, raceRewards);
 		// Rewards are credited on every enable, so enabling this screen twice pays the race twice.
 		AddRewards();
+		FinishUICreator.CheckLevelReward ();
 
 		StartCoroutine (AudioController.VolumeFader ("finish", AudioController.allSoundAudioSources, AudioController.SoundVolume));
 		StartCoroutine (AudioController.VolumeFader ("finish", AudioController.allMusicAudioSources, AudioController.MusicVolume));

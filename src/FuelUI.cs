@@ -11,6 +11,18 @@ public class FuelUI : MonoBehaviour
     [SerializeField] private Text timer;
     [SerializeField] private Text titleField;
 
+    private void Awake()
+    {
+        FuelController.OnChangedFuelTimer += updateTimer;
+        ProfileData.Instance.PlayerData.OnChangeFuelCount += onChangeFuelCount;
+    }
+
+    private void OnDestroy()
+    {
+        FuelController.OnChangedFuelTimer -= updateTimer;
+        ProfileData.Instance.PlayerData.OnChangeFuelCount -= onChangeFuelCount;
+    }
+
     private void onChangeFuelCount(int count)
     {
         checkFuel();

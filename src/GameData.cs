@@ -355,13 +355,12 @@ public class GameDataBase
 					sampleRewards[s].Culmitive = sampleRewards[s - 1].Culmitive + sampleRewards[s].Weight;
 				}
 			}
-			// With weights 5, 3, 2, the running totals are 5, 8, 10. A roll of 7 picks the last
-			// entry whose total is at most 7, which is the first reward. A roll below 5 finds
-			// nothing, and the fallback below also picks the first reward. This makes the choice
-			// skew toward the heaviest reward rather than follow the weights exactly.
+			// With weights 5, 3, 2, the running totals are 5, 8, 10. A roll of 7 picks the first
+			// entry whose total is above 7, which is the second reward; a roll of exactly 10 finds
+			// nothing and falls back to the first reward.
 			var random = Random.Range(0f, 1f) * sampleRewards[sampleRewards.Length - 1].Culmitive;
 			chest.TakenRewards[i] =
-				sampleRewards.LastOrDefault((x) => { return x.Culmitive <= random; });
+				sampleRewards.FirstOrDefault((x) => { return random < x.Culmitive; });
 			if (chest.TakenRewards[i] == null)
 			{
 				chest.TakenRewards[i] = sampleRewards[0];

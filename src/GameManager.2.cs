@@ -185,7 +185,7 @@ public class RaceManager : MonoBehaviour
 
     public static void ContinueRace()
     {
-        // Save-me adds time only in Infinity and Checkpoint modes.
+        // Save-me adds time only in Time and Checkpoint modes.
         if (Config.GameType == GameType.Time || Config.GameType == GameType.Checkpoint)
             ScoreManager.AddRaceTime(GameData.Instance.GameDataBase.SaveMeAddTime);
         RaceFinished = false;

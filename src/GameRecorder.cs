@@ -26,6 +26,7 @@ public class GameRecorder : MonoBehaviour
 	void Awake ()
 	{
 		instance = this;
+		RecordWriting = new GameRecord(ProfileData.Instance.PlayerData.IdCurrentCar);
 	}
 	
 	void FixedUpdate ()

@@ -251,7 +251,7 @@ public class In_app_purchasing : MonoBehaviour, IStoreListener
                     }
                 }
             }
-            PlayerPrefs.SetInt("In_app_purchase: bank_lot_taken_" + gp.GetStoreProductID(), 1);
+            PlayerPrefs.SetInt("bank_lot_taken_" + gp.GetStoreProductID(), 1);
 
             Debug.Log("In_app_purchase: " + productId + " Bought!");
 

@@ -25,6 +25,7 @@ public class NotificationsManager : MonoBehaviour
 
 	private void Start () 
 	{
+		UpdateNotifications ();
 	}
 
 	/// <summary>
@@ -32,6 +33,12 @@ public class NotificationsManager : MonoBehaviour
 	/// </summary>
 	private void onSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
+		if (ProfileData.Instance != null && ProfileData.Instance.PlayerData != null)
+		{
+			ProfileData.Instance.PlayerData.OnChangeFuelCount -= onChangeFuelCount;
+			ProfileData.Instance.PlayerData.OnChangeFuelCount += onChangeFuelCount;
+		}
+		UpdateNotifications ();
 	}
 
 	/// <summary>
@@ -48,6 +55,10 @@ public class NotificationsManager : MonoBehaviour
 	/// </summary>
 	public static void UpdateNotifications()
 	{
+		NotificationManager.CancelAll ();
+		updateFuelNotification ();
+		updateDailyBonusNotification ();
+		updateComebackNotifications ();
 	}
 
 	/// <summary>

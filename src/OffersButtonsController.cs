@@ -141,11 +141,10 @@ public class OffersButtonsController : MonoBehaviour
                         Offer offer = getTimeOffer();
                         if (offer == null)
                         {
-                            // Skips to the next item first, then hides the button; the hide runs
-                            // after the recursive call and may hide what it just showed.
+                            // Hides the button, then skips to the next item, which may show it again.
+                            offerButton.Hide();
                             currentItem++;
                             showCurrent(iteration + 1);
-                            offerButton.Hide();
                             return;
                         }
 
@@ -182,9 +181,9 @@ public class OffersButtonsController : MonoBehaviour
                         {
                             Debug.Log("Disable spec offer 1");
                             specialOffer1 = null;
+                            offerButton.Hide();
                             currentItem++;
                             showCurrent(iteration + 1);
-                            offerButton.Hide();
                             return;
                         }
 
@@ -198,9 +197,9 @@ public class OffersButtonsController : MonoBehaviour
                         {
                             Debug.Log("Disable spec offer 2");
                             specialOffer2 = null;
+                            offerButton.Hide();
                             currentItem++;
                             showCurrent(iteration + 1);
-                            offerButton.Hide();
                             return;
                         }
 
@@ -214,9 +213,9 @@ public class OffersButtonsController : MonoBehaviour
                         {
                             Debug.Log("Disable spec offer 3");
                             specialOffer3 = null;
+                            offerButton.Hide();
                             currentItem++;
                             showCurrent(iteration + 1);
-                            offerButton.Hide();
                             return;
                         }
 
@@ -230,9 +229,9 @@ public class OffersButtonsController : MonoBehaviour
                         {
                             Debug.Log("Disable spec offer 4");
                             specialOffer4 = null;
+                            offerButton.Hide();
                             currentItem++;
                             showCurrent(iteration + 1);
-                            offerButton.Hide();
                             return;
                         }
 

@@ -43,6 +43,8 @@ public class PauseM : MonoBehaviour
         Singleton<GameManager>.Instance.CurrentCar.engineRunning = false;
         // Freezing timeScale pauses the game; every exit path has to set it back to 1.
         Time.timeScale = 0;
+        TraceManager.Instance.Pause = this;
+        TraceManager.Instance.InTraceMode = InTraceMode.PAUSE;
     }
 
     void OnDisable()
@@ -76,6 +78,7 @@ public class PauseM : MonoBehaviour
 	public void ClosePanel ()
 	{
 		DestroyObject (this.gameObject);
+		TraceManager.Instance.InTraceMode = InTraceMode.DONT_PAUSE;
 		// Time resumes only when the timer's callback fires.
 		InGameUI.ShowTimer (() => Time.timeScale = 1);
 	}

@@ -121,7 +121,7 @@ public class PoliceBotController : BotController
         {
             base.customUpdate();
             // The chase starts once this car is less than 2 units ahead of the player on z.
-            if (!((Object) CarController.Player.t != (Object) null) || (double) this.t.position.z - 2.0 - (double) CarController.Player.t.position.z >= 0.0)
+            if (!this.IsBusy || !((Object) CarController.Player.t != (Object) null) || (double) this.t.position.z - 2.0 - (double) CarController.Player.t.position.z >= 0.0)
                 return;
             this.Activate(CarController.Player);
         }

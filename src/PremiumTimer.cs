@@ -27,6 +27,8 @@ public class PremiumTimer : MonoBehaviour
 
     void check()
     {
+        StopAllCoroutines();
+        StartCoroutine(updateTimer());
     }
 
     string tempFormatter = "{3}: {0}:{1}:{2}";

@@ -79,7 +79,7 @@ public class ProfileData : MonoBehaviour
     {
         Debug.Log("Default start started");
 
-        PlayerPrefs.DeleteKey("nextCheckLevelForNewCars");
+        PlayerPrefs.DeleteKey("nextCheckChapterLock");
 
         // Level 0 rewards are granted before the null check below, so a missing GameDataBase fails
         // here first.

@@ -59,7 +59,7 @@ public class TraceManager : MonoBehaviour {
 
 	public void InPauseToMenu()
 	{
-		PauseButton.ContinueButton ();
+		Pause.ClosePanel ();
 	}
 
 	public void GoToGarage()

@@ -623,6 +623,6 @@ public class TrafficManager : MonoBehaviour
 
     public static void ReturnBotToTraffic(BotController bot)
     {
-        bot.SetBotActive(false);
+        DeactivateBot(bot);
     }
 }

@@ -206,9 +206,6 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
                 {
                     questButton.image.sprite = ImageForQuest.DefaultImage;
                 }
-                // InitQuestButton runs a second time here, so each button ends up with two click
-                // listeners, and the popup handler runs twice per click.
-                questButton.image.sprite = InitQuestButton(i, questButton) ? ImageForQuest.ActiveOverImage : ImageForQuest.DefaultImage;
                 questButton.gameObject.SetActive(true);
 
                 // IsNextBool reopens the briefing of CurrentQuest automatically after the screen
@@ -566,14 +563,15 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
             CampainManager.Instance.IsRestartCompleteQuest = false;
         }
 
-        // Listeners are added on every open and never removed here, so reopening briefings stacks
-        // Ok and Back handlers.
+        // The previous briefing's Ok and Back handlers are dropped, so one Ok starts one mission.
+        QuestPopUp.Ok.onClick.RemoveAllListeners();
         QuestPopUp.Ok.onClick.AddListener(() => 
         {
             onClick_OkButton(buttonIndex);
             PlayerPrefs.SetInt("LastTraceType", 0);
         });
 
+        QuestPopUp.Back.onClick.RemoveAllListeners();
         QuestPopUp.Back.onClick.AddListener(() => { onClick_CancelButton(); });
     }
 

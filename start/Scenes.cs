@@ -43,7 +43,8 @@ public static class Scenes
         manager.AddComponent<ContractManager>();
         manager.AddComponent<Localizator>();
         new GameObject("FirebaseController").AddComponent<FirebaseController>();
-        new GameObject("AudioController").AddComponent<AudioController>();
+        // The scene gives the music list: the garage's track first, then the race tracks.
+        new GameObject("AudioController").AddComponent<AudioController>().music = new[] { new AudioClip { name = "garage" }, new AudioClip { name = "race" } };
         new GameObject("In_app_purchasing").AddComponent<In_app_purchasing>();
         new GameObject("AppsFlyer").AddComponent<AppsFlyer_Analytics>();
         new GameObject("AppsFlyerTrackerCallbacks").AddComponent<AppsFlyerTrackerCallbacks>();

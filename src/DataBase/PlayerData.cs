@@ -641,6 +641,18 @@ namespace DataBase
 
         public bool SpendFuel(int number)
         {
+            if (FuelCount < number)
+                return false;
+
+            // A full tank starts its restore timer from this spend.
+            if (FuelCount >= GameData.Instance.GameDataBase.FuelData.MaxCount)
+                LastFuelRestore = DateTime.UtcNow.Ticks;
+            FuelCount -= number;
+
+            if (OnChangeFuelCount != null)
+                OnChangeFuelCount(FuelCount);
+
+            JsonManager.Serialize();
             return true;
         }
 

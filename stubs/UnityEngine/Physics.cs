@@ -12,8 +12,9 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // Unity's built-in layers, then the project's own (user layers start at 8).
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Road", "Bot", "Police", "Player" };
+        // Unity's built-in layers, then the project's own (user layers start at 8); Bot and Police are 17 and 18,
+        // the bot-body layers that CarController tests by number.
+        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Road", "", "", "Player", "", "", "", "", "", "Bot", "Police" };
 
         public int value { get; set; }
         public static implicit operator int(LayerMask mask) { return mask.value; }

@@ -23,6 +23,9 @@ public abstract class World : IDisposable
         UniAndroidPermission.Requests.Clear();
         UniAndroidPermission.StandInUserRefuses = false;
         InitializationManager.currentState = InitializationManager.InitializationState.FIREBASE;
+        // Start-up state that the game keeps in statics for its one process: each test starts a new one.
+        FirebaseController.Initialized = false;
+        typeof(NetworkTime).GetField("requested", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         if (StandIn.Backend.Url == null) StandIn.Backend.Start();
     }
 

@@ -1,0 +1,410 @@
+using System.Linq;
+using Newtonsoft.Json;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Jobs 11-13 and 16: the car store, switching cars, customisation and the garage panel, built as the garage
+/// scene holds them, on a started game. Jobs 14, 15 and 17 are in GarageShopTests.cs.
+/// </summary>
+public partial class GarageTests : World
+{
+    static DataBase.PlayerData Player => ProfileData.Instance.PlayerData;
+
+    NotEnoughMoneyUI notEnough;
+    PurchasePanel confirm;
+    UnlockPopup unlock;
+
+    /// <summary>
+    /// Starts the game, registers the car prefabs the asset folder holds and builds what the garage scene holds
+    /// for every screen: the podium, sounds, price icons, the purchase handler and the popups.
+    /// </summary>
+    void Garage()
+    {
+        ServerHolds("currentVersionAndroid", Application.version);
+        StartGame();
+        foreach (var auto in GameData.Instance.GameDataBase.Automobile)
+            CarPrefab(auto.NameId);
+        Add<TournamentController>();
+        Add<SoundSystem>().Clips = new[] { new AudioClip() };
+        Add<BuyManager>();
+        Add<PurchaseUI>();
+        confirm = Ui<PurchasePanel>();
+        notEnough = Ui<NotEnoughMoneyUI>();
+        unlock = Ui<UnlockPopup>();
+        Ui<AssessmentPanel>(p => p.GetComponentInChildren<UnityEngine.UI.Extensions.SoftMaskScript>(true).target = new System.Collections.Generic.List<Graphic> { Add<Image>() });
+        Add<Spawn>();
+        Engine.Frames(1);
+    }
+
+    public override void Dispose()
+    {
+        StandIn.Backend.Clock = () => System.DateTime.UtcNow;
+        base.Dispose();
+    }
+
+    /// <summary>The list item prefab of the store and customisation screens.</summary>
+    static GameObject ItemPrefab()
+    {
+        var item = new GameObject("ItemPanel", typeof(RectTransform));
+        Resources.Register("ItemPanelPrefab", item);
+        var panel = item.AddComponent<ItemPanel>();
+        panel.Purchase.gameObject.AddComponent<Image>();
+        panel.activeBackground.AddComponent<Image>();
+        panel.Stars.transform.SetParent(panel.StarsPanel.transform);
+        panel.markerNew.SetActive(false);
+        return item;
+    }
+
+    /// <summary>A car prefab as Cars/TrafficCars holds it: the car with its controller, body and four wheels.</summary>
+    static void CarPrefab(string nameId)
+    {
+        var go = new GameObject(nameId);
+        Resources.Register("Cars/TrafficCars/" + nameId, go);
+        foreach (var path in new[] { "WheelsPivot/W0", "WheelsPivot/W1", "WheelsPivot/W2", "WheelsPivot/W3", "BodyPivot/migalca_police_body (1)", "BodyPivot/Chassis/collider" })
+            Node<Transform>(go.transform, path);
+        go.AddComponent<CarController>();
+        go.AddComponent<Car>().BodyMaterial = new Material[1];
+    }
+
+    static DataBase.PlayerData Saved() => JsonConvert.DeserializeObject<DataBase.PlayerData>(PlayerPrefs.GetString("ProfileDataV2"));
+
+    /// <summary>A UI component whose scene fields are set before its object wakes up, as a scene file holds them.</summary>
+    static T Ui<T>(System.Action<T> set = null) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        set?.Invoke(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>The object at the path under root, made with its parents where missing, with a T on it.</summary>
+    static T Node<T>(Transform root, string path) where T : Component
+    {
+        foreach (var name in path.Split('/'))
+        {
+            var next = root.Find(name);
+            if (next == null)
+            {
+                next = new GameObject(name, typeof(RectTransform)).transform;
+                next.SetParent(root);
+            }
+            root = next;
+        }
+        return root.GetComponent<T>() ?? root.gameObject.AddComponent<T>();
+    }
+
+    /// <summary>A scene-set private field.</summary>
+    static void Set(object o, string field, object value) =>
+        o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(o, value);
+
+    /// <summary>A button whose first child is its price text and second its coin, as RentButton expects.</summary>
+    static void PriceButton(Button btn)
+    {
+        new GameObject("Price").AddComponent<Text>().transform.SetParent(btn.transform);
+        new GameObject("Coin").AddComponent<Image>().transform.SetParent(btn.transform);
+    }
+
+    /// <summary>The car store panel (inactive until opened) with its rent bar and stats bar.</summary>
+    static AutoStoreUIController Store()
+    {
+        var rent = Add<RentBar>();
+        foreach (var b in new[] { rent.For5Track, rent.For10Track, rent.Full, rent.Details, rent.Offer })
+            PriceButton(b.btn);
+        var stats = Ui<StatsBar>(s => s.StatImages = new[] { Add<Image>(), Add<Image>(), Add<Image>() });
+
+        var go = new GameObject("AutoStore");
+        go.SetActive(false);
+        var store = go.AddComponent<AutoStoreUIController>();
+        store.PrefabItem = ItemPrefab();
+        store.PanelPricesAndRent = rent;
+        store.PanelStatistic = stats;
+        Engine.Frames(1);
+        return store;
+    }
+
+    /// <summary>Next until the store shows the car.</summary>
+    static void Browse(AutoStoreUIController store, int carId)
+    {
+        for (int i = 0; i < store.ItemCars.Length && store.GetCurrentCarId() != carId; i++)
+            store.onClickNext();
+        Assert.Equal(carId, store.GetCurrentCarId());
+    }
+
+    [Fact]
+    public void StoreBuysTheNextCarWithSilver()
+    {
+        Garage();
+        var store = Store();
+        Player.PlayerSilver = 40000;
+
+        store.gameObject.SetActive(true);
+        Browse(store, 3);
+        store.PanelPricesAndRent.Full.btn.onClick.Invoke();
+
+        Assert.True(Player.IsCarPurchased(3));
+        Assert.Equal(10000, Player.PlayerSilver);
+        Assert.Equal(RentType.FULL, Saved().GetCarById(3).RentType);
+        Assert.Equal("185", store.PanelStatistic.MaxSpeedValue.text);
+        Browse(store, 1);
+        Assert.Equal("160", store.PanelStatistic.MaxSpeedValue.text);
+        Browse(store, 3);
+        store.gameObject.SetActive(false);
+        Assert.Equal(3, Player.IdCurrentCar);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void StoreSendsALockedCarToUnlockAndConfirmsAGoldCar()
+    {
+        Garage();
+        var store = Store();
+        Player.PlayerGold = 100;
+        store.gameObject.SetActive(true);
+        Browse(store, 4);
+
+        store.PanelPricesAndRent.Full.btn.onClick.Invoke();
+        Assert.True(unlock.IsShow);
+        Assert.False(Player.IsCarPurchased(4));
+
+        Player.UnlockedCars["Rally_X"] = true;
+        store.PanelPricesAndRent.Full.btn.onClick.Invoke();
+        Assert.True(notEnough.IsShow);
+        Assert.False(confirm.IsShow);
+
+        Player.PlayerGold = 200;
+        store.PanelPricesAndRent.Full.btn.onClick.Invoke();
+        Assert.True(confirm.IsShow);
+        Assert.False(Player.IsCarPurchased(4));
+        confirm.onClick_yes();
+
+        Assert.True(Player.IsCarPurchased(4));
+        Assert.Equal(50, Player.PlayerGold);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void NewCarMarkerShowsOnceAndAgainForANewProfile()
+    {
+        Garage();
+        var store = Store();
+        Player.UnlockedCars["Rally_X"] = true;
+        Assert.True(AutoStoreUIController.CheckNewMarkerForCar(4));
+
+        store.gameObject.SetActive(true);
+        Assert.True(store.ItemCars.Single(i => i.ItemId == 4).markerNew.activeSelf);
+        store.gameObject.SetActive(false);
+        Assert.False(AutoStoreUIController.CheckForNewCars());
+
+        ProfileData.Instance.PlayerData = new DataBase.PlayerData { CarsFixed = new System.Collections.Generic.Dictionary<string, CarData>() };
+        ProfileData.Instance.DefaultStart();
+        Player.UnlockedCars["Rally_X"] = true;
+        Assert.True(AutoStoreUIController.CheckNewMarkerForCar(4));
+    }
+
+    [Fact]
+    public void SwitchCarSpawnsTheNextOwnedCar()
+    {
+        Garage();
+        var shown = Singleton<GameManager>.Instance.CurrentCar;
+        Player.GetCarById(3).UpdateRentData(RentType.FULL, 0);
+
+        Add<Buttons>().ChoiseCar("FORWARD");
+        Engine.Frames(1);
+
+        var car = Singleton<GameManager>.Instance.CurrentCar;
+        Assert.Equal(3, car.CarId);
+        Assert.Equal(3, Player.IdCurrentCar);
+        Assert.True(shown == null);
+        Assert.Equal(3, Saved().IdCurrentCar);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void SwitchCarWrapsAroundAndSkipsContractCars()
+    {
+        Garage();
+        Player.GetCarById(3).UpdateRentData(RentType.FULL, 0);
+        Player.GetCarById(4).UpdateRentData(RentType.FULL, 0);
+        Player.GetCarById(3).IsContract = true;
+        var buttons = Add<Buttons>();
+
+        buttons.ChoiseCar("PREV");
+        Assert.Equal(4, Singleton<GameManager>.Instance.CurrentCar.CarId);
+        buttons.ChoiseCar("FORWARD");
+        Assert.Equal(1, Singleton<GameManager>.Instance.CurrentCar.CarId);
+    }
+
+    /// <summary>The customisation screen, opened, with its tabs and price buttons wired as the scene wires them.</summary>
+    static CustomizationUI Customization()
+    {
+        var ui = Ui<CustomizationUI>(c =>
+        {
+            c.PrefabItem = ItemPrefab();
+            c.defaultViewButton.onClick.AddListener(() => c.OnInitialized("Color"));
+            c.DisksButton.onClick.AddListener(() => c.OnInitialized("Disk"));
+            c.moneyButton.onClick.AddListener(c.onClick_purchase);
+            c.goldButton.onClick.AddListener(c.onClick_purchase);
+            c.freeButton.onClick.AddListener(c.onClick_purchaseAdv);
+        });
+        Engine.Frames(3);
+        return ui;
+    }
+
+    static void Pick(CustomizationUI ui, int index)
+    {
+        ui.ScrollViewColor.content.GetChild(index).GetComponent<ItemPanel>().Panel.onClick.Invoke();
+    }
+
+    [Fact]
+    public void CustomisationBuysAColourThatStaysOnLeave()
+    {
+        Garage();
+        var ui = Customization();
+
+        Pick(ui, 1);
+        Assert.True(ui.PanelPrice.activeSelf);
+        Assert.True(ui.moneyButton.gameObject.activeSelf);
+        ui.moneyButton.onClick.Invoke();
+        confirm.onClick_yes();
+        ui.gameObject.SetActive(false);
+
+        Assert.True(ProfileData.CurrentCar.IsColorPurchased[1]);
+        Assert.Equal(1, ProfileData.CurrentCar.ColorBodyIndex);
+        Assert.Equal(5000 - 1500, Player.PlayerSilver);
+        Assert.True(Saved().GetCarById(1).IsColorPurchased[1]);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void CustomisationRevertsAnUnboughtPreviewAndRefusesWithoutMoney()
+    {
+        Garage();
+        var ui = Customization();
+        Player.PlayerGold = 10;
+
+        Pick(ui, 2);
+        Assert.Equal(2, ProfileData.CurrentCar.ColorBodyIndex);
+        Assert.True(ui.goldButton.gameObject.activeSelf);
+        ui.goldButton.onClick.Invoke();
+        Assert.True(notEnough.IsShow);
+        ui.gameObject.SetActive(false);
+
+        Assert.False(ProfileData.CurrentCar.IsColorPurchased[2]);
+        Assert.Equal(0, ProfileData.CurrentCar.ColorBodyIndex);
+        Assert.Equal(10, Player.PlayerGold);
+    }
+
+    [Fact]
+    public void CustomisationGivesADiskForAWatchedAd()
+    {
+        Garage();
+        var ui = Customization();
+        ui.DisksButton.onClick.Invoke();
+        Engine.Frames(2);
+
+        ui.ScrollViewDisks.content.GetChild(1).GetComponent<ItemPanel>().Panel.onClick.Invoke();
+        Assert.True(ui.freeButton.gameObject.activeSelf);
+        ui.freeButton.onClick.Invoke();
+        Engine.Frames(2);
+
+        Assert.Single(UnityEngine.Advertisements.Advertisement.Shown);
+        Assert.True(ProfileData.CurrentCar.IsDiskPurchased[1]);
+        Assert.Equal(5000, Player.PlayerSilver);
+        ui.gameObject.SetActive(false);
+        Assert.Equal(1, ProfileData.CurrentCar.DiskAndColorIndex[0]);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>The garage canvas with the panel controller (its counters set as the scene sets them) and the prefabs its buttons open.</summary>
+    static UIPanelController Panels()
+    {
+        foreach (var path in new[] { "UI/Panel[AutoStore]", "UI/Panel[Customization]", "UI/Panel-Upgrades", "UI/Panel[MapSelection]", "UI/Panel[Settings]", "UI/Panel[Contracts]" })
+            Resources.Register(path, new GameObject(path.Substring(3), typeof(RectTransform)));
+        var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+        var panels = Ui<UIPanelController>(c =>
+        {
+            c.transform.SetParent(canvas.transform);
+            c.PanelBars = new GameObject("PanelBars", typeof(RectTransform)).GetComponent<RectTransform>();
+            c.PanelBars.SetParent(canvas.transform);
+            foreach (var counter in c.GarageCounters)
+                counter.body = Add<Text>();
+        });
+        Engine.Frames(10);
+        return panels;
+    }
+
+    static bool Open(UIPanelController panels, string name) =>
+        panels.transform.parent.GetComponentsInChildren<RectTransform>().Any(t => t.name == name + "(Clone)");
+
+    [Fact]
+    public void GarageButtonsOpenTheirPanelsAndBackClosesThem()
+    {
+        Garage();
+        var panels = Panels();
+        var buttons = new[] { (panels.AutoStore, "Panel[AutoStore]"), (panels.Custom, "Panel[Customization]"), (panels.Upgrade, "Panel-Upgrades"),
+            (panels.Changes, "Panel[MapSelection]"), (panels.Settings, "Panel[Settings]") };
+
+        foreach (var (button, panel) in buttons)
+        {
+            button.onClick.Invoke();
+            Assert.True(Open(panels, panel), panel);
+            Assert.False(panels.gameObject.activeSelf);
+            Assert.True(panels.Back.gameObject.activeSelf);
+
+            panels.Back.onClick.Invoke();
+            Engine.Frames(1);
+            Assert.False(Open(panels, panel), panel);
+            Assert.True(panels.gameObject.activeSelf);
+            Assert.Equal(GarageState.MAIN, panels.garageState);
+        }
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ContractsNeedTwoOwnedCarsAndLevelFour()
+    {
+        Garage();
+        var error = Ui<ErrorPanel>();
+        var panels = Panels();
+
+        panels.Contracts.onClick.Invoke();
+        Assert.True(error.IsShow);
+        Assert.True(panels.gameObject.activeSelf);
+        Assert.False(Open(panels, "Panel[Contracts]"));
+
+        error.hide();
+        Player.GetCarById(3).UpdateRentData(RentType.FULL, 0);
+        Player.PlayerLevel = 3;
+        panels.Contracts.onClick.Invoke();
+        Assert.True(error.IsShow);
+        Assert.False(Open(panels, "Panel[Contracts]"));
+
+        Player.PlayerLevel = 4;
+        panels.Contracts.onClick.Invoke();
+        Assert.True(Open(panels, "Panel[Contracts]"));
+        Assert.False(panels.TopPanel.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ProfileAndMoneyShowLevelAndMoneyAsTheyChange()
+    {
+        Garage();
+        var profile = Ui<Profile_UI>();
+        var money = Ui<MoneyUI>();
+        Engine.Frames(1);
+        Assert.Equal("1", profile.PlayerLevel.text);
+        Assert.Equal("0/100", profile.PlayerEXP.text);
+        Assert.Equal("5 000", money.PlayerSilver.text.Trim());
+        Assert.Equal("20", money.PlayerGold.text.Trim());
+
+        Player.SpendMoney(1500, MoneyType.InGame);
+        Assert.Equal("3 500", money.PlayerSilver.text.Trim());
+        Player.AddExp(150);
+        Assert.Equal("2", profile.PlayerLevel.text);
+    }
+}

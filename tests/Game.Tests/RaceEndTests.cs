@@ -1,0 +1,423 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class RaceEndTests : RaceWorld
+{
+    /// <summary>What the race scene holds for the race's end, beside RaceWorld's objects.</summary>
+    sealed class End
+    {
+        public Race Race;
+        public RaceUIPauseButton PauseButton;
+        public Finish_UI Finish;
+        public FinalScoreController Score;
+    }
+
+    static GameObject Under(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static GameObject Prefab(string name)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        Resources.Register("prefab-of-" + name, go);
+        return go;
+    }
+
+    /// <summary>
+    /// Starts a race of this config in "TrafficTest" with the scene's pause button and pause menu, the
+    /// loader, the save-me titles, and the finish screen and level-up panel prefabs.
+    /// </summary>
+    static End Race(GameType type = GameType.Endless, float timeLimit = 0, int lives = 1)
+    {
+        var end = new End();
+        StartRace(new RaceConfig(type, TrafficMode.OneDirection, TrackType.Noonday, timeLimit, lives), scene: race =>
+        {
+            end.Race = race;
+            Under(race.Hud, "Loader").AddComponent<Loader>();
+            var menu = Prefab("PauseMenu");
+            SetField(menu.AddComponent<PauseM>(), "type", PauseM.PauseType.Menu);
+            end.PauseButton = Under(race.Hud, "PauseButton").AddComponent<RaceUIPauseButton>();
+            end.PauseButton.pauseMenu = menu;
+            SetField(race.SaveMe, "titleFields", new[] { Under(race.Hud, "title0").AddComponent<Text>(), Under(race.Hud, "title1").AddComponent<Text>() });
+
+            var finish = Prefab("FinishSingle");
+            var score = Under(finish, "FinalScore").AddComponent<FinalScoreController>();
+            GetField<CanvasGroup>(score, "premButton").gameObject.AddComponent<Button>();
+            GetField<Button>(score, "showAdvButton").gameObject.AddComponent<CanvasGroup>();
+            SetField(finish.AddComponent<Finish_UI>(), "finalScoreController", score);
+            SetField(race.Finish, "finishPrefabSingleMode", finish);
+            var levelUp = Prefab("LevelUp");
+            SetField(race.Finish, "levelRewardPrefab", levelUp.AddComponent<LevelRewardsChecker>());
+        });
+        GameManager.Instance.CurrentSceneName = Loader.TRACK1_SCENE;
+        return end;
+    }
+
+    /// <summary>The finish screen shown over the race, once the fade has run.</summary>
+    static void FinishShown(End end)
+    {
+        RunUntil(() => Object.FindObjectOfType<Finish_UI>() != null, 5f);
+        end.Finish = Object.FindObjectOfType<Finish_UI>();
+        end.Score = end.Finish.GetComponentInChildren<FinalScoreController>();
+        GetField<Button>(end.Score, "showAdvButton").onClick.AddListener(end.Score.onClick_doubleReward);
+    }
+
+    static void Escape()
+    {
+        Input.SetKey(KeyCode.Escape, true);
+        Engine.Frames(1);
+        Input.SetKey(KeyCode.Escape, false);
+        Engine.Frames(1);
+    }
+
+    // ---- 24. Pause ----
+
+    [Fact]
+    public void PauseStopsTimeAndEscapeClosesIt()
+    {
+        var end = Race();
+        InputManager.IsGo = true;
+        Drive(2);
+
+        Engine.Run(() => end.PauseButton.clickMyButton());
+        Assert.Equal(0, Time.timeScale);
+        Assert.NotNull(Object.FindObjectOfType<PauseM>());
+        float z = end.Race.Player.transform.position.z;
+        Drive(1);
+        Assert.Equal(z, end.Race.Player.transform.position.z);
+
+        Escape();
+        Assert.Null(Object.FindObjectOfType<PauseM>());
+        Drive(1.6f);
+        Assert.Equal(1, Time.timeScale);
+        Drive(1);
+        Assert.True(end.Race.Player.transform.position.z > z);
+
+        Escape();
+        Assert.NotNull(Object.FindObjectOfType<PauseM>());
+        Assert.Equal(0, Time.timeScale);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>Sets a serialized field as the scene would (private [SerializeField] fields too).</summary>
+    static void SetField(object o, string field, object value)
+    {
+        for (var t = o.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(o, value); return; }
+        }
+        throw new System.MissingFieldException(o.GetType().Name, field);
+    }
+
+    static T GetField<T>(object o, string field)
+    {
+        for (var t = o.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(o);
+        }
+        throw new System.MissingFieldException(o.GetType().Name, field);
+    }
+
+    static void Click(Button b) => b.OnPointerClick(null);
+
+    // ---- 25. Save-me ----
+
+    static void Crash() => Engine.Run(() => RaceManager.OnPlayerCrash());
+
+    [Fact]
+    public void SaveMeForGoldAddsTimeInATimedRaceAndIsOfferedOnce()
+    {
+        var end = Race(GameType.Time, timeLimit: 3, lives: 0);
+        var saveMe = end.Race.SaveMe;
+        InputManager.IsGo = true;
+        RunUntil(() => saveMe.gameObject.activeSelf, 5f);
+        Assert.True(RaceManager.RaceFinished);
+        Assert.Equal(Localizator.Get("time_is_over"), GetField<Text[]>(saveMe, "titleFields")[0].text);
+        int gold = ProfileData.Instance.PlayerData.PlayerGold;
+
+        Engine.Run(() => saveMe.onClick_saveGold());
+        Assert.Equal(gold - GameData.Instance.GameDataBase.SaveMePrice.PriceCount, ProfileData.Instance.PlayerData.PlayerGold);
+        Assert.False(saveMe.gameObject.activeSelf);
+        Drive(1.6f);
+        Assert.False(RaceManager.RaceFinished);
+        Assert.True(end.Race.Score.Timer > GameData.Instance.GameDataBase.SaveMeAddTime - 2);
+
+        RunUntil(() => RaceManager.RaceFinished, GameData.Instance.GameDataBase.SaveMeAddTime + 1);
+        Drive(6);
+        Assert.False(saveMe.gameObject.activeSelf);
+        Assert.Equal(gold - GameData.Instance.GameDataBase.SaveMePrice.PriceCount, ProfileData.Instance.PlayerData.PlayerGold);
+        FinishShown(end);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void SaveMeByAdOrFreeForPremiumContinuesWithoutAddedTime()
+    {
+        var end = Race();
+        var saveMe = end.Race.SaveMe;
+        Crash();
+        Assert.True(saveMe.gameObject.activeSelf);
+        Assert.Equal(Localizator.Get("crash"), GetField<Text[]>(saveMe, "titleFields")[0].text);
+        Assert.False(GetField<GameObject>(saveMe, "premButtonsContainer").activeSelf);
+
+        Engine.Run(() => saveMe.onClick_saveAdv());
+        Assert.Equal(new[] { "rewardedVideo" }, UnityEngine.Advertisements.Advertisement.Shown);
+        Assert.Equal(0, Time.timeScale);
+        Drive(1.6f);
+        Assert.Equal(1, Time.timeScale);
+        Assert.False(RaceManager.RaceFinished);
+        Assert.Equal(0f, (float)typeof(ScoreManager).GetField("raceTimeLimit", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+
+        ProfileData.Instance.PlayerData.ActivatePremium(3);
+        int gold = ProfileData.Instance.PlayerData.PlayerGold;
+        end = Race();
+        saveMe = end.Race.SaveMe;
+        Crash();
+        Assert.True(GetField<GameObject>(saveMe, "premButtonsContainer").activeSelf);
+        Assert.False(GetField<GameObject>(saveMe, "nonPremButtonsContainer").activeSelf);
+        Engine.Run(() => saveMe.onClick_saveFreePrem());
+        Drive(1.6f);
+        Assert.False(RaceManager.RaceFinished);
+        Assert.Equal(gold, ProfileData.Instance.PlayerData.PlayerGold);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void DecliningSaveMeOrLettingItRunOutGoesToTheFinish()
+    {
+        var end = Race();
+        Crash();
+        Engine.Run(() => end.Race.SaveMe.onClick_continue());
+        Assert.False(end.Race.SaveMe.gameObject.activeSelf);
+        FinishShown(end);
+
+        end = Race();
+        Crash();
+        Drive(4.5f);
+        Assert.Null(Object.FindObjectOfType<Finish_UI>());
+        Drive(1);
+        Assert.False(end.Race.SaveMe.gameObject.activeSelf);
+        FinishShown(end);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // ---- 26. Finish and rewards ----
+
+    static string ServerValue(string path)
+    {
+        System.Threading.Tasks.Task<Firebase.Database.DataSnapshot> read = null;
+        Engine.Run(() => read = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child(path).GetValueAsync());
+        RunUntil(() => read.IsCompleted, 5f);
+        return read.Result.GetRawJsonValue();
+    }
+
+    static readonly string EndlessKey = "_" + (int)TrafficMode.OneDirection + "_" + (int)GameType.Endless;
+
+    /// <summary>An endless race driven for some seconds, crashed, save-me declined, and its finish screen shown.</summary>
+    static End Finished(float seconds = 5)
+    {
+        var end = Race();
+        InputManager.IsGo = true;
+        Drive(seconds);
+        Crash();
+        Engine.Run(() => end.Race.SaveMe.onClick_continue());
+        FinishShown(end);
+        return end;
+    }
+
+    [Fact]
+    public void FinishPaysMoneyAndExpKeepsTheBestScoreAndUploadsIt()
+    {
+        StartGame();
+        var player = ProfileData.Instance.PlayerData;
+        int silver = player.PlayerSilver, exp = player.PlayerExp;
+
+        var end = Finished();
+
+        var rewards = GetField<RaceRewards>(end.Finish, "raceRewards");
+        int score = ScoreManager.Score;
+        Assert.True(score > 0 && rewards.UserMoney > 0 && rewards.UserExp > 0);
+        Assert.Equal(silver + rewards.UserMoney, player.PlayerSilver);
+        Assert.Equal(exp + rewards.UserExp, player.PlayerExp);
+        Assert.Equal(score, player.GetBestScore(GameType.Endless, TrafficMode.OneDirection));
+        Assert.Equal(score.ToString(), GetField<Text>(end.Score, "scoreField").text);
+        Assert.Equal(rewards.totalMoney.ToString(), GetField<Text>(end.Score, "moneyField").text);
+        var uploaded = Newtonsoft.Json.JsonConvert.DeserializeObject<LeaderboardScoreData>(ServerValue("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey));
+        Assert.Equal(score, uploaded.Score);
+        Escape();
+        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE, 20f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void DoubleByAdIsPaidOnceAndPremiumTopsUpTheRest()
+    {
+        var end = Finished();
+        var player = ProfileData.Instance.PlayerData;
+        var rewards = GetField<RaceRewards>(end.Finish, "raceRewards");
+        int silver = player.PlayerSilver, exp = player.PlayerExp;
+
+        var adv = GetField<Button>(end.Score, "showAdvButton");
+        Click(adv);
+        Click(adv);
+        Engine.Frames(2);
+        Assert.Single(UnityEngine.Advertisements.Advertisement.Shown);
+        int doubled = Mathf.Max(rewards.totalMoney, 500);
+        Assert.Equal(silver + doubled, player.PlayerSilver);
+        Assert.Equal((doubled + rewards.totalMoney).ToString(), GetField<Text>(end.Score, "moneyField").text);
+
+        PremiumController.SetPremium(1);
+        PremiumController.SetPremium(1);
+        Assert.Equal(silver + doubled + rewards.totalMoneyPrem - rewards.totalMoney, player.PlayerSilver);
+        Assert.Equal(exp + rewards.totalExpPrem - rewards.totalExp, player.PlayerExp);
+        Assert.False(GetField<CanvasGroup>(end.Score, "premButton").GetComponent<Button>().interactable);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ALowerScoreKeepsTheBestAndALevelUpPaysItsRewards()
+    {
+        StartGame();
+        var player = ProfileData.Instance.PlayerData;
+        player.SetBestScore(GameType.Endless, TrafficMode.OneDirection, 1000000);
+        ServerHolds("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey, new LeaderboardScoreData("me", 1000000, 1, 1));
+        var next = GameData.Instance.GameDataBase.Levels[player.PlayerLevel + 1];
+        player.PlayerExp = next.ExpToLevel - 1;
+        int level = player.PlayerLevel, silver = player.PlayerSilver, gold = player.PlayerGold;
+
+        var end = Finished();
+
+        Assert.Equal(1000000, player.GetBestScore(GameType.Endless, TrafficMode.OneDirection));
+        Assert.Contains("1000000", ServerValue("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey));
+        Assert.Equal(level + 1, player.PlayerLevel);
+        var rewards = GetField<RaceRewards>(end.Finish, "raceRewards");
+        int levelSilver = next.Reward.Where(r => r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.InGame).Sum(r => r.Value);
+        int levelGold = next.Reward.Where(r => r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.Gold).Sum(r => r.Value);
+        Assert.Equal(silver + rewards.UserMoney + levelSilver, player.PlayerSilver);
+        Assert.Equal(gold + levelGold, player.PlayerGold);
+        var panel = Object.FindObjectOfType<LevelRewardsChecker>();
+        Assert.NotNull(panel);
+        Assert.Equal(levelGold.ToString(), GetField<Text>(panel, "goldValue").text);
+        Assert.False(player.levelRewardFlag);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // ---- 27. Race recording ----
+
+    [Fact]
+    public void RaceInputsAndTrafficAreSavedAsCompressedJson()
+    {
+        var end = Race();
+        InputManager.IsGo = true;
+        Drive(5);
+        bool cortege = false;
+        Engine.Run(() => cortege = TrafficManager.TryToSpawnCortege());
+        Assert.True(cortege);
+        InputManager.IsLeft = true;
+        Drive(0.5f);
+        InputManager.IsLeft = false;
+        Drive(1);
+        Crash();
+        Engine.Frames(2);
+
+        var file = System.IO.Directory.GetFiles(DataPath, "trackrecord-*.json").Single();
+        var saved = Newtonsoft.Json.JsonConvert.DeserializeObject<GameRecord>(System.IO.File.ReadAllText(file));
+        Assert.Null(saved.data);
+        Assert.Equal(ScoreManager.Score, saved.score);
+        Assert.Equal(ProfileData.Instance.PlayerData.IdCurrentCar, saved.carId);
+        saved.OnAfterDeserialize();
+        Assert.InRange(saved.data.gasInput.Count, 300, 350);
+        Assert.InRange(saved.data.turnLeftInput.Count, 20, 30);
+        Assert.Empty(saved.data.breakInput);
+        Assert.True(saved.data.gasInput.Select(i => i.f).SequenceEqual(Enumerable.Range(saved.data.gasInput[0].f, saved.data.gasInput.Count)));
+        Assert.Equal(end.Race.Cortege.Select(c => c.carId), saved.data.trafficData.Select(t => t.id));
+        Assert.All(saved.data.trafficData, t => Assert.True(t.pz > end.Race.Player.transform.position.z - 200));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    // ---- 28. Rating prompt ----
+
+    [Fact]
+    public void PauseRestartsTheRaceOrGoesToTheGarage()
+    {
+        var end = Race();
+        Engine.Run(() => end.PauseButton.clickMyButton());
+        Engine.Run(() => Object.FindObjectOfType<PauseM>().restartLvl());
+        Assert.Equal(1, Time.timeScale);
+        Engine.Frames(1);
+        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.TRACK1_SCENE && RaceManager.ReadyToPlay, 20f);
+        Assert.Null(Object.FindObjectOfType<PauseM>());
+
+        Engine.Run(() => Object.FindObjectOfType<RaceUIPauseButton>().clickMyButton());
+        Engine.Run(() => Object.FindObjectOfType<PauseM>().goToGarage());
+        Assert.Equal(1, Time.timeScale);
+        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE, 20f);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>The garage's rating panel, built inactive as the scene holds it, its stars and mask set.</summary>
+    static AssessmentPanel RatingPanel()
+    {
+        var go = new GameObject("AssessmentPanel", typeof(RectTransform));
+        go.SetActive(false);
+        var panel = go.AddComponent<AssessmentPanel>();
+        SetField(panel, "Star", Enumerable.Range(0, 5).Select(i => new GameObject("Star" + i).AddComponent<Button>()).ToArray());
+        GetField<UnityEngine.UI.Extensions.SoftMaskScript>(panel, "Mask").target = new List<Graphic> { new GameObject("masked").AddComponent<Image>() };
+        go.SetActive(true);
+        return panel;
+    }
+
+    [Fact]
+    public void FiveStarsOpenTheStorePageAndStopAsking()
+    {
+        var panel = RatingPanel();
+        Engine.Frames(1);
+        Engine.Run(() => AssessmentPanel.ShowRateFast());
+
+        Click(GetField<Button>(panel, "Yes"));
+        Click(GetField<Button[]>(panel, "Star")[4]);
+        Click(GetField<Button>(panel, "Rate"));
+
+        Assert.Contains(Application.OpenedUrls, u => u.Contains("play.google.com/store/apps/details"));
+        Assert.False(panel.gameObject.activeSelf);
+        AssessmentPanel.IsShowing = false;
+        var ask = AssessmentPanel.ShowRate();
+        while (ask.MoveNext()) { }
+        Assert.False(AssessmentPanel.IsShowing);
+        panel.show();
+        Engine.Frames(1);
+        Assert.True(panel == null);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void FewerStarsDelayTheNextTenAsks()
+    {
+        var panel = RatingPanel();
+        Engine.Frames(1);
+        Engine.Run(() => AssessmentPanel.ShowRateFast());
+        Click(GetField<Button>(panel, "Yes"));
+        Click(GetField<Button[]>(panel, "Star")[2]);
+        Click(GetField<Button>(panel, "Rate"));
+
+        Assert.Empty(Application.OpenedUrls);
+        AssessmentPanel.IsShowing = false;
+        for (int i = 0; i < 10; i++)
+        {
+            AssessmentPanel.ShowRateFast();
+            Assert.False(AssessmentPanel.IsShowing);
+        }
+        AssessmentPanel.ShowRateFast();
+        Assert.True(AssessmentPanel.IsShowing);
+        Assert.True(panel.gameObject.activeSelf);
+    }
+}

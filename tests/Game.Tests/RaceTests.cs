@@ -1,0 +1,565 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>Race jobs 18-23: driving, traffic, road, traffic events, score and HUD, race modes.</summary>
+public class RaceTests : RaceWorld
+{
+    static void Clean() => Assert.Empty(Engine.Exceptions);
+
+    /// <summary>Runs until a traffic car matching <paramref name="match"/> is on the road, the player held at <paramref name="kmh"/>.</summary>
+    static BotController WaitForBot(Race race, Func<BotController, bool> match, float kmh = 80)
+    {
+        RunUntil(() =>
+        {
+            race.Player.speedMS = kmh / 3.6f;
+            return race.Traffic.activeBots.Any(b => match(b) && !b.isChangingLine);
+        });
+        return race.Traffic.activeBots.First(b => match(b) && !b.isChangingLine);
+    }
+
+    static bool Visible(Race race, string control) => race.Hud.GetComponentsInChildren<Transform>(true).First(t => t.name == control).gameObject.activeSelf;
+
+    // ---- 18. Driving ----
+
+    [Fact]
+    public void ButtonsDriveTheCarAndTheHudShowsSpeedAndDistance()
+    {
+        var race = StartRace();
+        var car = race.Player;
+        Assert.Equal(30, car.SpeedKMH);
+        Engine.Run(() => { race.Input.onDown_go(); race.Input.onDown_right(); });
+        Drive(3);
+        Assert.True(car.SpeedKMH > 50);
+        Assert.Equal(3, car.GetCarLine());
+        Assert.Equal(car.SpeedKMH.ToString(), Shown(race.UI, "speedField").text);
+        Assert.True(ScoreManager.DistanceTraveled > 30);
+        Assert.Equal(((int)ScoreManager.DistanceTraveled).ToString(), Shown(race.UI, "distanceField").text);
+
+        float x = car.t.position.x;
+        Engine.Run(() => { race.Input.onUp_go(); race.Input.onUp_right(); race.Input.onDown_left(); race.Input.onDown_break(); });
+        Drive(3);
+        Assert.Equal(30, car.SpeedKMH);
+        Assert.True(car.t.position.x < x - 2);
+        Clean();
+    }
+
+    [Theory]
+    [InlineData(InputType.BUTTONS)]
+    [InlineData(InputType.STEERING)]
+    [InlineData(InputType.GYRO)]
+    public void EachInputTypeSteersWhileAutoGasDrives(InputType type)
+    {
+        PlayerPrefs.SetInt("controllSettings", (int)type);
+        PlayerPrefs.SetInt("AutoGas", 1);
+        var race = StartRace();
+        var car = race.Player;
+        Assert.Equal(type == InputType.BUTTONS, Visible(race, "Left"));
+        Assert.Equal(type == InputType.STEERING, Visible(race, "Steering"));
+        Assert.False(Visible(race, "Gas"));
+        Assert.True(Visible(race, "BrakeFullScreen"));
+
+        // Left button, a 100 px drag of the wheel to the left, or the phone tilted 0.3 to the left.
+        var touch = new PointerEventData(null) { position = new Vector2(500, 200) };
+        Engine.Run(() =>
+        {
+            if (type == InputType.BUTTONS) race.Input.onDown_left();
+            race.Steer.OnBeginDrag(touch);
+            touch.position = new Vector2(400, 200);
+            race.Steer.OnDrag(touch);
+        });
+        Input.SetAcceleration(new Vector3(-0.3f, 0, 0));
+        Drive(3);
+        Assert.True(car.SpeedKMH > 50);
+        Assert.Equal(type == InputType.BUTTONS ? -1f : -0.6f, car.inputSteering, 3);
+        Assert.True(car.t.position.x < -2);
+
+        // Released wheel, a tilt inside the dead zone, and the full-screen brake.
+        int speed = car.SpeedKMH;
+        Engine.Run(() => { race.Steer.OnEndDrag(touch); race.Input.onUp_left(); race.Input.onDown_break(); });
+        Input.SetAcceleration(new Vector3(0.04f, 0, 0));
+        Drive(1);
+        Assert.Equal(0, car.inputSteering);
+        Assert.True(car.SpeedKMH < speed);
+        Clean();
+    }
+
+    // ---- 19. Traffic ----
+
+    [Fact]
+    public void TrafficSpawnsBotsAheadChangesTheirLanesAndDropsThemBehind()
+    {
+        var race = StartRace(GameType.Time, TrafficMode.TwoDirections);
+        var car = race.Player;
+        car.speedMS = 100 / 3.6f;
+        Engine.Run(() => { race.Input.onDown_go(); race.Input.onDown_right(); });
+        var ahead = new Dictionary<BotController, float>();
+        var start = new Dictionary<BotController, Vector2>();
+        var spawned = new List<float>();
+        var dropped = new List<float>();
+        bool changed = false;
+        for (int f = 0; f < 600; f++)
+        {
+            Engine.Frames(1);
+            if (f == 60) Engine.Run(() => race.Input.onUp_right());
+            foreach (var b in race.Bots)
+            {
+                if (b.IsBusy && !ahead.ContainsKey(b))
+                {
+                    spawned.Add(b.t.position.z - car.t.position.z);
+                    Assert.Equal(b.t.position.x < 0, b.isOppositeDirection);
+                    Assert.Contains(b, b.currentLine.allCars);
+                    start[b] = new Vector2(b.t.position.x, b.currentLine.lineX);
+                }
+                if (!b.IsBusy && ahead.ContainsKey(b)) { dropped.Add(ahead[b]); Assert.DoesNotContain(b, race.Traffic.activeBots); }
+                if (b.IsBusy) ahead[b] = b.t.position.z - car.t.position.z; else ahead.Remove(b);
+                // A lane change: the bot is handed to the next lane and moves over to it.
+                changed |= b.IsBusy && b.currentLine.lineX != start[b].y && Mathf.Abs(b.currentLine.lineX - start[b].y) < 4
+                    && Mathf.Abs(b.t.position.x - b.currentLine.lineX) < Mathf.Abs(start[b].x - b.currentLine.lineX) - 1;
+            }
+        }
+        Assert.True(spawned.Count >= 5);
+        Assert.All(spawned, dz => Assert.InRange(dz, 88f, 91f));
+        Assert.Contains(dropped, dz => dz < -19.5f);
+        Assert.True(changed);
+        Clean();
+    }
+
+    [Fact]
+    public void SignalAsksTheBotAheadToChangeLane()
+    {
+        var race = StartRace(GameType.Time);
+        var car = race.Player;
+        var bot = WaitForBot(race, b => true);
+        var line = bot.currentLine;
+        car.speedMS = bot.speed / 3.6f;
+        car.t.position = new Vector3(bot.t.position.x, 0, bot.t.position.z - 25);
+        Engine.Run(() => race.Input.onDown_signal());
+        Drive(0.1f);
+        Engine.Run(() => race.Input.onUp_signal());
+        var next = bot.currentLine;
+        Assert.True(bot.isChangingLine);
+        Assert.Same(line.rightLine ?? line.leftLine, next);
+        RunUntil(() => Mathf.Abs(bot.t.position.x - next.lineX) <= 0.7f, 8);
+        Assert.Contains(bot, next.allCars);
+        Clean();
+    }
+
+    [Fact]
+    public void BotsThatTouchLeaveTheRoadAndTheCarCrashesByItsSpeed()
+    {
+        var race = StartRace(GameType.Time, TrafficMode.TwoDirections);
+        var car = race.Player;
+        var first = WaitForBot(race, b => !b.isOppositeDirection);
+        var second = WaitForBot(race, b => !b.isOppositeDirection && b != first);
+
+        // Two bots that touch: the engine's trigger messages take both off the road.
+        second.t.position = first.t.position + new Vector3(0.5f, 0, 1);
+        Drive(0.05f);
+        Assert.False(first.IsBusy || second.IsBusy);
+        Assert.DoesNotContain(first, race.Traffic.activeBots);
+
+        // A slow touch from behind takes the bot's speed.
+        var ahead = WaitForBot(race, b => !b.isOppositeDirection);
+        Engine.Run(() => ahead.SetSpeed(40));
+        car.speedMS = 65 / 3.6f;
+        car.t.position = ahead.t.position - new Vector3(0, 0, 4.5f);
+        Send(car, ahead.GetComponent<Collider>());
+        Assert.False(car.IsDead);
+        Assert.Equal(40, car.SpeedKMH);
+
+        // A head-on touch kills the car and removes the bot; in a timed race the car comes back after 2 s.
+        var oncoming = WaitForBot(race, b => b.isOppositeDirection);
+        Send(car, oncoming.GetComponent<Collider>());
+        Assert.True(car.IsDead);
+        Assert.False(oncoming.IsBusy);
+        Drive(2.2f);
+        Assert.False(car.IsDead);
+        Assert.Equal(30, car.SpeedKMH);
+        Clean();
+    }
+
+    // ---- 20. Road ----
+
+    [Fact]
+    public void TheTrackSceneIsLoadedAndItsPiecesChainAheadOfTheCamera()
+    {
+        var race = StartRace(GameType.Endless, TrafficMode.TwoDirections, TrackType.Night);
+        Assert.Equal("Patterns_Night", race.Pieces[0].gameObject.scene.name);
+        Assert.Equal(ColorConverter.HexToColor("242731"), RenderSettings.ambientSkyColor);
+        var road = Resources.Load<RoadTexturesContainer>("RoadTexturesContainer");
+        Assert.Same(road.road01_black_withline, road.road01_materials[0].GetTexture("_MainTex"));
+
+        var car = race.Player;
+        car.speedMS = car.maxSpeed;
+        Engine.Run(() => race.Input.onDown_go());
+        var used = new HashSet<RoadPiece>();
+        for (int f = 0; f < 300; f++)
+        {
+            Engine.Frames(1);
+            var busy = race.Pieces.Where(p => p.IsBusy).OrderBy(p => p.transform.position.z).ToArray();
+            Assert.Equal(3, busy.Length);
+            for (int i = 1; i < busy.Length; i++)
+                Assert.Equal(busy[i - 1].GetFinishWorldPoint(), busy[i].transform.Find("start").position);
+            Assert.True(busy.Last().GetFinishWorldPoint().z - race.Camera.transform.position.z >= 99);
+            Assert.True(busy[0].transform.position.z <= car.t.position.z);
+            Assert.All(race.Pieces.Where(p => !p.IsBusy), p => Assert.Equal(-999, p.transform.position.z));
+            used.UnionWith(busy);
+        }
+        Assert.True(car.t.position.z > 180);
+        Assert.Equal(race.Pieces.Length, used.Count);
+        Clean();
+    }
+
+    // ---- 21. Traffic events ----
+
+    [Fact]
+    public void AFlasherEventMovesTheBotsAheadAsideUntilItRunsOut()
+    {
+        var race = StartRace(GameType.Time);
+        var car = race.Player;
+        var flasherUI = race.EventsUI.transform.Find("flasherContainer").gameObject;
+        var lamp = car.transform.Find("BodyPivot/migalca_police_body (1)").gameObject;
+        RunUntil(() =>
+        {
+            car.speedMS = 100 / 3.6f;
+            return race.Flasher.enabled;
+        }, 25);
+        var bot = WaitForBot(race, b => !b.isOppositeDirection && !b.IsCortegeBot && !b.IsTruckBot);
+        var line = bot.currentLine;
+        car.speedMS = bot.speed / 3.6f;
+        car.t.position = new Vector3(bot.t.position.x, 0, bot.t.position.z - 25);
+        Send(car, race.Flasher.GetComponent<Collider>());
+        Assert.False(race.Flasher.enabled);
+        Drive(0.5f);
+        Assert.True(CarFlasher.IsFlasherActiveStatic && flasherUI.activeSelf && lamp.activeSelf);
+        Assert.True(bot.isChangingLine);
+        Assert.NotSame(line, bot.currentLine);
+        Drive(10);
+        Assert.False(CarFlasher.IsFlasherActiveStatic || flasherUI.activeSelf || lamp.activeSelf);
+        Clean();
+    }
+
+    [Fact]
+    public void ACortegeTakesALaneWithAllItsCarsUntilThePlayerLeavesItBehind()
+    {
+        var race = StartRace(GameType.Time);
+        var car = race.Player;
+        car.speedMS = 100 / 3.6f;
+        Engine.Run(() => Assert.True(TrafficManager.TryToSpawnCortege()));
+        Assert.All(race.Cortege, b => Assert.True(b.IsBusy));
+        var line = race.Cortege[0].currentLine;
+        Assert.True(line.isCortegeLine);
+        Assert.Equal(new[] { 140f, 148f, 156f }, race.Cortege.Select(b => Mathf.Round(b.t.position.z - car.t.position.z)));
+        Assert.All(race.Cortege, b => Assert.Same(line, b.currentLine));
+        Engine.Run(() => Assert.False(TrafficManager.TryToSpawnCortege()));
+
+        car.t.position = new Vector3(line.lineX > 0 ? -2 : 2, 0, car.t.position.z);
+        for (int f = 0; f < 240; f++)
+        {
+            car.speedMS = 100 / 3.6f;
+            Engine.Frames(1);
+            Assert.All(race.Traffic.activeBots.Where(b => !b.IsCortegeBot), b => Assert.NotSame(line, b.currentLine));
+        }
+        car.t.position = new Vector3(car.t.position.x, 0, race.Cortege.Max(b => b.t.position.z) + 41);
+        Drive(0.1f);
+        Assert.False(race.Cortege.Any(b => b.IsBusy) || line.isCortegeLine || CortegeBotController.IsCortegeActive);
+        Clean();
+    }
+
+    [Fact]
+    public void TheTruckCarriesThePlayerAndPaysForEachBotItHits()
+    {
+        var race = StartRace(GameType.Time);
+        var car = race.Player;
+        var truck = race.Truck;
+        car.speedMS = 100 / 3.6f;
+        Engine.Run(() => Assert.True(TrafficManager.TryToSpawnTruck()));
+        Assert.True(truck.IsBusy);
+        Assert.Equal(140, truck.t.position.z - car.t.position.z, 0);
+        Assert.Equal(70, truck.SpeedKMH);
+
+        car.t.position = truck.t.position - new Vector3(0, 0, 6);
+        Send(car, truck.transform.Find("TruckTrigger").GetComponent<Collider>());
+        Assert.True(car.isOnTruck && truck.isActive);
+        Assert.Same(truck.transform.Find("BodyPivot/TruckPivot"), car.t.parent);
+        Drive(1);
+        Assert.Equal(Vector3.zero, car.t.localPosition);
+        Assert.True(car.SpeedKMH > 70);
+
+        var bot = WaitForBot(race, b => !b.IsTruckBot, 0);
+        int score = ScoreManager.Score;
+        bot.t.position = truck.t.position + new Vector3(0.5f, 0, 2);
+        Drive(0.05f);
+        Assert.InRange(ScoreManager.Score - score, 100, 110);
+        Drive(0.6f);
+        Assert.False(bot.IsBusy);
+
+        Drive(10);
+        Assert.False(car.isOnTruck);
+        Assert.Null(car.t.parent);
+        Drive(3);
+        Assert.False(truck.isActive || truck.IsBusy);
+        Assert.DoesNotContain(truck, race.Traffic.activeBots);
+        Clean();
+    }
+
+    [Fact]
+    public void ThePoliceCarChasesThePlayerUntilItHitsABot()
+    {
+        var race = StartRace(GameType.Time);
+        var car = race.Player;
+        var police = race.Police;
+        car.speedMS = 100 / 3.6f;
+        Engine.Run(() => Assert.True(TrafficManager.TryToSpawnPolice()));
+        Assert.True(police.IsBusy);
+        Assert.False(police.isActive);
+
+        police.t.position = new Vector3(car.t.position.x + 4, 0, car.t.position.z + 1.5f);
+        Drive(0.05f);
+        Assert.True(police.isActive);
+        Drive(2);
+        Assert.True(police.speedMS * 3.6f > car.SpeedKMH);
+
+        var bot = WaitForBot(race, b => !b.IsPoliceBot, 0);
+        bot.t.position = police.t.position + new Vector3(0, 0, 2);
+        Drive(0.05f);
+        Assert.Equal(0, police.speedMS);
+        Drive(3.1f);
+        Assert.False(police.isActive || police.IsBusy);
+        Assert.DoesNotContain(police, race.Traffic.activeBots);
+        Clean();
+    }
+
+    // ---- 22. Score and HUD ----
+
+    [Fact]
+    public void PointsPerMetreFollowTheSpeedBandAndTheSide()
+    {
+        Assert.Equal(0, ScoreManager.GetScoreFromSpeed(59, true, 1, 0.1f, 10));
+        Assert.Equal(20, ScoreManager.GetScoreFromSpeed(60, false, 1, 0.1f, 10));
+        Assert.Equal(40, ScoreManager.GetScoreFromSpeed(99, true, 1, 0.1f, 10));
+        Assert.Equal(40, ScoreManager.GetScoreFromSpeed(100, false, 1, 0.1f, 10));
+        Assert.Equal(90, ScoreManager.GetScoreFromSpeed(150, true, 1.5f, 0.1f, 10));
+    }
+
+    [Fact]
+    public void DrivingScoresOnTheHudAndTheGoalShowsTheGapToTheBestScore()
+    {
+        StartGame();
+        ProfileData.Instance.PlayerData.SetBestScore(GameType.Endless, TrafficMode.TwoDirections, 300);
+        var race = StartRace(new RaceConfig(GameType.Endless, TrafficMode.TwoDirections, TrackType.Noonday, 0, 1), scene: EmptyRoad);
+        var car = race.Player;
+        var gap = Shown(race.Goal, "bestScoreField");
+        var record = race.Goal.transform.Find("newRecordMarker").gameObject;
+        Assert.Equal("300", gap.text);
+        Assert.False(record.activeSelf);
+
+        // 110 km/h on the oncoming side: 6 points a metre, with the speed and oncoming bonus timers running.
+        car.speedMS = 110 / 3.6f;
+        car.t.position = new Vector3(-2, 0, car.t.position.z);
+        Engine.Run(() => race.Input.onDown_go());
+        Drive(0.5f);
+        int score = ScoreManager.Score;
+        float metres = ScoreManager.DistanceTraveled;
+        Drive(1);
+        metres = ScoreManager.DistanceTraveled - metres;
+        Assert.InRange(ScoreManager.Score - score, metres * 6 - 7, metres * 6 + 1);
+        Assert.Equal(ScoreManager.Score.ToString(), Shown(race.UI, "scoreField").text);
+        Assert.True(ScoreManager.SpeedBonusTime > 1 && ScoreManager.OppositeBonusTime > 1);
+        Assert.StartsWith("01", Shown(race.UI, "timeOppositeField").text);
+        Assert.Equal((300 - ScoreManager.Score).ToString(), gap.text);
+
+        RunUntil(() => ScoreManager.Score > 300);
+        Engine.Frames(1);
+        Assert.True(record.activeSelf);
+        Assert.Equal("+" + (ScoreManager.Score - 300), gap.text);
+        Clean();
+    }
+
+    [Fact]
+    public void OvertakesInsideTheComboWindowPayMoreAndTheCountIsShown()
+    {
+        var race = StartRace(GameType.Time);
+        var car = race.Player;
+        RunUntil(() =>
+        {
+            car.speedMS = 65 / 3.6f;
+            return race.Traffic.activeBots.Count(b => !b.isChangingLine) >= 4;
+        });
+        Assert.Equal(0, InGameBonusesManager.TotalOvertakes);
+        var bots = race.Traffic.activeBots.Where(b => !b.isChangingLine).Take(4).ToArray();
+        var gains = new List<int>();
+        void Overtake(BotController bot)
+        {
+            car.t.position = new Vector3(bot.t.position.x - 3.5f * Mathf.Sign(bot.t.position.x), 0, bot.t.position.z + 4);
+            car.speedMS = 80 / 3.6f;
+            int score = ScoreManager.Score;
+            Send(car, bot.transform.Find("Overtake").GetComponent<Collider>(), "OnTriggerExit");
+            gains.Add(ScoreManager.Score - score);
+        }
+
+        Overtake(bots[0]);
+        Drive(1);
+        Overtake(bots[1]);
+        Overtake(bots[1]);
+        Drive(1);
+        Overtake(bots[2]);
+        Engine.Frames(1);
+        Assert.Equal(new[] { 100, 200, 0, 300 }, gains);
+        Assert.Equal(3, InGameBonusesManager.TotalOvertakes);
+        Assert.Equal("3", Shown(race.UI, "comboValueField").text);
+        Assert.Equal(Localizator.Get("congrats_4"), Shown(race.UI, "comboNameField").text);
+        Drive(3.1f);
+        Overtake(bots[3]);
+        Assert.Equal(100, gains.Last());
+        Clean();
+    }
+
+    [Fact]
+    public void TheOpponentArrowPointsAtTheOpponentAheadOrBehind()
+    {
+        var race = StartRace(GameType.Endless, scene: EmptyRoad);
+        var opponent = new GameObject("Opponent").transform;
+        float Alpha(string arrow) => race.Arrow.transform.Find(arrow).GetComponent<CanvasGroup>().alpha;
+        opponent.position = race.Player.t.position + new Vector3(0, 0, 50);
+        OpponentCarArrow.SetTarget(opponent);
+        Engine.Frames(1);
+        Assert.True(race.Arrow.gameObject.activeSelf);
+        Assert.Equal(1, Alpha("topArrowGroup"));
+        Assert.Equal(((int)(opponent.position.z - race.Player.t.position.z)).ToString(), Shown(race.Arrow, "distanceTopField").text);
+        opponent.position = race.Player.t.position - new Vector3(0, 0, 30);
+        Engine.Frames(1);
+        Assert.Equal(1, Alpha("bottomArrowGroup"));
+        Assert.Equal(0, Alpha("topArrowGroup"));
+        Clean();
+    }
+
+    [Fact]
+    public void TheCampaignGoalFillsTowardsTheNextCupAndTheLastCupEndsTheRace()
+    {
+        StartGame();
+        CampainManager.Instance.IsACampain = true;
+        var race = StartRace(GameData.Instance.GameDataBase.ChaptersCampain[0].QuestCampain[0].Config, scene: EmptyRoad);
+        var cup = race.Goal.transform.Find("Cup0").GetComponent<UnityEngine.UI.Image>();
+        Assert.True(race.Goal.transform.Find("containerTime").gameObject.activeSelf);
+        Assert.False(race.UI.transform.Find("containerScore").gameObject.activeSelf);
+        Assert.Equal("/1000", Shown(race.Goal, "careerTimeTargetScore").text);
+
+        Engine.Run(() => ScoreManager.AddScore(1500));
+        Engine.Frames(1);
+        Assert.Equal("/2000", Shown(race.Goal, "careerTimeTargetScore").text);
+        Assert.Equal("cup1", cup.sprite.name);
+        Drive(1.1f);
+        Assert.Equal(0.5f, cup.fillAmount, 3);
+        Assert.False(RaceManager.RaceFinished);
+
+        Engine.Run(() => ScoreManager.AddScore(5000));
+        Assert.Equal(3000, ScoreManager.Score);
+        Assert.True(RaceManager.RaceFinished);
+        Clean();
+    }
+
+    // ---- 23. Race modes ----
+
+    static string SaveMeTitle(Race race) => race.SaveMe.gameObject.activeSelf ? race.SaveMe.transform.Find("Title").GetComponent<UnityEngine.UI.Text>().text : null;
+
+    [Fact]
+    public void AnEndlessRaceEndsOnTheFirstCrash()
+    {
+        var race = StartRace(GameType.Endless);
+        var car = race.Player;
+        Send(car, WaitForBot(race, b => true).GetComponent<Collider>());
+        Assert.True(RaceManager.RaceFinished);
+        Assert.Equal("Crash!", SaveMeTitle(race));
+        Assert.Equal(0, race.UI.transform.Find("GameProcessContainer").GetComponent<CanvasGroup>().alpha);
+        Assert.Equal(ScoreManager.Score, ScoreManager.Instance.result.score);
+        float z = car.t.position.z;
+        Drive(1);
+        Assert.Equal(z, car.t.position.z);
+        Clean();
+    }
+
+    [Fact]
+    public void ATimedRaceCountsDownAndEndsWhenTheTimeIsOver()
+    {
+        var race = StartRace(new RaceConfig(GameType.Time, TrafficMode.OneDirection, TrackType.Noonday, 5, 0));
+        var time = Shown(race.UI, "raceTimeLeftTopPanel");
+        Assert.Equal("05", time.text);
+        Drive(1.1f);
+        Assert.Equal("03", time.text);
+        Drive(3.8f);
+        Assert.False(RaceManager.RaceFinished);
+        Drive(0.2f);
+        Assert.True(RaceManager.RaceFinished);
+        Assert.Equal("Time is over!", SaveMeTitle(race));
+        Assert.Equal("00", time.text);
+        Clean();
+    }
+
+    [Fact]
+    public void ACheckpointRaceAddsEachCheckpointsTimeAndEndsAtTheLast()
+    {
+        var race = StartRace(new RaceConfig(GameType.Checkpoint, TrafficMode.OneDirection, TrackType.Noonday, 8, 0),
+            new CheckPointConfig(new float[] { 100, 200, 300 }, new float[] { 4, 2, 0 }), scene: EmptyRoad);
+        var car = race.Player;
+        var checkPoint = UnityEngine.Object.FindObjectOfType<CheckPoint>();
+        Assert.Equal(100, checkPoint.transform.position.z);
+        Assert.False(race.UI.transform.Find("containerScore").gameObject.activeSelf);
+
+        // At 40 m/s the first checkpoint is passed after about 2 s: 8 - 2 + 4 s are left.
+        RunUntil(() =>
+        {
+            car.speedMS = 40;
+            return ScoreManager.CurrentCheckpointIndex == 1;
+        });
+        Assert.Equal(200, checkPoint.transform.position.z);
+        Engine.Frames(1);
+        Assert.InRange(ScoreManager.Instance.Timer, 9.5f, 10.5f);
+        Assert.Equal(((int)ScoreManager.Instance.Timer).ToString("00"), Shown(race.UI, "raceTimeLeftTopPanel").text);
+        RunUntil(() =>
+        {
+            car.speedMS = 40;
+            return RaceManager.RaceFinished;
+        });
+        Assert.Equal(3, ScoreManager.GetActualScore());
+        Assert.Null(SaveMeTitle(race));
+        Drive(1.5f);
+        Assert.True(race.Finish.transform.Find("finishBackground").gameObject.activeSelf);
+        Clean();
+    }
+
+    [Fact]
+    public void ACardsRaceEndsWhenEachColourIsCollectedAndExtraCardsCostTime()
+    {
+        var cards = new[]
+        {
+            new CardConfig(TrafficCardType.Red, 5, 1, 20, 40),
+            new CardConfig(TrafficCardType.Green, 5, 2, 20, 40),
+            new CardConfig(TrafficCardType.Blue, 5, 1, 20, 40),
+        };
+        var race = StartRace(new RaceConfig(GameType.Cards, TrafficMode.OneDirection, TrackType.Noonday, 60, 0), cards: cards, scene: EmptyRoad);
+        var trigger = race.Car.GetComponents<BoxCollider>().Single();
+        var all = CardMode.Instance.Cards;
+        Assert.True(trigger.isTrigger);
+        Assert.Equal(new[] { TrafficCardType.Red, TrafficCardType.Green, TrafficCardType.Blue }, all.Select(c => c.Data.CardType));
+
+        float z = all[0].transform.position.z;
+        Send(all[0], trigger);
+        Assert.Equal(new[] { 1, 0, 0 }, CardMode.Instance.CardCounter);
+        Assert.InRange(all[0].transform.position.z - z, 20, 40);
+        Send(all[0], trigger);
+        Send(all[1], trigger);
+        Send(all[2], trigger);
+        Engine.Frames(1);
+        Assert.InRange(ScoreManager.Instance.Timer, 54.5f, 55f);
+        Assert.False(RaceManager.RaceFinished);
+        Send(all[1], trigger);
+        Assert.True(RaceManager.RaceFinished);
+        Assert.Equal(new[] { 1, 2, 1 }, CardMode.Instance.CardCounter);
+        Clean();
+    }
+}
