@@ -16,13 +16,15 @@ public class DistanceInspector : MonoBehaviour
 
     /// <summary>
     /// When the player leaves this zone while it is still active, the card is moved, so a missed
-    /// card reappears further ahead.
+    /// card reappears further ahead. The exit that follows a pickup only makes the zone active again.
     /// </summary>
     private void OnTriggerExit(Collider other)
     {
-        if (other.tag == "Player" && IsActive)
+        if (other.tag == "Player")
         {
-            _card.NewPosition();
+            if (IsActive)
+                _card.NewPosition();
+            IsActive = true;
         }
     }
 

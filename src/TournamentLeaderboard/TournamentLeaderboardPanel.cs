@@ -350,6 +350,7 @@ namespace TournamentLeaderboard
 
             leaderboardContainer.SetActive(true);
             LoadingOverlay.Hide();
+            StartCoroutine(updateScroll());
         }
 
         private void onLoadLeaderboard(TournamentLeaderboards data)
@@ -454,7 +455,6 @@ namespace TournamentLeaderboard
                 }
                 v.Initialize(dataRows, startPlace, rewards);
             }
-            StartCoroutine(updateScroll());
         }
 
         IEnumerator updateScroll()

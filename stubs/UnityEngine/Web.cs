@@ -1,5 +1,7 @@
 // Stands in for UnityEngine.WWW and WWWForm: real HTTP through System.Net.Http (GET, or POST of a form). The
-// request runs on a background task that only sets the fields; `yield return www` waits until it is done. Before
+// request runs on a background task that only sets the fields; `yield return www` waits until it is done: the
+// frame that first asks blocks until the answer is in (30 s at most), so the game's own timeouts, counted in
+// frames, never race the real time a request takes and runs are repeatable. Before
 // sending, a URL that starts with a prefix mapped by the setting WWW_HOST_MAP ("from=to;from2=to2") is rewritten.
 using System;
 using System.Collections.Generic;
@@ -25,20 +27,21 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         volatile bool done;
+        readonly Task sending;
         string textValue, errorValue;
 
         public string url { get; }
         /// <summary>Null on success; for an HTTP error status, "code reason" (the body is still in text).</summary>
         public string error { get { return done ? errorValue : null; } }
         public string text { get { return done ? textValue ?? "" : ""; } }
-        public override bool keepWaiting { get { return !done; } }
+        public override bool keepWaiting { get { sending.Wait(TimeSpan.FromSeconds(30)); return !done; } }
 
         public WWW(string url) : this(url, null) { }
         public WWW(string url, WWWForm form)
         {
             this.url = url;
             byte[] post = form != null ? form.data : null;
-            Task.Run(() => Send(Map(url), post));
+            sending = Task.Run(() => Send(Map(url), post));
         }
 
         /// <summary>Rewrites url by the setting WWW_HOST_MAP ("https://from.example/=http://127.0.0.1:PORT/;...").</summary>

@@ -16,6 +16,29 @@ public class RaceEndTests : RaceWorld
         public FinalScoreController Score;
     }
 
+    /// <summary>Sets a serialized field as the scene would (private [SerializeField] fields too).</summary>
+    static void SetField(object o, string field, object value)
+    {
+        for (var t = o.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(o, value); return; }
+        }
+        throw new System.MissingFieldException(o.GetType().Name, field);
+    }
+
+    static T GetField<T>(object o, string field)
+    {
+        for (var t = o.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(o);
+        }
+        throw new System.MissingFieldException(o.GetType().Name, field);
+    }
+
+    static void Click(Button b) => b.OnPointerClick(null);
+
     static GameObject Under(GameObject parent, string name)
     {
         var go = new GameObject(name);
@@ -106,28 +129,23 @@ public class RaceEndTests : RaceWorld
         Assert.Empty(Engine.Exceptions);
     }
 
-    /// <summary>Sets a serialized field as the scene would (private [SerializeField] fields too).</summary>
-    static void SetField(object o, string field, object value)
+    [Fact]
+    public void PauseRestartsTheRaceOrGoesToTheGarage()
     {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(o, value); return; }
-        }
-        throw new System.MissingFieldException(o.GetType().Name, field);
-    }
+        var end = Race();
+        Engine.Run(() => end.PauseButton.clickMyButton());
+        Engine.Run(() => Object.FindObjectOfType<PauseM>().restartLvl());
+        Assert.Equal(1, Time.timeScale);
+        Engine.Frames(1);
+        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.TRACK1_SCENE && RaceManager.ReadyToPlay, 20f);
+        Assert.Null(Object.FindObjectOfType<PauseM>());
 
-    static T GetField<T>(object o, string field)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(o);
-        }
-        throw new System.MissingFieldException(o.GetType().Name, field);
+        Engine.Run(() => Object.FindObjectOfType<RaceUIPauseButton>().clickMyButton());
+        Engine.Run(() => Object.FindObjectOfType<PauseM>().goToGarage());
+        Assert.Equal(1, Time.timeScale);
+        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE, 20f);
+        Assert.Empty(Engine.Exceptions);
     }
-
-    static void Click(Button b) => b.OnPointerClick(null);
 
     // ---- 25. Save-me ----
 
@@ -346,24 +364,6 @@ public class RaceEndTests : RaceWorld
 
     // ---- 28. Rating prompt ----
 
-    [Fact]
-    public void PauseRestartsTheRaceOrGoesToTheGarage()
-    {
-        var end = Race();
-        Engine.Run(() => end.PauseButton.clickMyButton());
-        Engine.Run(() => Object.FindObjectOfType<PauseM>().restartLvl());
-        Assert.Equal(1, Time.timeScale);
-        Engine.Frames(1);
-        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.TRACK1_SCENE && RaceManager.ReadyToPlay, 20f);
-        Assert.Null(Object.FindObjectOfType<PauseM>());
-
-        Engine.Run(() => Object.FindObjectOfType<RaceUIPauseButton>().clickMyButton());
-        Engine.Run(() => Object.FindObjectOfType<PauseM>().goToGarage());
-        Assert.Equal(1, Time.timeScale);
-        RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE, 20f);
-        Assert.Empty(Engine.Exceptions);
-    }
-
     /// <summary>The garage's rating panel, built inactive as the scene holds it, its stars and mask set.</summary>
     static AssessmentPanel RatingPanel()
     {
@@ -390,10 +390,8 @@ public class RaceEndTests : RaceWorld
         Assert.Contains(Application.OpenedUrls, u => u.Contains("play.google.com/store/apps/details"));
         Assert.False(panel.gameObject.activeSelf);
         AssessmentPanel.IsShowing = false;
-        var ask = AssessmentPanel.ShowRate();
-        while (ask.MoveNext()) { }
+        Engine.Run(() => AssessmentPanel.ShowRateFast());
         Assert.False(AssessmentPanel.IsShowing);
-        panel.show();
         Engine.Frames(1);
         Assert.True(panel == null);
         Assert.Empty(Engine.Exceptions);

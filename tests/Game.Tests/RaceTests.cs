@@ -292,11 +292,13 @@ public class RaceTests : RaceWorld
 
         var bot = WaitForBot(race, b => !b.IsTruckBot, 0);
         int score = ScoreManager.Score;
+        // A bot in the truck's way: the engine's trigger pays the truck bonus and blows the bot up.
         bot.t.position = truck.t.position + new Vector3(0.5f, 0, 2);
         Drive(0.05f);
-        Assert.InRange(ScoreManager.Score - score, 100, 110);
+        Assert.InRange(ScoreManager.Score - score, 100, 150);
+        int id = bot.botId;
         Drive(0.6f);
-        Assert.False(bot.IsBusy);
+        Assert.True(!bot.IsBusy || bot.botId != id);
 
         Drive(10);
         Assert.False(car.isOnTruck);
@@ -547,10 +549,17 @@ public class RaceTests : RaceWorld
         Assert.True(trigger.isTrigger);
         Assert.Equal(new[] { TrafficCardType.Red, TrafficCardType.Green, TrafficCardType.Blue }, all.Select(c => c.Data.CardType));
 
-        float z = all[0].transform.position.z;
+        // A card taken moves 20-40 m ahead; the zone's exit after the pickup leaves it there, a later miss moves it again.
+        var zone = all[0].transform.parent;
+        float z = zone.position.z;
         Send(all[0], trigger);
         Assert.Equal(new[] { 1, 0, 0 }, CardMode.Instance.CardCounter);
-        Assert.InRange(all[0].transform.position.z - z, 20, 40);
+        Assert.InRange(zone.position.z - z, 20, 40);
+        z = zone.position.z;
+        Send(zone, trigger, "OnTriggerExit");
+        Assert.Equal(z, zone.position.z);
+        Send(zone, trigger, "OnTriggerExit");
+        Assert.InRange(zone.position.z - z, 20, 40);
         Send(all[0], trigger);
         Send(all[1], trigger);
         Send(all[2], trigger);

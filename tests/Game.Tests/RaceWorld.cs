@@ -20,11 +20,12 @@ using UnityEngine.UI;
 ///   Shown(owner, field) (the Text under that serialized field's name), Set(obj, field, value).
 /// Bot bodies are triggers on layer "Bot" (17) tagged "Bot" (police: "Police", 18); plain and cortege bots carry an
 /// overtake zone on layer 13; the player car is tagged "Player", with BodyPivot/Chassis/collider and its overtake
-/// trigger BodyPivot/OvertakePlayer (layer 12). As in the project's collision matrix, 12 and 13 touch only each other.
+/// trigger BodyPivot/OvertakePlayer (layer 12). As in the project's collision matrix, 12 and 13 touch only each other,
+/// and the truck's ramp (TruckTrigger, layer 14) touches only the player.
 /// </summary>
 public abstract class RaceWorld : World
 {
-    public const int OvertakeLayer = 13, PlayerOvertakeLayer = 12;
+    public const int OvertakeLayer = 13, PlayerOvertakeLayer = 12, RampLayer = 14;
     public static Race Current { get; private set; }
 
     public sealed class Race
@@ -187,7 +188,9 @@ public abstract class RaceWorld : World
         car.layer = LayerMask.NameToLayer("Player");
         Body(car);
         var body = car.transform.Find("BodyPivot").gameObject;
-        Child(Child(body, "Chassis"), "collider").AddComponent<BoxCollider>().size = new Vector3(1.9f, 1.4f, 4.4f);
+        var chassis = Child(Child(body, "Chassis"), "collider");
+        chassis.layer = car.layer;
+        chassis.AddComponent<BoxCollider>().size = new Vector3(1.9f, 1.4f, 4.4f);
         var overtake = Child(body, "OvertakePlayer");
         overtake.layer = PlayerOvertakeLayer;
         Trigger(overtake, new Vector3(5.6f, 1.4f, 4.4f));
@@ -251,6 +254,7 @@ public abstract class RaceWorld : World
         {
             Physics.IgnoreLayerCollision(OvertakeLayer, layer, layer != PlayerOvertakeLayer);
             Physics.IgnoreLayerCollision(PlayerOvertakeLayer, layer, layer != OvertakeLayer);
+            Physics.IgnoreLayerCollision(RampLayer, layer, layer != LayerMask.NameToLayer("Player"));
         }
         var roots = new System.Collections.Generic.List<GameObject>();
         GameObject Root(string name) { var g = new GameObject(name); g.SetActive(false); roots.Add(g); return g; }
@@ -272,6 +276,7 @@ public abstract class RaceWorld : World
         Child(race.Truck.transform.Find("BodyPivot").gameObject, "TruckColaPivot");
         var ramp = Child(race.Truck.gameObject, "TruckTrigger");
         ramp.tag = "TruckTrigger";
+        ramp.layer = RampLayer;
         ramp.transform.localPosition = new Vector3(0, 0, -3);
         Trigger(ramp, Vector3.one);
         race.Police = Bot<PoliceBotController>(traffic.transform, "Police", 140, false);
