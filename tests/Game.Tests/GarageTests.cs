@@ -58,17 +58,6 @@ public partial class GarageTests : World
         return item;
     }
 
-    /// <summary>A car prefab as Cars/TrafficCars holds it: the car with its controller, body and four wheels.</summary>
-    static void CarPrefab(string nameId)
-    {
-        var go = new GameObject(nameId);
-        Resources.Register("Cars/TrafficCars/" + nameId, go);
-        foreach (var path in new[] { "WheelsPivot/W0", "WheelsPivot/W1", "WheelsPivot/W2", "WheelsPivot/W3", "BodyPivot/migalca_police_body (1)", "BodyPivot/Chassis/collider" })
-            Node<Transform>(go.transform, path);
-        go.AddComponent<CarController>();
-        go.AddComponent<Car>().BodyMaterial = new Material[1];
-    }
-
     static DataBase.PlayerData Saved() => JsonConvert.DeserializeObject<DataBase.PlayerData>(PlayerPrefs.GetString("ProfileDataV2"));
 
     /// <summary>A UI component whose scene fields are set before its object wakes up, as a scene file holds them.</summary>

@@ -11,8 +11,6 @@ public class ProfileTests : World
 {
     public ProfileTests()
     {
-        // Signed-in state is static in FirebaseController: each test waits for its own sign-in.
-        FirebaseController.Initialized = false;
         ServerHolds("currentVersionAndroid", Application.version);
     }
 

@@ -26,7 +26,7 @@ using UnityEngine.UI;
 public abstract class RaceWorld : World
 {
     public const int OvertakeLayer = 13, PlayerOvertakeLayer = 12, RampLayer = 14;
-    public static Race Current { get; private set; }
+    public static Race Current { get; set; }
 
     public sealed class Race
     {
@@ -122,7 +122,7 @@ public abstract class RaceWorld : World
 
     // ---- the asset folder ----
 
-    static void RegisterPrefabs()
+    public static void RegisterPrefabs()
     {
         // The road's textures: one road material, swapped to the plain or lined road by the traffic mode.
         var textures = ScriptableObject.CreateInstance<RoadTexturesContainer>();

@@ -27,20 +27,6 @@ public class RewardsTests : World
         Engine.Exceptions.Clear();
     }
 
-    /// <summary>A car prefab as Cars/TrafficCars holds it: the car with its controller, body and four wheels.</summary>
-    static void CarPrefab(string nameId)
-    {
-        var go = new GameObject(nameId);
-        Resources.Register("Cars/TrafficCars/" + nameId, go);
-        var wheels = new GameObject("WheelsPivot");
-        wheels.transform.SetParent(go.transform);
-        for (int i = 0; i < 4; i++)
-            new GameObject("Wheel" + i).transform.SetParent(wheels.transform);
-        new GameObject("BodyPivot").transform.SetParent(go.transform);
-        go.AddComponent<CarController>();
-        go.AddComponent<Car>().BodyMaterial = new Material[1];
-    }
-
     /// <summary>A popup as the garage canvas holds it, on a RectTransform; its Start hides it on the first frame.</summary>
     static T Popup<T>() where T : Component
     {

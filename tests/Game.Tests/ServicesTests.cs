@@ -197,11 +197,8 @@ public class ServicesTests : World
         Add<Localizator>();
         Add<ProfileData>();
         Add<FirebaseController>();
-        // A request cut off by an earlier test's reset would hold off this one: the clock is static.
-        typeof(NetworkTime).GetField("requested", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         Engine.Run(() => NetworkTime.GetCurrent(true));
-        for (var waited = System.Diagnostics.Stopwatch.StartNew(); !NetworkTime.Initialized && waited.ElapsedMilliseconds < 10000; System.Threading.Thread.Sleep(1))
-            Engine.Frames(1);
+        RunUntil(() => NetworkTime.Initialized, 10f);
         DateTime tomorrow = DateTime.Now.Date.AddDays(1);
 
         Func<DateTime, DateTime> dailyAt = ready =>

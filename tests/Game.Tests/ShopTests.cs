@@ -93,25 +93,6 @@ public class ShopTests : World
 
     static Text[] Texts(Component owner, int n) => Enumerable.Range(0, n).Select(i => Child<Text>(owner.gameObject, "Text" + i)).ToArray();
 
-    /// <summary>A car prefab as Cars/TrafficCars holds it: the car with its controller, body and four wheels.</summary>
-    static void CarPrefab(string nameId)
-    {
-        var go = new GameObject(nameId);
-        Resources.Register("Cars/TrafficCars/" + nameId, go);
-        var wheels = new GameObject("WheelsPivot");
-        wheels.transform.SetParent(go.transform);
-        for (int i = 0; i < 4; i++)
-            new GameObject("Wheel" + i).transform.SetParent(wheels.transform);
-        var body = new GameObject("BodyPivot").transform;
-        body.SetParent(go.transform);
-        new GameObject("migalca_police_body (1)").transform.SetParent(body);
-        var chassis = new GameObject("Chassis").transform;
-        chassis.SetParent(body);
-        new GameObject("collider").transform.SetParent(chassis);
-        go.AddComponent<CarController>();
-        go.AddComponent<Car>().BodyMaterial = new Material[1];
-    }
-
     /// <summary>
     /// UI/Panel[RightMoneyBar]: the bank with its four tabs, the silver and gold lots with the first-purchase bonus
     /// over the gold ones, the in-game-currency lot, the premium items, the no-ads and the key buttons, two special-offer cards.

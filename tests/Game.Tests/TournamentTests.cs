@@ -27,7 +27,7 @@ public class TournamentTests : World
         int fuel = Player.FuelCount;
 
         Engine.Run(() => panel.ButtonPanel.GoButton.onClick.Invoke());
-        UntilAnswered(() => loadingScreen != null && loadingScreen.gameObject.activeSelf);
+        RunUntil(() => loadingScreen != null && loadingScreen.gameObject.activeSelf);
         var opponentName = (Text)Field(loadingScreen, "rightCarPlayerName");
         RunUntil(() => RaceManager.ReadyToPlay, 20f);
         var ai = Object.FindObjectOfType<PlayerAI>();
@@ -66,11 +66,11 @@ public class TournamentTests : World
         var panel = OpenTournament(Rival(100));
         long silver = Player.PlayerSilver;
         Engine.Run(() => panel.ButtonPanel.GoButton.onClick.Invoke());
-        UntilAnswered(() => RaceManager.ReadyToPlay);
+        RunUntil(() => RaceManager.ReadyToPlay);
 
         Engine.Run(() => ScoreManager.AddScore(500));
         Engine.Run(() => RaceManager.RaceOver(GameOverType.TimeOver));
-        UntilAnswered(() => TournamentController.Instance.TournamentScore > 0);
+        RunUntil(() => TournamentController.Instance.TournamentScore > 0);
         var finish = Object.FindObjectOfType<FinishTournament>();
 
         Assert.True(finish.WinPallete.activeSelf);
@@ -81,7 +81,7 @@ public class TournamentTests : World
         Assert.Equal(QuestState.QUEST_IN_DELAY, Quests.currentState);
 
         Engine.Run(() => finish.Next.onClick.Invoke());
-        UntilAnswered(() => SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE && Quests.NextQuestTime > 0);
+        RunUntil(() => SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE && Quests.NextQuestTime > 0);
         Assert.InRange(Quests.NextQuestTime - NetworkTime.NowCached, 14390, 14400);
         Assert.Equal(0, Quests.currentQuest);
         Engine.Frames(130);
@@ -194,7 +194,7 @@ public class TournamentTests : World
 
         Engine.Run(() => panel.onClick_leaderboard());
         var board = panel.LeaderboardPanel.GetComponent<TournamentLeaderboardPanel>();
-        UntilAnswered(() => ((GameObject)Field(board, "leaderboardContainer")).activeSelf);
+        RunUntil(() => ((GameObject)Field(board, "leaderboardContainer")).activeSelf);
         Engine.Frames(60);
 
         string Shown(Component c, string field) => ((Text)Field(c, field)).text;
@@ -252,18 +252,6 @@ public class TournamentTests : World
 
     static RaceRecord Rival(int score) => new RaceRecord { playerId = "rival", playerName = "Rival", carId = 2, carK = 1.25f, ms = 150, ac = 105, c = 105, score = score, gameType = GameType.Time, trafficMode = TrafficMode.OneDirection, trackType = TrackType.Night, trackId = 2 };
 
-    /// <summary>Runs frames until the back-end's answer (given on its own thread) has done its work.</summary>
-    static void UntilAnswered(System.Func<bool> done)
-    {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done())
-        {
-            Assert.True(clock.ElapsedMilliseconds < 20000, "no answer");
-            Engine.Frames(1);
-            System.Threading.Thread.Sleep(1);
-        }
-    }
-
     bool clockSet;
 
     /// <summary>Sets the server's clock to <paramref name="unixSeconds"/> (then running on) and lets the game's clock follow it.</summary>
@@ -273,7 +261,7 @@ public class TournamentTests : World
         var shift = System.DateTimeOffset.FromUnixTimeSeconds(unixSeconds).UtcDateTime - System.DateTime.UtcNow;
         StandIn.Backend.Clock = () => System.DateTime.UtcNow + shift;
         Engine.Run(() => NetworkTime.GetCurrent(true));
-        UntilAnswered(() => System.Math.Abs(NetworkTime.NowCached - unixSeconds) < 5);
+        RunUntil(() => System.Math.Abs(NetworkTime.NowCached - unixSeconds) < 5);
     }
 
     public override void Dispose()
@@ -303,7 +291,7 @@ public class TournamentTests : World
     {
         TournamentRaceManager.RecordForReading = rival;
         Engine.Run(() => finished = Object.Instantiate(FinishPrefab()).GetComponent<FinishTournament>());
-        UntilAnswered(() => (bool)Field(finished, "IsWin") ? finished.WinPallete.activeSelf : finished.DefeatPallete.activeSelf);
+        RunUntil(() => (bool)Field(finished, "IsWin") ? finished.WinPallete.activeSelf : finished.DefeatPallete.activeSelf);
         Object.Destroy(finished.gameObject);
     }
 
@@ -333,7 +321,7 @@ public class TournamentTests : World
     {
         Engine.Run(() => UIPanelController.Instance.Back.onClick.Invoke());
         Engine.Run(() => MapSelectionUI.ChooseTournament());
-        UntilAnswered(() => TournamentController.Instance.IsActiveTournament);
+        RunUntil(() => TournamentController.Instance.IsActiveTournament);
     }
 
     // ---- the scenes (the tournament's parts of the garage, loading and race scenes) ----
@@ -347,7 +335,7 @@ public class TournamentTests : World
         ServerHolds("currentVersionAndroid", Application.version);
         if (rival != null) ServerHolds("records/rival", rival);
         StartGame();
-        typeof(RaceWorld).GetMethod("RegisterPrefabs", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        RaceWorld.RegisterPrefabs();
         SceneManager.Builder = Build;
         // The GameManager object, kept across scenes, holds the tournament's controller and quest data.
         var managers = GameManager.Instance.gameObject;
@@ -360,7 +348,7 @@ public class TournamentTests : World
         Garage();
         Engine.Frames(2);
         Engine.Run(() => MapSelectionUI.ChooseTournament());
-        UntilAnswered(() => TournamentController.Instance.IsActiveTournament);
+        RunUntil(() => TournamentController.Instance.IsActiveTournament);
         return UITournament.Instance;
     }
 
@@ -476,7 +464,7 @@ public class TournamentTests : World
             return;
         }
         if (scene == Loader.TRACK1_SCENE)
-            typeof(RaceWorld).GetProperty("Current").SetValue(null, null);
+            RaceWorld.Current = null;
         RaceWorld.Build(scene);
         if (scene == Loader.LOADING_SCENE)
         {

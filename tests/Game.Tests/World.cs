@@ -64,6 +64,25 @@ public abstract class World : IDisposable
         return new GameObject(name ?? typeof(T).Name).AddComponent<T>();
     }
 
+    /// <summary>A car prefab as Cars/TrafficCars holds it: the car with its controller, body and four wheels.</summary>
+    protected static void CarPrefab(string nameId)
+    {
+        var go = new GameObject(nameId);
+        Resources.Register("Cars/TrafficCars/" + nameId, go);
+        var wheels = new GameObject("WheelsPivot");
+        wheels.transform.SetParent(go.transform);
+        for (int i = 0; i < 4; i++)
+            new GameObject("Wheel" + i).transform.SetParent(wheels.transform);
+        var body = new GameObject("BodyPivot").transform;
+        body.SetParent(go.transform);
+        new GameObject("migalca_police_body (1)").transform.SetParent(body);
+        var chassis = new GameObject("Chassis").transform;
+        chassis.SetParent(body);
+        new GameObject("collider").transform.SetParent(chassis);
+        go.AddComponent<CarController>();
+        go.AddComponent<Car>().BodyMaterial = new Material[1];
+    }
+
     public virtual void Dispose()
     {
         Engine.Reset();
