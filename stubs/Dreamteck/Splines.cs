@@ -1,5 +1,6 @@
-// Stands in for Dreamteck Splines (Dreamteck.Splines): a SplineComputer holds world-space points
-// (set with SetPoints, as the scene would) and is evaluated as straight segments by length; a
+// Stands in for Dreamteck Splines (Dreamteck.Splines): a SplineComputer holds points set in world space
+// with SetPoints, as the scene would (kept relative to its transform when its space is Local, so the
+// spline moves with it), and is evaluated as straight segments by length; a
 // SplineFollower moves its transform along its computer at followSpeed (units per second) in its
 // direction each frame, stopping at either end.
 using UnityEngine;
@@ -34,28 +35,38 @@ namespace Dreamteck.Splines
 
     public class SplineComputer : MonoBehaviour
     {
+        public enum Space { World, Local }
+
+        public Space space = Space.World;
+
         SplinePoint[] points = new SplinePoint[0];
 
         public void SetPoints(SplinePoint[] points)
         {
             this.points = (SplinePoint[])points.Clone();
+            if (space == Space.Local)
+                for (int i = 0; i < this.points.Length; i++)
+                    this.points[i].position = transform.InverseTransformPoint(this.points[i].position);
         }
 
         public SplinePoint[] GetPoints()
         {
-            return (SplinePoint[])points.Clone();
+            var world = new SplinePoint[points.Length];
+            for (int i = 0; i < points.Length; i++)
+                world[i] = new SplinePoint(GetPointPosition(i));
+            return world;
         }
 
         public Vector3 GetPointPosition(int index)
         {
-            return points[index].position;
+            return space == Space.Local ? transform.TransformPoint(points[index].position) : points[index].position;
         }
 
         public float CalculateLength()
         {
             float length = 0f;
             for (int i = 1; i < points.Length; i++)
-                length += Vector3.Distance(points[i - 1].position, points[i].position);
+                length += Vector3.Distance(GetPointPosition(i - 1), GetPointPosition(i));
             return length;
         }
 
@@ -64,11 +75,11 @@ namespace Dreamteck.Splines
             var sample = new SplineSample { percent = percent < 0 ? 0 : percent > 1 ? 1 : percent, forward = Vector3.forward };
             if (points.Length == 0)
                 return sample;
-            sample.position = points[0].position;
+            sample.position = GetPointPosition(0);
             float target = (float)sample.percent * CalculateLength();
             for (int i = 1; i < points.Length; i++)
             {
-                Vector3 a = points[i - 1].position, b = points[i].position;
+                Vector3 a = GetPointPosition(i - 1), b = GetPointPosition(i);
                 float segment = Vector3.Distance(a, b);
                 if (segment <= 0f)
                     continue;

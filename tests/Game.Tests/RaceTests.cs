@@ -571,4 +571,32 @@ public class RaceTests : RaceWorld
         Assert.Equal(new[] { 1, 2, 1 }, CardMode.Instance.CardCounter);
         Clean();
     }
+
+    [Fact]
+    public void APoliceCarComesUpFromBehindRidesAlongsideThenDropsBack()
+    {
+        var race = StartRace(scene: EmptyRoad);
+        var car = race.Player;
+        var police = race.PoliceAI.transform;
+        bool At100(bool done) { car.speedMS = 100 / 3.6f; return done; }
+        Engine.Run(() => race.Traffic.GeneratePoliceTime());
+
+        // 10-29 s later it appears 20 m behind, a lane to the right of the player (lane 1), and comes up at 2 m/s.
+        RunUntil(() => At100(police.gameObject.activeSelf), 30);
+        Drive(0.1f);
+        Assert.True(race.Traffic.IsPoliceTime);
+        Assert.InRange(car.t.position.z - police.position.z, 15, 21);
+        Assert.Equal(car.t.position.x + 3.5f, police.position.x, 3);
+        RunUntil(() => At100(car.t.position.z - police.position.z < 1), 12);
+        int frames = 0;
+        RunUntil(() => At100(++frames > 240), 5);
+        Assert.InRange(car.t.position.z - police.position.z, 0, 1);
+
+        // It follows for 5 s, then drops back and leaves the road once 50 m behind; the next one is scheduled.
+        RunUntil(() => At100(!police.gameObject.activeSelf), 20);
+        Assert.False(race.Traffic.IsPoliceTime);
+        Assert.True(car.t.position.z - police.position.z >= 50);
+        RunUntil(() => At100(police.gameObject.activeSelf), 30);
+        Clean();
+    }
 }

@@ -295,11 +295,21 @@ public abstract class RaceWorld : World
         police.AddComponent<Dreamteck.Splines.SplineFollower>();
         var ai = race.PoliceAI = race.Traffic.PoliceAI = police.AddComponent<PoliceAI>();
         ai.carId = 141;
-        ai.SplinePoint = Child(police, "SplinePoint").transform;
-        ai.RightBack = Child(police, "RightBack").AddComponent<Dreamteck.Splines.SplineComputer>();
-        ai.LeftBack = Child(police, "LeftBack").AddComponent<Dreamteck.Splines.SplineComputer>();
-        ai.RightForward = Child(police, "RightForward").AddComponent<Dreamteck.Splines.SplineComputer>();
-        ai.LeftForward = Child(police, "LeftForward").AddComponent<Dreamteck.Splines.SplineComputer>();
+        // Its splines ride on SplinePoint, the anchor it keeps by the player: the back ones run from 20 m behind to
+        // beside the player, one lane (3.5 m) to the right or left; the forward ones on to 20 m ahead.
+        var anchor = new GameObject("SplinePoint");
+        ai.SplinePoint = anchor.transform;
+        Dreamteck.Splines.SplineComputer Spline(string name, float x, float from)
+        {
+            var spline = Child(anchor, name).AddComponent<Dreamteck.Splines.SplineComputer>();
+            spline.space = Dreamteck.Splines.SplineComputer.Space.Local;
+            spline.SetPoints(new[] { new Dreamteck.Splines.SplinePoint(new Vector3(x, 0, from)), new Dreamteck.Splines.SplinePoint(new Vector3(x, 0, from + 20)) });
+            return spline;
+        }
+        ai.RightBack = Spline("RightBack", 3.5f, -20);
+        ai.LeftBack = Spline("LeftBack", -3.5f, -20);
+        ai.RightForward = Spline("RightForward", 3.5f, 0);
+        ai.LeftForward = Spline("LeftForward", -3.5f, 0);
         ai.Scanner = Child(police, "Scanner").AddComponent<PoliceScanner>();
 
         race.Events = Root("GameEventsManager").AddComponent<GameEventsManager>();
