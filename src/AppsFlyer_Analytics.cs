@@ -60,7 +60,6 @@ public class AppsFlyer_Analytics : MonoBehaviour {
 	}
 
 	void Awake() {
-		DontDestroyOnLoad(this);
 		instance = this;
 	}
 

@@ -29,9 +29,9 @@ public static class Scenes
 
     /// <summary>
     /// The managers that start-up creates and keeps across scenes: the GameManager object with the
-    /// data managers, and the services, each on its own object.
+    /// data managers, and the services.
     /// </summary>
-    public static GameObject Managers()
+    static void Managers()
     {
         var manager = new GameObject("GameManager");
         manager.AddComponent<GameData>();
@@ -45,14 +45,15 @@ public static class Scenes
         new GameObject("FirebaseController").AddComponent<FirebaseController>();
         // The scene gives the music list: the garage's track first, then the race tracks.
         new GameObject("AudioController").AddComponent<AudioController>().music = new[] { new AudioClip { name = "garage" }, new AudioClip { name = "race" } };
-        new GameObject("In_app_purchasing").AddComponent<In_app_purchasing>();
-        new GameObject("AppsFlyer").AddComponent<AppsFlyer_Analytics>();
+        // The purchase validation rides on the store's object, which stays for the whole session.
+        var store = new GameObject("In_app_purchasing");
+        store.AddComponent<In_app_purchasing>();
+        store.AddComponent<AppsFlyer_Analytics>();
         new GameObject("AppsFlyerTrackerCallbacks").AddComponent<AppsFlyerTrackerCallbacks>();
         new GameObject("UpgrateTimersManager").AddComponent<UpgrateTimersManager>();
         new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
         new GameObject("FuelController").AddComponent<FuelController>();
         new GameObject("PremiumController").AddComponent<PremiumController>();
         new GameObject("QualityManager").AddComponent<QualityManager>();
-        return manager;
     }
 }

@@ -1,7 +1,8 @@
 // Stands in for the AppsFlyer Unity plug-in (the global static class AppsFlyer): records every
-// call the game makes (Events, ValidationRequests) and answers receipt validation on the frame
-// loop through the listener object named in createValidateInAppListener (GameObject.Find +
-// SendMessage), with the failure message unless a test has set StandInValidNext (used once).
+// event and validation request the game makes (Events, ValidationRequests) and answers receipt
+// validation on the frame loop through the listener object named in createValidateInAppListener
+// (GameObject.Find + SendMessage), with the failure message unless a test has set
+// StandInValidNext (used once).
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,23 +20,18 @@ public static class AppsFlyer
     public static readonly List<Recorded> ValidationRequests = new List<Recorded>();
     public static bool StandInValidNext;
 
-    public static string DevKey { get; private set; }
-    public static string AppId { get; private set; }
     static string listenerObject, successMethod, failureMethod;
 
     public static void setAppsFlyerKey(string key)
     {
-        DevKey = key;
     }
 
     public static void setAppID(string appId)
     {
-        AppId = appId;
     }
 
     public static void init(string devKey, string callbackObject)
     {
-        DevKey = devKey;
     }
 
     public static void createValidateInAppListener(string aObject, string callbackMethod, string callbackFailedMethod)

@@ -30,12 +30,12 @@ namespace StandIn
         static readonly object gate = new object();
         static readonly System.Random random = new System.Random();
 
-        public static string Start()
+        public static void Start()
         {
             lock (gate)
             {
                 if (listener != null)
-                    return Url;
+                    return;
                 string dir = Path.GetDirectoryName(typeof(Backend).Assembly.Location);
                 data = JObject.Parse(File.ReadAllText(Path.Combine(dir, "Backend", "backend.json")));
                 var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -49,7 +49,6 @@ namespace StandIn
                 var l = listener;
                 new Thread(() => serve(l)) { IsBackground = true, Name = "Backend stand-in" }.Start();
                 setHostMap(PlaceholderUrl + "=" + Url);
-                return Url;
             }
         }
 

@@ -49,14 +49,6 @@ namespace Dreamteck.Splines
                     this.points[i].position = transform.InverseTransformPoint(this.points[i].position);
         }
 
-        public SplinePoint[] GetPoints()
-        {
-            var world = new SplinePoint[points.Length];
-            for (int i = 0; i < points.Length; i++)
-                world[i] = new SplinePoint(GetPointPosition(i));
-            return world;
-        }
-
         public Vector3 GetPointPosition(int index)
         {
             return space == Space.Local ? transform.TransformPoint(points[index].position) : points[index].position;

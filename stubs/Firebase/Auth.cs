@@ -25,14 +25,13 @@ namespace Firebase.Auth
     {
         internal string Provider;
         internal string IdToken;
-        internal string AccessToken;
     }
 
     public static class GoogleAuthProvider
     {
         public static Credential GetCredential(string idToken, string accessToken)
         {
-            return new Credential { Provider = "google.com", IdToken = idToken, AccessToken = accessToken };
+            return new Credential { Provider = "google.com", IdToken = idToken };
         }
     }
 
@@ -41,8 +40,6 @@ namespace Firebase.Auth
         public const string CustomTokenPrefix = "custom:";
 
         public static FirebaseAuth DefaultInstance { get; } = new FirebaseAuth();
-
-        internal FirebaseUser CurrentUser;
 
         public Task<FirebaseUser> SignInWithCustomTokenAsync(string token)
         {
@@ -66,7 +63,7 @@ namespace Firebase.Auth
 
         Task<FirebaseUser> signIn(Func<FirebaseUser> make)
         {
-            return Task.Factory.StartNew(() => CurrentUser = make(), CancellationToken.None, TaskCreationOptions.None, UnityEngine.Engine.MainScheduler);
+            return Task.Factory.StartNew(make, CancellationToken.None, TaskCreationOptions.None, UnityEngine.Engine.MainScheduler);
         }
 
         static string derivedId(string source)

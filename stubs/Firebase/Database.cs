@@ -163,14 +163,7 @@ namespace Firebase.Database
         public DataSnapshot Child(string path)
         {
             var segments = DatabaseStore.Split(path);
-            JToken node = token;
-            foreach (var s in segments)
-            {
-                if (node is JObject obj) node = obj[s];
-                else if (node is JArray arr && int.TryParse(s, out int i) && i >= 0 && i < arr.Count && arr[i].Type != JTokenType.Null) node = arr[i];
-                else node = null;
-                if (node == null) break;
-            }
+            JToken node = segments.Aggregate(token, DatabaseStore.childOf);
             return new DataSnapshot(segments.Length > 0 ? segments[segments.Length - 1] : Key, node);
         }
 
@@ -210,18 +203,11 @@ namespace Firebase.Database
 
     public sealed class ValueChangedEventArgs : EventArgs
     {
-        internal ValueChangedEventArgs(DataSnapshot snapshot, DatabaseError error)
+        internal ValueChangedEventArgs(DataSnapshot snapshot)
         {
             Snapshot = snapshot;
-            DatabaseError = error;
         }
 
         public DataSnapshot Snapshot { get; }
-        public DatabaseError DatabaseError { get; }
-    }
-
-    public sealed class DatabaseError
-    {
-        public string Message { get; internal set; }
     }
 }

@@ -110,7 +110,7 @@ namespace Firebase.Database
             return token.DeepClone();
         }
 
-        static JToken childOf(JToken node, string key)
+        internal static JToken childOf(JToken node, string key)
         {
             if (node is JObject obj)
                 return obj[key];
@@ -121,14 +121,7 @@ namespace Firebase.Database
 
         static JToken find(string[] segments)
         {
-            JToken node = root;
-            foreach (var s in segments)
-            {
-                node = childOf(node, s);
-                if (node == null)
-                    return null;
-            }
-            return node;
+            return segments.Aggregate((JToken)root, childOf);
         }
 
         /// <summary>A copy of the value at path, or null when nothing is stored there.</summary>
@@ -232,7 +225,7 @@ namespace Firebase.Database
                         if (node[i].Type != JTokenType.Null)
                             children.Add(new KeyValuePair<string, JToken>(i.ToString(), node[i]));
                 Func<KeyValuePair<string, JToken>, JToken> orderValue = c =>
-                    query.OrderChild == null ? null : Split(query.OrderChild).Aggregate(c.Value, (n, s) => n == null ? null : childOf(n, s));
+                    query.OrderChild == null ? null : Split(query.OrderChild).Aggregate(c.Value, childOf);
                 var ordered = children.OrderBy(orderValue, Comparer<JToken>.Create(CompareValues))
                     .ThenBy(c => c.Key, Comparer<string>.Create(CompareKeys)).ToList();
                 if (query.HasEqualTo)
@@ -334,7 +327,7 @@ namespace Firebase.Database
                 }
                 try
                 {
-                    listener.Handler(listener.Query, new ValueChangedEventArgs(snapshot, null));
+                    listener.Handler(listener.Query, new ValueChangedEventArgs(snapshot));
                 }
                 catch (Exception e)
                 {

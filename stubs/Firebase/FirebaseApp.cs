@@ -1,6 +1,6 @@
 // Stands in for the Firebase Unity SDK's app core (Firebase.FirebaseApp, Firebase.DependencyStatus)
 // and its editor helper (Firebase.Unity.Editor.FirebaseEditorExtensions): the dependencies are
-// always present on this machine, and the database address is only remembered.
+// always present on this machine, and the database address is not needed (the tree is local).
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -9,20 +9,12 @@ namespace Firebase
     public enum DependencyStatus
     {
         Available,
-        UnavailableDisabled,
-        UnavailableInvalid,
-        UnavailableMissingDependency,
-        UnavailablePermission,
-        UnavailableUpdaterequired,
-        UnavailableUpdating,
         UnavailableOther
     }
 
     public sealed class FirebaseApp
     {
         public static FirebaseApp DefaultInstance { get; } = new FirebaseApp();
-
-        internal string DatabaseUrl;
 
         public static DependencyStatus CheckDependencies()
         {
@@ -42,7 +34,6 @@ namespace Firebase.Unity.Editor
     {
         public static void SetEditorDatabaseUrl(this FirebaseApp app, string url)
         {
-            app.DatabaseUrl = url;
         }
     }
 }

@@ -1,9 +1,8 @@
 // Stands in for the Google Play Games plug-in (GooglePlayGames, GooglePlayGames.BasicApi): Activate
 // makes it the engine's social platform (Social.Active), and signing in signs in a local player
-// (test hooks: StandInPlayerId, StandInUserName, StandInSignInSucceeds). The id token and server
-// auth code exist only after a sign-in that asked for them in the configuration.
+// (test hook: StandInSignInSucceeds). The id token and server auth code exist only after a
+// sign-in that asked for them in the configuration.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using GooglePlayGames.BasicApi;
@@ -16,15 +15,13 @@ namespace GooglePlayGames.BasicApi
     {
         internal bool IdToken;
         internal bool ServerAuthCode;
-        internal List<string> Scopes;
 
         public class Builder
         {
-            PlayGamesClientConfiguration config = new PlayGamesClientConfiguration { Scopes = new List<string>() };
+            PlayGamesClientConfiguration config;
 
             public Builder AddOauthScope(string scope)
             {
-                config.Scopes.Add(scope);
                 return this;
             }
 
@@ -52,8 +49,6 @@ namespace GooglePlayGames
 {
     public sealed class PlayGamesPlatform : ISocialPlatform
     {
-        public static string StandInPlayerId = "local_player";
-        public static string StandInUserName = "Player";
         public static bool StandInSignInSucceeds = true;
 
         static PlayGamesPlatform instance;
@@ -95,20 +90,16 @@ namespace GooglePlayGames
         sealed class PlayGamesLocalUser : ILocalUser
         {
             internal bool SignedIn;
-            string playerId;
-            string playerName;
 
             public bool authenticated => SignedIn;
-            public string id => SignedIn ? playerId : "0";
-            public string userName => SignedIn ? playerName : string.Empty;
+            public string id => SignedIn ? "local_player" : "0";
+            public string userName => SignedIn ? "Player" : string.Empty;
 
             public void Authenticate(Action<bool> callback)
             {
                 Task.Factory.StartNew(() =>
                 {
                     SignedIn = StandInSignInSucceeds;
-                    playerId = StandInPlayerId;
-                    playerName = StandInUserName;
                     callback?.Invoke(SignedIn);
                 }, CancellationToken.None, TaskCreationOptions.None, Engine.MainScheduler);
             }

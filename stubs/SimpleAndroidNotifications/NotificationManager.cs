@@ -1,7 +1,7 @@
 // Stands in for the Simple Android Notifications plug-in (Assets.SimpleAndroidNotifications):
-// each notification the game schedules is recorded in Scheduled; Cancel and CancelAll remove
-// them. (The plug-in's NotificationParams is the game's own copy, in src/, so the record here is
-// a small type of its own.)
+// each notification the game schedules is recorded in Scheduled; CancelAll removes them. (The
+// plug-in's NotificationParams is the game's own copy, in src/, so the record here is a small type
+// of its own.)
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,37 +17,23 @@ namespace Assets.SimpleAndroidNotifications
     {
         public sealed class Notification
         {
-            public int Id;
             public TimeSpan Delay;
             public DateTime FireTime;
             public string Title;
             public string Message;
-            public Color SmallIconColor;
-            public NotificationIcon SmallIcon;
         }
 
         public static readonly List<Notification> Scheduled = new List<Notification>();
-        static int lastId;
 
-        public static int SendWithAppIcon(TimeSpan delay, string title, string message, Color smallIconColor, NotificationIcon smallIcon = NotificationIcon.Bell)
+        public static void SendWithAppIcon(TimeSpan delay, string title, string message, Color smallIconColor, NotificationIcon smallIcon = NotificationIcon.Bell)
         {
-            var notification = new Notification
+            Scheduled.Add(new Notification
             {
-                Id = ++lastId,
                 Delay = delay,
                 FireTime = DateTime.Now + delay,
                 Title = title,
-                Message = message,
-                SmallIconColor = smallIconColor,
-                SmallIcon = smallIcon
-            };
-            Scheduled.Add(notification);
-            return notification.Id;
-        }
-
-        public static void Cancel(int id)
-        {
-            Scheduled.RemoveAll(n => n.Id == id);
+                Message = message
+            });
         }
 
         public static void CancelAll()

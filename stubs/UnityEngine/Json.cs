@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -26,7 +25,7 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json)) return default(T);
-            object o = JsonConvert.DeserializeObject(json, typeof(T), settings) ?? New(typeof(T));
+            object o = JsonConvert.DeserializeObject(json, typeof(T), settings) ?? UnityEngine.Serialized.New(typeof(T));
             Fill(o, 0);
             return (T)o;
         }
@@ -63,15 +62,8 @@ namespace UnityEngine
             if (t == typeof(string)) return "";
             if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
             if (IsList(t)) return Activator.CreateInstance(t);
-            if (!t.IsValueType && depth < 10) { var o = New(t); Fill(o, depth + 1); return o; }
+            if (!t.IsValueType && depth < 10) { var o = UnityEngine.Serialized.New(t); Fill(o, depth + 1); return o; }
             return null;
-        }
-
-        static object New(Type t)
-        {
-            if (t.IsValueType) return Activator.CreateInstance(t);
-            var ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            return ctor != null ? ctor.Invoke(null) : FormatterServices.GetUninitializedObject(t);
         }
 
         static void Fill(object o, int depth)

@@ -13,9 +13,9 @@ using Newtonsoft.Json;
 namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable = 0, NonConsumable = 1, Subscription = 2 }
-    public enum PurchaseProcessingResult { Complete, Pending }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum PurchaseProcessingResult { Complete }
+    public enum PurchaseFailureReason { ProductUnavailable, UserCancelled }
+    public enum InitializationFailureReason { NoProductsAvailable }
 
     public interface IPurchasingModule { }
     public interface IExtensionProvider { }
@@ -46,7 +46,7 @@ namespace UnityEngine.Purchasing
         public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) { return new ConfigurationBuilder(); }
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            if (products.All(p => p.id != id)) products.Add(new ProductDefinition { id = id, storeSpecificId = id, type = type });
+            if (products.All(p => p.id != id)) products.Add(new ProductDefinition { id = id, storeSpecificId = id });
             return this;
         }
     }
@@ -55,7 +55,6 @@ namespace UnityEngine.Purchasing
     {
         public string id { get; internal set; }
         public string storeSpecificId { get; internal set; }
-        public ProductType type { get; internal set; }
     }
 
     public class ProductMetadata

@@ -9,7 +9,7 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile { string userName { get; } string id { get; } }
+    public interface IUserProfile { string userName { get; } }
     public interface ILocalUser : IUserProfile
     {
         void Authenticate(Action<bool> callback);
@@ -20,7 +20,6 @@ namespace UnityEngine.SocialPlatforms
     sealed class LocalUser : ILocalUser
     {
         public string userName { get { return "Player"; } }
-        public string id { get { return "local"; } }
         public bool authenticated { get; private set; }
         public void Authenticate(Action<bool> callback)
         {

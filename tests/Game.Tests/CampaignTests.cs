@@ -9,7 +9,6 @@ using Xunit;
 /// <summary>Jobs 29 (campaign map and mission) and 30 (campaign finish).</summary>
 public class CampaignTests : World
 {
-    static DataBase.PlayerData Player => ProfileData.Instance.PlayerData;
     static ProfileQuestData Progress(int chapter, int quest) => Player.CarrerProgress.Chapters[chapter].QuestData[quest];
 
     [Fact]
@@ -150,8 +149,6 @@ public class CampaignTests : World
         Assert.Empty(Engine.Exceptions);
     }
 
-    static void Click(Button button) => Engine.Run(() => button.OnPointerClick(null));
-
     static Button QuestButton(UICampainController map, int quest)
     {
         var slot = map.QuestPanel.dummy[quest];
@@ -201,7 +198,7 @@ public class CampaignTests : World
         map.MaskTransformer = new GameObject("Mask", typeof(RectTransform)).AddComponent<MenuMaskTransformer>();
         map.MaskTransformer.MaskScript = Add<UnityEngine.UI.Extensions.SoftMaskScript>();
         map.MaskTransformer.MaskScript.target = new System.Collections.Generic.List<Graphic> { Add<Image>() };
-        typeof(UICampainController).GetField("_rewardInfo", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(map, Add<RewardInfo>());
+        Set(map, "_rewardInfo", Add<RewardInfo>());
         map.QuestPanel = new QuestPanel { Panel = Add<Image>().gameObject, dummy = Enumerable.Range(0, 3).Select(i => Add<RectTransform>()).ToArray() };
         map.Scheme = Enumerable.Range(0, 5).Select(i => new Scheme { dummy = new Vector2[3], ChapterSheme = new[] { i } }).ToArray();
         map.Active_InActiveCup = new[] { Add<Image>().sprite, Add<Image>().sprite };
@@ -210,7 +207,7 @@ public class CampaignTests : World
 
         Add<TournamentController>();
         Add<Loader>();
-        new GameObject("FuelPanel", typeof(RectTransform)).AddComponent<FuelPanel>();
+        Ui<FuelPanel>();
         var garage = Inactive<UIPanelController>();
         foreach (var counter in garage.GarageCounters) counter.body = Add<Text>(counter.ID);
         garage.PanelBars = Add<RectTransform>("PanelBars");
@@ -242,12 +239,5 @@ public class CampaignTests : World
         var part = Activator.CreateInstance(t);
         Slots(part, n);
         return part;
-    }
-
-    static T Inactive<T>(string name = null) where T : Component
-    {
-        var go = new GameObject(name ?? typeof(T).Name);
-        go.SetActive(false);
-        return go.AddComponent<T>();
     }
 }

@@ -168,8 +168,6 @@ public class ContractsLeaderboardTests : World
         Assert.Empty(Engine.Exceptions);
     }
 
-    static DataBase.PlayerData Player => ProfileData.Instance.PlayerData;
-
     static void OwnsTwoCars(int contractFuel)
     {
         Player.PlayerLevel = 4;
@@ -197,8 +195,6 @@ public class ContractsLeaderboardTests : World
     });
 
     static void ServerBoard(params JObject[] contracts) => ServerHolds("contracts/" + FirebaseController.PlayerID, contracts.ToDictionary(c => (string)c["_id"], c => (object)c));
-
-    static void Click(Button button) => Engine.Run(() => button.OnPointerClick(null));
 
     /// <summary>Taps the contract's card and runs until its briefing is shown.</summary>
     static ContractCarSelector Briefing(Farm.Code.FarmController farm, string contract)
@@ -235,27 +231,27 @@ public class ContractsLeaderboardTests : World
         var root = new GameObject("Panel[Contracts]", typeof(RectTransform));
         Resources.Register("UI/Panel[Contracts]", root);
         var farm = root.AddComponent<Farm.Code.FarmController>();
-        for (int i = 0; i < 6; i++) Child<RectTransform>(farm.DummyQuests);
-        var mask = Child<Animator>(root.transform);
+        for (int i = 0; i < 6; i++) Child<RectTransform>(farm.DummyQuests.gameObject);
+        var mask = Child<Animator>(root);
         farm.MaskTransformer = mask.gameObject.AddComponent<MenuMaskTransformer>();
         farm.MaskTransformer.MaskScript = mask.gameObject.AddComponent<UnityEngine.UI.Extensions.SoftMaskScript>();
-        farm.MaskTransformer.MaskScript.target = new List<Graphic> { Child<Image>(mask.transform) };
+        farm.MaskTransformer.MaskScript.target = new List<Graphic> { Child<Image>(mask.gameObject) };
         farm.PanelBriefing.Panel.SetActive(false);
-        var selector = farm.CarSelector = Child<ContractCarSelector>(farm.PanelBriefing.Panel.transform);
+        var selector = farm.CarSelector = Child<ContractCarSelector>(farm.PanelBriefing.Panel);
         selector.Controller = farm;
         selector.PanelCarPrefab = frame;
         for (int i = 0; i < 3; i++)
         {
-            var choice = Child<Image>(selector.transform);
+            var choice = Child<Image>(selector.gameObject);
             selector.Selector.ChoiseCarButtons.Add(choice.gameObject.AddComponent<Button>());
-            selector.Selector.ChoiseCarImages.Add(Child<Image>(choice.transform));
-            selector.Selector.ChooseCarRatings.Add(Child<Text>(Child<RectTransform>(choice.transform)));
+            selector.Selector.ChoiseCarImages.Add(Child<Image>(choice.gameObject));
+            selector.Selector.ChooseCarRatings.Add(Child<Text>(Child<RectTransform>(choice.gameObject).gameObject));
         }
 
         Add<TournamentController>();
         new GameObject("LoadingOverlay", typeof(RectTransform), typeof(CanvasGroup), typeof(Image)).AddComponent<LoadingOverlay>();
-        Set(new GameObject("RewardPanel", typeof(RectTransform)).AddComponent<RewardPanel>(), "OkButton", Add<ButtonColor>());
-        new GameObject("PurchasePanel", typeof(RectTransform)).AddComponent<PurchasePanel>();
+        Set(Ui<RewardPanel>(), "OkButton", Add<ButtonColor>());
+        Ui<PurchasePanel>();
         var garage = Inactive<UIPanelController>();
         foreach (var counter in garage.GarageCounters) counter.body = Add<Text>(counter.ID);
         garage.PanelBars = Add<RectTransform>("PanelBars");
@@ -267,28 +263,12 @@ public class ContractsLeaderboardTests : World
         return Farm.Code.FarmController.Instance;
     }
 
-    static T Child<T>(Transform parent) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go.GetComponent<T>() ?? go.AddComponent<T>();
-    }
-
     static object Row(string name, int score) => new Dictionary<string, object> { [Board] = new LeaderboardScoreData(name, score, 1, 1f) };
 
     static void SaveScore(int score)
     {
         Engine.Run(() => FirebaseController.SaveScoreToLeaderboard((int)TrafficMode.TwoDirections, (int)GameType.Time, new LeaderboardScoreData(string.Empty, score, 1, 1f)));
         Engine.Frames(3);
-    }
-
-    static JToken Server(string path)
-    {
-        System.Threading.Tasks.Task<Firebase.Database.DataSnapshot> read = null;
-        Engine.Run(() => read = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child(path).GetValueAsync());
-        Engine.Frames(1);
-        string json = read.Result.GetRawJsonValue();
-        return json == null ? null : JToken.Parse(json);
     }
 
     /// <summary>The leaderboard screen as its prefab holds it: three mode buttons, a scrolled table of 100 rows and my row.</summary>
@@ -300,8 +280,8 @@ public class ContractsLeaderboardTests : World
         var layout = scroll.content.gameObject.AddComponent<CustomLayout>();
         Set(table, "scroll", scroll);
         Set(table, "layout", layout);
-        Set(table, "rowsPool", Enumerable.Range(0, 100).Select(i => TableRow(layout.transform)).ToArray());
-        Set(table, "playerRow", TableRow(layout.transform));
+        Set(table, "rowsPool", Enumerable.Range(0, 100).Select(i => Child<LeaderboardTableRow>(layout.gameObject)).ToArray());
+        Set(table, "playerRow", Child<LeaderboardTableRow>(layout.gameObject));
         table.gameObject.SetActive(true);
 
         var screen = Inactive<LeaderboardController>();
@@ -320,13 +300,6 @@ public class ContractsLeaderboardTests : World
         return screen;
     }
 
-    static LeaderboardTableRow TableRow(Transform parent)
-    {
-        var row = new GameObject("Row", typeof(RectTransform)).AddComponent<LeaderboardTableRow>();
-        row.transform.SetParent(parent, false);
-        return row;
-    }
-
     /// <summary>The table's rows in their order on screen.</summary>
     static List<LeaderboardTableRow> Rows(LeaderboardController screen)
     {
@@ -336,15 +309,4 @@ public class ContractsLeaderboardTests : World
     }
 
     static string Text(Component o, string field) => Get<Text>(o, field).text;
-
-    static T Get<T>(object o, string field) => (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
-
-    static void Set(object o, string field, object value) => o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(o, value);
-
-    static T Inactive<T>(string name = null) where T : Component
-    {
-        var go = new GameObject(name ?? typeof(T).Name);
-        go.SetActive(false);
-        return go.AddComponent<T>();
-    }
 }

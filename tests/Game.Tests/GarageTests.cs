@@ -11,8 +11,6 @@ using Xunit;
 /// </summary>
 public partial class GarageTests : World
 {
-    static DataBase.PlayerData Player => ProfileData.Instance.PlayerData;
-
     NotEnoughMoneyUI notEnough;
     PurchasePanel confirm;
     UnlockPopup unlock;
@@ -60,17 +58,6 @@ public partial class GarageTests : World
 
     static DataBase.PlayerData Saved() => JsonConvert.DeserializeObject<DataBase.PlayerData>(PlayerPrefs.GetString("ProfileDataV2"));
 
-    /// <summary>A UI component whose scene fields are set before its object wakes up, as a scene file holds them.</summary>
-    static T Ui<T>(System.Action<T> set = null) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-        go.SetActive(false);
-        var c = go.AddComponent<T>();
-        set?.Invoke(c);
-        go.SetActive(true);
-        return c;
-    }
-
     /// <summary>The object at the path under root, made with its parents where missing, with a T on it.</summary>
     static T Node<T>(Transform root, string path) where T : Component
     {
@@ -87,10 +74,6 @@ public partial class GarageTests : World
         return root.GetComponent<T>() ?? root.gameObject.AddComponent<T>();
     }
 
-    /// <summary>A scene-set private field.</summary>
-    static void Set(object o, string field, object value) =>
-        o.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(o, value);
-
     /// <summary>A button whose first child is its price text and second its coin, as RentButton expects.</summary>
     static void PriceButton(Button btn)
     {
@@ -98,8 +81,8 @@ public partial class GarageTests : World
         new GameObject("Coin").AddComponent<Image>().transform.SetParent(btn.transform);
     }
 
-    /// <summary>The car store panel (inactive until opened) with its rent bar and stats bar.</summary>
-    static AutoStoreUIController Store()
+    /// <summary>The car store panel with its rent bar and stats bar: inactive, or opened and browsed to the car.</summary>
+    static AutoStoreUIController Store(int openAt = 0)
     {
         var rent = Add<RentBar>();
         foreach (var b in new[] { rent.For5Track, rent.For10Track, rent.Full, rent.Details, rent.Offer })
@@ -113,6 +96,11 @@ public partial class GarageTests : World
         store.PanelPricesAndRent = rent;
         store.PanelStatistic = stats;
         Engine.Frames(1);
+        if (openAt > 0)
+        {
+            go.SetActive(true);
+            Browse(store, openAt);
+        }
         return store;
     }
 
@@ -128,11 +116,9 @@ public partial class GarageTests : World
     public void StoreBuysTheNextCarWithSilver()
     {
         Garage();
-        var store = Store();
         Player.PlayerSilver = 40000;
+        var store = Store(3);
 
-        store.gameObject.SetActive(true);
-        Browse(store, 3);
         store.PanelPricesAndRent.Full.btn.onClick.Invoke();
 
         Assert.True(Player.IsCarPurchased(3));
@@ -151,10 +137,8 @@ public partial class GarageTests : World
     public void StoreSendsALockedCarToUnlockAndConfirmsAGoldCar()
     {
         Garage();
-        var store = Store();
         Player.PlayerGold = 100;
-        store.gameObject.SetActive(true);
-        Browse(store, 4);
+        var store = Store(4);
 
         store.PanelPricesAndRent.Full.btn.onClick.Invoke();
         Assert.True(unlock.IsShow);

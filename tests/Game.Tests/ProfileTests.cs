@@ -1,6 +1,4 @@
-using System.Threading.Tasks;
 using DataBase;
-using Firebase.Database;
 using GooglePlayGames;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -20,13 +18,14 @@ public class ProfileTests : World
         base.Dispose();
     }
 
-    /// <summary>The server's copy at the path, read as the game's client reads it.</summary>
-    static string OnServer(string path)
+    /// <summary>The sign-in as the Initialization scene starts it, run until Firebase is ready.</summary>
+    static void SignIn()
     {
-        Task<DataSnapshot> task = null;
-        Engine.Run(() => task = FirebaseDatabase.DefaultInstance.RootReference.Child(path).GetValueAsync());
+        Add<FirebaseController>();
+        Add<GPSConnect>();
         Engine.Frames(1);
-        return task.Result.GetRawJsonValue();
+        Engine.Run(GPSConnect.Connect);
+        RunUntil(() => FirebaseController.Initialized, 10f);
     }
 
     static PlayerData LocalSave()
@@ -46,7 +45,7 @@ public class ProfileTests : World
         Engine.Frames(40);
 
         Assert.Equal(version + 1, LocalSave().version);
-        var remote = JsonConvert.DeserializeObject<PlayerData>(OnServer("users/" + FirebaseController.PlayerID));
+        var remote = Server("users/" + FirebaseController.PlayerID).ToObject<PlayerData>();
         Assert.Equal(version + 1, remote.version);
         Assert.Equal(4321, remote.PlayerSilver);
     }
@@ -108,51 +107,27 @@ public class ProfileTests : World
     [Fact]
     public void GooglePlaySignInGivesAFirebaseUserWhoseSavesReachTheServer()
     {
-        Add<FirebaseController>();
-        Add<GPSConnect>();
-        Engine.Frames(1);
-
-        Engine.Run(GPSConnect.Connect);
-        RunUntil(() => FirebaseController.Initialized, 10f);
+        SignIn();
 
         Assert.True(FirebaseController.Authorized);
         Assert.NotEmpty(FirebaseController.PlayerID);
         FirebaseController.SaveProfileData(new PlayerData { version = 5 });
-        Assert.Contains("\"version\":5", OnServer("users/" + FirebaseController.PlayerID));
+        Assert.Equal(5, (long)Server("users/" + FirebaseController.PlayerID)["version"]);
     }
 
     [Fact]
-    public void AnonymousSignInTurnsRemoteSaveOff()
+    public void ARefusedGooglePlaySignInRetriesOnceThenGoesAnonymousWithRemoteSaveOff()
     {
-        GPSConnect.DontAskForAuthAgain = true;
-        Add<FirebaseController>();
-        Add<GPSConnect>();
-        Engine.Frames(1);
+        PlayGamesPlatform.StandInSignInSucceeds = false;
+        SignIn();
 
-        Engine.Run(GPSConnect.Connect);
-        RunUntil(() => FirebaseController.Initialized, 10f);
-
+        Assert.True(Time.time >= 2f);
         Assert.False(FirebaseController.Authorized);
         Assert.Equal(string.Empty, FirebaseController.PlayerID);
         FirebaseController.SaveProfileData(new PlayerData { version = 5 });
-        Assert.Null(OnServer("users"));
+        Assert.Null(Server("users"));
         PlayerData loaded = new PlayerData();
         FirebaseController.LoadProfileData(p => loaded = p);
         Assert.Null(loaded);
-    }
-
-    [Fact]
-    public void ARefusedGooglePlaySignInRetriesOnceThenGoesAnonymous()
-    {
-        PlayGamesPlatform.StandInSignInSucceeds = false;
-        Add<FirebaseController>();
-        Add<GPSConnect>();
-        Engine.Frames(1);
-
-        Engine.Run(GPSConnect.Connect);
-        RunUntil(() => FirebaseController.Initialized, 10f);
-
-        Assert.False(FirebaseController.Authorized);
-        Assert.True(Time.time >= 2f);
     }
 }

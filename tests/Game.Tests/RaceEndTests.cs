@@ -16,36 +16,6 @@ public class RaceEndTests : RaceWorld
         public FinalScoreController Score;
     }
 
-    /// <summary>Sets a serialized field as the scene would (private [SerializeField] fields too).</summary>
-    static void SetField(object o, string field, object value)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(o, value); return; }
-        }
-        throw new System.MissingFieldException(o.GetType().Name, field);
-    }
-
-    static T GetField<T>(object o, string field)
-    {
-        for (var t = o.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(o);
-        }
-        throw new System.MissingFieldException(o.GetType().Name, field);
-    }
-
-    static void Click(Button b) => b.OnPointerClick(null);
-
-    static GameObject Under(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
     static GameObject Prefab(string name)
     {
         var go = new GameObject(name, typeof(RectTransform));
@@ -63,21 +33,21 @@ public class RaceEndTests : RaceWorld
         StartRace(new RaceConfig(type, TrafficMode.OneDirection, TrackType.Noonday, timeLimit, lives), scene: race =>
         {
             end.Race = race;
-            Under(race.Hud, "Loader").AddComponent<Loader>();
+            Child(race.Hud, "Loader").AddComponent<Loader>();
             var menu = Prefab("PauseMenu");
-            SetField(menu.AddComponent<PauseM>(), "type", PauseM.PauseType.Menu);
-            end.PauseButton = Under(race.Hud, "PauseButton").AddComponent<RaceUIPauseButton>();
+            Set(menu.AddComponent<PauseM>(), "type", PauseM.PauseType.Menu);
+            end.PauseButton = Child(race.Hud, "PauseButton").AddComponent<RaceUIPauseButton>();
             end.PauseButton.pauseMenu = menu;
-            SetField(race.SaveMe, "titleFields", new[] { Under(race.Hud, "title0").AddComponent<Text>(), Under(race.Hud, "title1").AddComponent<Text>() });
+            Set(race.SaveMe, "titleFields", new[] { Child(race.Hud, "title0").AddComponent<Text>(), Child(race.Hud, "title1").AddComponent<Text>() });
 
             var finish = Prefab("FinishSingle");
-            var score = Under(finish, "FinalScore").AddComponent<FinalScoreController>();
-            GetField<CanvasGroup>(score, "premButton").gameObject.AddComponent<Button>();
-            GetField<Button>(score, "showAdvButton").gameObject.AddComponent<CanvasGroup>();
-            SetField(finish.AddComponent<Finish_UI>(), "finalScoreController", score);
-            SetField(race.Finish, "finishPrefabSingleMode", finish);
+            var score = Child(finish, "FinalScore").AddComponent<FinalScoreController>();
+            Get<CanvasGroup>(score, "premButton").gameObject.AddComponent<Button>();
+            Get<Button>(score, "showAdvButton").gameObject.AddComponent<CanvasGroup>();
+            Set(finish.AddComponent<Finish_UI>(), "finalScoreController", score);
+            Set(race.Finish, "finishPrefabSingleMode", finish);
             var levelUp = Prefab("LevelUp");
-            SetField(race.Finish, "levelRewardPrefab", levelUp.AddComponent<LevelRewardsChecker>());
+            Set(race.Finish, "levelRewardPrefab", levelUp.AddComponent<LevelRewardsChecker>());
         });
         GameManager.Instance.CurrentSceneName = Loader.TRACK1_SCENE;
         return end;
@@ -89,7 +59,7 @@ public class RaceEndTests : RaceWorld
         RunUntil(() => Object.FindObjectOfType<Finish_UI>() != null, 5f);
         end.Finish = Object.FindObjectOfType<Finish_UI>();
         end.Score = end.Finish.GetComponentInChildren<FinalScoreController>();
-        GetField<Button>(end.Score, "showAdvButton").onClick.AddListener(end.Score.onClick_doubleReward);
+        Get<Button>(end.Score, "showAdvButton").onClick.AddListener(end.Score.onClick_doubleReward);
     }
 
     static void Escape()
@@ -159,7 +129,7 @@ public class RaceEndTests : RaceWorld
         InputManager.IsGo = true;
         RunUntil(() => saveMe.gameObject.activeSelf, 5f);
         Assert.True(RaceManager.RaceFinished);
-        Assert.Equal(Localizator.Get("time_is_over"), GetField<Text[]>(saveMe, "titleFields")[0].text);
+        Assert.Equal(Localizator.Get("time_is_over"), Get<Text[]>(saveMe, "titleFields")[0].text);
         int gold = ProfileData.Instance.PlayerData.PlayerGold;
 
         Engine.Run(() => saveMe.onClick_saveGold());
@@ -184,8 +154,8 @@ public class RaceEndTests : RaceWorld
         var saveMe = end.Race.SaveMe;
         Crash();
         Assert.True(saveMe.gameObject.activeSelf);
-        Assert.Equal(Localizator.Get("crash"), GetField<Text[]>(saveMe, "titleFields")[0].text);
-        Assert.False(GetField<GameObject>(saveMe, "premButtonsContainer").activeSelf);
+        Assert.Equal(Localizator.Get("crash"), Get<Text[]>(saveMe, "titleFields")[0].text);
+        Assert.False(Get<GameObject>(saveMe, "premButtonsContainer").activeSelf);
 
         Engine.Run(() => saveMe.onClick_saveAdv());
         Assert.Equal(new[] { "rewardedVideo" }, UnityEngine.Advertisements.Advertisement.Shown);
@@ -200,8 +170,8 @@ public class RaceEndTests : RaceWorld
         end = Race();
         saveMe = end.Race.SaveMe;
         Crash();
-        Assert.True(GetField<GameObject>(saveMe, "premButtonsContainer").activeSelf);
-        Assert.False(GetField<GameObject>(saveMe, "nonPremButtonsContainer").activeSelf);
+        Assert.True(Get<GameObject>(saveMe, "premButtonsContainer").activeSelf);
+        Assert.False(Get<GameObject>(saveMe, "nonPremButtonsContainer").activeSelf);
         Engine.Run(() => saveMe.onClick_saveFreePrem());
         Drive(1.6f);
         Assert.False(RaceManager.RaceFinished);
@@ -230,14 +200,6 @@ public class RaceEndTests : RaceWorld
 
     // ---- 26. Finish and rewards ----
 
-    static string ServerValue(string path)
-    {
-        System.Threading.Tasks.Task<Firebase.Database.DataSnapshot> read = null;
-        Engine.Run(() => read = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child(path).GetValueAsync());
-        RunUntil(() => read.IsCompleted, 5f);
-        return read.Result.GetRawJsonValue();
-    }
-
     static readonly string EndlessKey = "_" + (int)TrafficMode.OneDirection + "_" + (int)GameType.Endless;
 
     /// <summary>An endless race driven for some seconds, crashed, save-me declined, and its finish screen shown.</summary>
@@ -261,15 +223,15 @@ public class RaceEndTests : RaceWorld
 
         var end = Finished();
 
-        var rewards = GetField<RaceRewards>(end.Finish, "raceRewards");
+        var rewards = Get<RaceRewards>(end.Finish, "raceRewards");
         int score = ScoreManager.Score;
         Assert.True(score > 0 && rewards.UserMoney > 0 && rewards.UserExp > 0);
         Assert.Equal(silver + rewards.UserMoney, player.PlayerSilver);
         Assert.Equal(exp + rewards.UserExp, player.PlayerExp);
         Assert.Equal(score, player.GetBestScore(GameType.Endless, TrafficMode.OneDirection));
-        Assert.Equal(score.ToString(), GetField<Text>(end.Score, "scoreField").text);
-        Assert.Equal(rewards.totalMoney.ToString(), GetField<Text>(end.Score, "moneyField").text);
-        var uploaded = Newtonsoft.Json.JsonConvert.DeserializeObject<LeaderboardScoreData>(ServerValue("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey));
+        Assert.Equal(score.ToString(), Get<Text>(end.Score, "scoreField").text);
+        Assert.Equal(rewards.totalMoney.ToString(), Get<Text>(end.Score, "moneyField").text);
+        var uploaded = Server("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey).ToObject<LeaderboardScoreData>();
         Assert.Equal(score, uploaded.Score);
         Escape();
         RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE, 20f);
@@ -281,23 +243,23 @@ public class RaceEndTests : RaceWorld
     {
         var end = Finished();
         var player = ProfileData.Instance.PlayerData;
-        var rewards = GetField<RaceRewards>(end.Finish, "raceRewards");
+        var rewards = Get<RaceRewards>(end.Finish, "raceRewards");
         int silver = player.PlayerSilver, exp = player.PlayerExp;
 
-        var adv = GetField<Button>(end.Score, "showAdvButton");
+        var adv = Get<Button>(end.Score, "showAdvButton");
         Click(adv);
         Click(adv);
         Engine.Frames(2);
         Assert.Single(UnityEngine.Advertisements.Advertisement.Shown);
         int doubled = Mathf.Max(rewards.totalMoney, 500);
         Assert.Equal(silver + doubled, player.PlayerSilver);
-        Assert.Equal((doubled + rewards.totalMoney).ToString(), GetField<Text>(end.Score, "moneyField").text);
+        Assert.Equal((doubled + rewards.totalMoney).ToString(), Get<Text>(end.Score, "moneyField").text);
 
         PremiumController.SetPremium(1);
         PremiumController.SetPremium(1);
         Assert.Equal(silver + doubled + rewards.totalMoneyPrem - rewards.totalMoney, player.PlayerSilver);
         Assert.Equal(exp + rewards.totalExpPrem - rewards.totalExp, player.PlayerExp);
-        Assert.False(GetField<CanvasGroup>(end.Score, "premButton").GetComponent<Button>().interactable);
+        Assert.False(Get<CanvasGroup>(end.Score, "premButton").GetComponent<Button>().interactable);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -315,16 +277,16 @@ public class RaceEndTests : RaceWorld
         var end = Finished();
 
         Assert.Equal(1000000, player.GetBestScore(GameType.Endless, TrafficMode.OneDirection));
-        Assert.Contains("1000000", ServerValue("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey));
+        Assert.Contains("1000000", Server("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey).ToString());
         Assert.Equal(level + 1, player.PlayerLevel);
-        var rewards = GetField<RaceRewards>(end.Finish, "raceRewards");
+        var rewards = Get<RaceRewards>(end.Finish, "raceRewards");
         int levelSilver = next.Reward.Where(r => r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.InGame).Sum(r => r.Value);
         int levelGold = next.Reward.Where(r => r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.Gold).Sum(r => r.Value);
         Assert.Equal(silver + rewards.UserMoney + levelSilver, player.PlayerSilver);
         Assert.Equal(gold + levelGold, player.PlayerGold);
         var panel = Object.FindObjectOfType<LevelRewardsChecker>();
         Assert.NotNull(panel);
-        Assert.Equal(levelGold.ToString(), GetField<Text>(panel, "goldValue").text);
+        Assert.Equal(levelGold.ToString(), Get<Text>(panel, "goldValue").text);
         Assert.False(player.levelRewardFlag);
         Assert.Empty(Engine.Exceptions);
     }
@@ -370,8 +332,8 @@ public class RaceEndTests : RaceWorld
         var go = new GameObject("AssessmentPanel", typeof(RectTransform));
         go.SetActive(false);
         var panel = go.AddComponent<AssessmentPanel>();
-        SetField(panel, "Star", Enumerable.Range(0, 5).Select(i => new GameObject("Star" + i).AddComponent<Button>()).ToArray());
-        GetField<UnityEngine.UI.Extensions.SoftMaskScript>(panel, "Mask").target = new List<Graphic> { new GameObject("masked").AddComponent<Image>() };
+        Set(panel, "Star", Enumerable.Range(0, 5).Select(i => new GameObject("Star" + i).AddComponent<Button>()).ToArray());
+        Get<UnityEngine.UI.Extensions.SoftMaskScript>(panel, "Mask").target = new List<Graphic> { new GameObject("masked").AddComponent<Image>() };
         go.SetActive(true);
         return panel;
     }
@@ -383,9 +345,9 @@ public class RaceEndTests : RaceWorld
         Engine.Frames(1);
         Engine.Run(() => AssessmentPanel.ShowRateFast());
 
-        Click(GetField<Button>(panel, "Yes"));
-        Click(GetField<Button[]>(panel, "Star")[4]);
-        Click(GetField<Button>(panel, "Rate"));
+        Click(Get<Button>(panel, "Yes"));
+        Click(Get<Button[]>(panel, "Star")[4]);
+        Click(Get<Button>(panel, "Rate"));
 
         Assert.Contains(Application.OpenedUrls, u => u.Contains("play.google.com/store/apps/details"));
         Assert.False(panel.gameObject.activeSelf);
@@ -403,9 +365,9 @@ public class RaceEndTests : RaceWorld
         var panel = RatingPanel();
         Engine.Frames(1);
         Engine.Run(() => AssessmentPanel.ShowRateFast());
-        Click(GetField<Button>(panel, "Yes"));
-        Click(GetField<Button[]>(panel, "Star")[2]);
-        Click(GetField<Button>(panel, "Rate"));
+        Click(Get<Button>(panel, "Yes"));
+        Click(Get<Button[]>(panel, "Star")[2]);
+        Click(Get<Button>(panel, "Rate"));
 
         Assert.Empty(Application.OpenedUrls);
         AssessmentPanel.IsShowing = false;

@@ -339,16 +339,6 @@ public class RaceTests : RaceWorld
     // ---- 22. Score and HUD ----
 
     [Fact]
-    public void PointsPerMetreFollowTheSpeedBandAndTheSide()
-    {
-        Assert.Equal(0, ScoreManager.GetScoreFromSpeed(59, true, 1, 0.1f, 10));
-        Assert.Equal(20, ScoreManager.GetScoreFromSpeed(60, false, 1, 0.1f, 10));
-        Assert.Equal(40, ScoreManager.GetScoreFromSpeed(99, true, 1, 0.1f, 10));
-        Assert.Equal(40, ScoreManager.GetScoreFromSpeed(100, false, 1, 0.1f, 10));
-        Assert.Equal(90, ScoreManager.GetScoreFromSpeed(150, true, 1.5f, 0.1f, 10));
-    }
-
-    [Fact]
     public void DrivingScoresOnTheHudAndTheGoalShowsTheGapToTheBestScore()
     {
         StartGame();

@@ -17,7 +17,7 @@ using UnityEngine.UI;
 ///   Build(scene)  a SceneManager.Builder for "TrafficTest" and the track scenes, else Scenes.Build.
 ///   EmptyRoad  a <c>scene</c> action: no traffic cars (events still run).
 ///   Drive(seconds), Send(receiver, other, message) (a trigger message as the physics engine sends it),
-///   Shown(owner, field) (the Text under that serialized field's name), Set(obj, field, value).
+///   Shown(owner, field) (the Text under that serialized field's name), Child(parent, name) (a plain child object).
 /// Bot bodies are triggers on layer "Bot" (17) tagged "Bot" (police: "Police", 18); plain and cortege bots carry an
 /// overtake zone on layer 13; the player car is tagged "Player", with BodyPivot/Chassis/collider and its overtake
 /// trigger BodyPivot/OvertakePlayer (layer 12). As in the project's collision matrix, 12 and 13 touch only each other,
@@ -108,9 +108,6 @@ public abstract class RaceWorld : World
 
     protected static Text Shown(Component owner, string field) => owner.transform.Find(field).GetComponent<Text>();
 
-    protected static void Set(object owner, string field, object value)
-        => owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
-
     static readonly string[] TrackScenes = { "Patterns", "Patterns_Evening", "Patterns_Night", "Patterns_Rain", "Patterns_AfterRain", "Desert_Road", "Desert_Road_Storm" };
 
     public static void Build(string scene)
@@ -158,7 +155,7 @@ public abstract class RaceWorld : World
         return go;
     }
 
-    static GameObject Child(GameObject parent, string name)
+    protected static GameObject Child(GameObject parent, string name)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent.transform, false);

@@ -11,8 +11,6 @@ using Xunit;
 /// </summary>
 public class RewardsTests : World
 {
-    static DataBase.PlayerData Player => ProfileData.Instance.PlayerData;
-
     /// <summary>Starts the game to the garage, its clock answered by the server, the current car on its podium.</summary>
     static void Garage()
     {
@@ -27,18 +25,6 @@ public class RewardsTests : World
         Engine.Exceptions.Clear();
     }
 
-    /// <summary>A popup as the garage canvas holds it, on a RectTransform; its Start hides it on the first frame.</summary>
-    static T Popup<T>() where T : Component
-    {
-        return new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>();
-    }
-
-    /// <summary>Sets a serialized field as the scene or the prefab holds it.</summary>
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
     static Text TextOf(Component c, string path) => c.transform.Find(path).GetComponent<Text>();
 
     // ---- 42. Free reward for an ad ----
@@ -48,7 +34,7 @@ public class RewardsTests : World
     {
         Garage();
         Add<TournamentController>();
-        var panel = Popup<RewardPanel>();
+        var panel = Ui<RewardPanel>();
         Engine.Frames(1);
         var button = Add<AdvRewardButton>();
         int silver = Player.PlayerSilver;
@@ -75,7 +61,7 @@ public class RewardsTests : World
     {
         Garage();
         Add<TournamentController>();
-        Popup<RewardPanel>();
+        Ui<RewardPanel>();
         Engine.Frames(1);
         int interval = GameData.Instance.GameDataBase.AdvRewardInterval;
         var button = Add<AdvRewardButton>();
@@ -182,8 +168,8 @@ public class RewardsTests : World
             return card.AddComponent<ChestRewardItemUI>();
         }).ToArray();
         popup.AddComponent<ChestsPopup>();
-        purchase = Popup<PurchasePanel>();
-        notEnough = Popup<NotEnoughMoneyUI>();
+        purchase = Ui<PurchasePanel>();
+        notEnough = Ui<NotEnoughMoneyUI>();
         Engine.Frames(1);
         return cards;
     }
@@ -299,8 +285,8 @@ public class RewardsTests : World
     {
         Garage();
         var fuel = GameData.Instance.GameDataBase.FuelData;
-        var purchase = Popup<PurchasePanel>();
-        var panel = Popup<FuelPanel>();
+        var purchase = Ui<PurchasePanel>();
+        var panel = Ui<FuelPanel>();
         var block = new GameObject("TimerBlock", typeof(RectTransform));
         block.transform.SetParent(panel.transform);
         panel.transform.Find("timer").SetParent(block.transform);
@@ -334,7 +320,7 @@ public class RewardsTests : World
     {
         Garage();
         var fuel = GameData.Instance.GameDataBase.FuelData;
-        var panel = Popup<FuelPanel>();
+        var panel = Ui<FuelPanel>();
         var tournament = Add<TournamentController>();
         Engine.Frames(1);
         Player.SpendFuel(fuel.MaxCount);

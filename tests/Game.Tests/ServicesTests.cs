@@ -12,13 +12,6 @@ using Xunit;
 /// <summary>Jobs 5 to 10: localisation, audio and settings, analytics, notifications, scene loading, rooms gateway.</summary>
 public class ServicesTests : World
 {
-    /// <summary>Sets a serialized field as the scene file would.</summary>
-    static void Set(object component, string field, object value)
-    {
-        component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic
-            | System.Reflection.BindingFlags.Public).SetValue(component, value);
-    }
-
     static Text Translated(string key)
     {
         var text = Add<Text>(key);

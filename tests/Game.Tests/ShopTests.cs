@@ -11,13 +11,7 @@ using Xunit;
 /// </summary>
 public class ShopTests : World
 {
-    static DataBase.PlayerData Player => ProfileData.Instance.PlayerData;
     static GooglePlayProduct Product(int id) => GameData.Instance.GameDataBase.GetGooglePlayProduct(id);
-
-    static void Set(object o, string field, object value) => FieldOf(o.GetType(), field).SetValue(o, value);
-    static T Get<T>(object o, string field) => (T)FieldOf(o.GetType(), field).GetValue(o);
-    static FieldInfo FieldOf(System.Type t, string field) =>
-        t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? FieldOf(t.BaseType, field);
 
     /// <summary>
     /// Starts the game on a weekday (or a Saturday) of this week and waits for the store's prices; the offer
@@ -77,8 +71,8 @@ public class ShopTests : World
         Set(offers, "weekendOffer", Child<WeekendOfferManager>(offers.gameObject, "WeekendOffer"));
         Set(offers, "FreeGold", Child<AdvRewardButton>(offers.gameObject, "FreeGold"));
         canvas.SetActive(true);
-        new GameObject("PurchasePanel", typeof(RectTransform)).AddComponent<PurchasePanel>();
-        new GameObject("NotEnoughMoneyUI", typeof(RectTransform)).AddComponent<NotEnoughMoneyUI>();
+        Ui<PurchasePanel>();
+        Ui<NotEnoughMoneyUI>();
         Engine.Frames(1);
         return controller;
     }
@@ -121,13 +115,6 @@ public class ShopTests : World
             Set(card, "SpecialOfferPopupPrefab", specialPopup);
         }
         return bank;
-    }
-
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform);
-        return go.AddComponent<T>();
     }
 
     public override void Dispose()
@@ -192,19 +179,6 @@ public class ShopTests : World
         Engine.Frames(300);
         Assert.Equal(gold + 100, Player.PlayerGold);
         Assert.Equal("{\"purchases\":[]}", PlayerPrefs.GetString("purchasesValidationQueue"));
-    }
-
-    [Fact]
-    public void AppliedOfferIsNotGrantedAgain()
-    {
-        StartShop();
-        int silver = Player.PlayerSilver;
-
-        Buy(() => In_app_purchasing.Instance.BuyProduct("offer_1"), "offer_1");
-        Buy(() => In_app_purchasing.Instance.BuyProduct("offer_1"), "offer_1");
-
-        Assert.Equal(silver + 20000, Player.PlayerSilver);
-        Assert.Single(AppsFlyer.ValidationRequests);
     }
 
     // Job 39
@@ -366,6 +340,10 @@ public class ShopTests : World
         Assert.Equal(silver + 20000, Player.PlayerSilver);
         Assert.True(Player.GetOfferData(1).taken);
         Assert.Null(Object.FindObjectOfType<OfferPopUpManager>());
+        // An applied offer is not granted again.
+        Buy(() => In_app_purchasing.Instance.BuyProduct("offer_1"), "offer_1");
+        Assert.Equal(silver + 20000, Player.PlayerSilver);
+        Assert.Single(AppsFlyer.ValidationRequests);
         var offers = Object.FindObjectOfType<OffersButtonsController>();
         for (int i = 0; i < 40; i++)
         {
@@ -433,7 +411,7 @@ public class ShopTests : World
         creator.SetActive(false);
         Set(creator.AddComponent<FinishUICreator>(), "inGameBankPrefab", inGameBank);
         creator.SetActive(true);
-        var notEnough = new GameObject("NotEnoughMoneyUI", typeof(RectTransform)).AddComponent<NotEnoughMoneyUI>();
+        var notEnough = Ui<NotEnoughMoneyUI>();
         Engine.Frames(1);
 
         NotEnoughMoneyUI.Show(MoneyType.InGame);

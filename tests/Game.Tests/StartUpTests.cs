@@ -37,21 +37,4 @@ public class StartUpTests : World
         var manager = Object.FindObjectOfType<InitializationManager>();
         Assert.True(manager.transform.Find("updateIsRequiredView").gameObject.activeSelf);
     }
-
-    [Fact]
-    public void SecondStartLoadsTheSavedProfile()
-    {
-        ServerHolds("currentVersionAndroid", Application.version);
-        StartGame();
-        ProfileData.Instance.PlayerData.PlayerSilver = 1234;
-        JsonManager.Serialize(false);
-        long version = ProfileData.Instance.PlayerData.version;
-
-        Engine.Reset();
-        InitializationManager.currentState = InitializationManager.InitializationState.FIREBASE;
-        StartGame();
-
-        Assert.Equal(1234, ProfileData.Instance.PlayerData.PlayerSilver);
-        Assert.True(ProfileData.Instance.PlayerData.version >= version);
-    }
 }

@@ -14,8 +14,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class TournamentTests : World
 {
-    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-    static DataBase.PlayerData Player => ProfileData.Instance.PlayerData;
     static TournamentQuestData Quests => Player.QuestData;
 
     // 31. Tournament race
@@ -28,7 +26,7 @@ public class TournamentTests : World
 
         Engine.Run(() => panel.ButtonPanel.GoButton.onClick.Invoke());
         RunUntil(() => loadingScreen != null && loadingScreen.gameObject.activeSelf);
-        var opponentName = (Text)Field(loadingScreen, "rightCarPlayerName");
+        var opponentName = Get<Text>(loadingScreen, "rightCarPlayerName");
         RunUntil(() => RaceManager.ReadyToPlay, 20f);
         var ai = Object.FindObjectOfType<PlayerAI>();
         float start = ai.transform.position.z;
@@ -38,9 +36,9 @@ public class TournamentTests : World
         Assert.Equal(new RaceConfig(GameType.Time, TrafficMode.OneDirection, TrackType.Noonday, 60, 0), RaceManager.Config);
         Assert.Equal("Rival", opponentName.text);
         Assert.Equal(2, ai.GetComponent<Car>().CarId);
-        Assert.Equal("Rival", ((Text)Field(Object.FindObjectOfType<OpponentCarUI>(), "playerNameField")).text);
+        Assert.Equal("Rival", Get<Text>(Object.FindObjectOfType<OpponentCarUI>(), "playerNameField").text);
         Assert.True(ai.transform.position.z > start + 50);
-        Assert.InRange(int.Parse(((Text)Field(Object.FindObjectOfType<RaceGoalUI>(), "opponentScoreField")).text), 1, 2999);
+        Assert.InRange(int.Parse(Get<Text>(Object.FindObjectOfType<RaceGoalUI>(), "opponentScoreField").text), 1, 2999);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -194,18 +192,18 @@ public class TournamentTests : World
 
         Engine.Run(() => panel.onClick_leaderboard());
         var board = panel.LeaderboardPanel.GetComponent<TournamentLeaderboardPanel>();
-        RunUntil(() => ((GameObject)Field(board, "leaderboardContainer")).activeSelf);
+        RunUntil(() => Get<GameObject>(board, "leaderboardContainer").activeSelf);
         Engine.Frames(60);
 
-        string Shown(Component c, string field) => ((Text)Field(c, field)).text;
-        var rows = panel.LeaderboardPanel.GetComponentsInChildren<LeagueTitle>().Select(l => ((LeaderboardTableRow[])Field(l, "rows")).Where(r => r.gameObject.activeSelf).ToArray()).ToArray();
+        string Shown(Component c, string field) => Get<Text>(c, field).text;
+        var rows = panel.LeaderboardPanel.GetComponentsInChildren<LeagueTitle>().Select(l => Get<LeaderboardTableRow[]>(l, "rows").Where(r => r.gameObject.activeSelf).ToArray()).ToArray();
         Assert.Equal(new[] { "2 Ann 50", "3 Me 30", "4 Bob 10" }, rows[0].Select(r => Shown(r, "place") + " " + Shown(r, "username") + " " + Shown(r, "score")));
         Assert.Equal(new[] { "1 Cid 120" }, rows[1].Select(r => Shown(r, "place") + " " + Shown(r, "username") + " " + Shown(r, "score")));
-        Assert.Same(TournamentLeaderboardPanel.ActiveStrip, ((Image)Field(rows[0][1], "background")).overrideSprite);
-        Assert.Null(((Image)Field(rows[0][0], "background")).overrideSprite);
+        Assert.Same(TournamentLeaderboardPanel.ActiveStrip, Get<Image>(rows[0][1], "background").overrideSprite);
+        Assert.Null(Get<Image>(rows[0][0], "background").overrideSprite);
         Assert.Equal("Rookie league", Shown(board, "leagueField"));
         Assert.Equal("30", Shown(board, "myLeaguePoints"));
-        Assert.Equal("1000", ((RewardView[])Field(board, "myRewardsViews"))[1].textField.text);
+        Assert.Equal("1000", Get<RewardView[]>(board, "myRewardsViews")[1].textField.text);
         Assert.Equal("Season ends in 4d 11h", Shown(board, "seasonTimerField"));
         Assert.Equal("Season ends in 4d 11h", Shown(button, "Timer"));
         Assert.Equal("Season " + (season + 1), Shown(button, "Week"));
@@ -226,26 +224,16 @@ public class TournamentTests : World
 
         Assert.Equal(silver + 500, Player.PlayerSilver);
         Assert.True(popup.IsShow);
-        Assert.Equal("500", ((Text[])Field(popup, "textValueField"))[0].text);
+        Assert.Equal("500", Get<Text[]>(popup, "textValueField")[0].text);
         Assert.Null(Server(gift));
-        Assert.Empty(Engine.Exceptions);
-    }
 
-    [Fact]
-    public void AGiftAlreadyTakenIsNotAppliedAgain()
-    {
-        StartGame();
-        string gift = "usersDynamicData/" + FirebaseController.PlayerID;
-        ServerHolds(gift, new { id = 7, Rewards = new[] { new { Type = "Money", SubIndex = 1, Value = 50 } } });
-        RewardsPopup();
-        long gold = Player.PlayerGold;
-
-        ServerHolds(gift, new { id = 7, Rewards = new[] { new { Type = "Money", SubIndex = 1, Value = 50 } } });
-        var popup = RewardsPopup();
-
-        Assert.Equal(gold, Player.PlayerGold);
+        // The same gift again (already taken): not applied, only removed.
+        ServerHolds(gift, new { id = 7, Rewards = new[] { new { Type = "Money", SubIndex = 0, Value = 500 } } });
+        popup = RewardsPopup();
+        Assert.Equal(silver + 500, Player.PlayerSilver);
         Assert.False(popup.IsShow);
         Assert.Null(Server(gift));
+        Assert.Empty(Engine.Exceptions);
     }
 
     // ---- helpers ----
@@ -272,18 +260,6 @@ public class TournamentTests : World
         base.Dispose();
     }
 
-    static object Field(object owner, string name) => owner.GetType().GetField(name, Private).GetValue(owner);
-
-    /// <summary>What the Firebase tree holds at <paramref name="path"/> (null when nothing).</summary>
-    static JToken Server(string path)
-    {
-        System.Threading.Tasks.Task<Firebase.Database.DataSnapshot> read = null;
-        Engine.Run(() => read = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child(path).GetValueAsync());
-        RunUntil(() => read.IsCompleted, 5f);
-        string json = read.Result.GetRawJsonValue();
-        return string.IsNullOrEmpty(json) ? null : JToken.Parse(json);
-    }
-
     static FinishTournament finished;
 
     /// <summary>The finish of a tournament race against <paramref name="rival"/> with no points of the player's own, until the server answers.</summary>
@@ -291,7 +267,7 @@ public class TournamentTests : World
     {
         TournamentRaceManager.RecordForReading = rival;
         Engine.Run(() => finished = Object.Instantiate(FinishPrefab()).GetComponent<FinishTournament>());
-        RunUntil(() => (bool)Field(finished, "IsWin") ? finished.WinPallete.activeSelf : finished.DefeatPallete.activeSelf);
+        RunUntil(() => Get<bool>(finished, "IsWin") ? finished.WinPallete.activeSelf : finished.DefeatPallete.activeSelf);
         Object.Destroy(finished.gameObject);
     }
 
@@ -307,8 +283,8 @@ public class TournamentTests : World
         var popup = go.AddComponent<TournamentRewardsPanel>();
         var slots = Enumerable.Range(0, 2).Select(i => new GameObject("Slot" + i, typeof(RectTransform))).ToArray();
         foreach (var slot in slots) slot.transform.SetParent(go.transform, false);
-        typeof(TournamentRewardsPanel).GetField("textValueField", Private).SetValue(popup, slots.Select(s => Part<Text>(s, "Value")).ToArray());
-        typeof(TournamentRewardsPanel).GetField("imageValueField", Private).SetValue(popup, slots.Select(s => Part<Image>(s, "Icon")).ToArray());
+        Set(popup, "textValueField", slots.Select(s => Child<Text>(s, "Value")).ToArray());
+        Set(popup, "imageValueField", slots.Select(s => Child<Image>(s, "Icon")).ToArray());
         string gift = "usersDynamicData/" + FirebaseController.PlayerID;
         go.SetActive(true);
         RunUntil(() => Server(gift) == null, 5f);
@@ -352,8 +328,6 @@ public class TournamentTests : World
         return UITournament.Instance;
     }
 
-    static T Part<T>(GameObject parent, string name) where T : Component => (T)Part(parent, name, typeof(T));
-
     static Component Part(GameObject parent, string name, System.Type type)
     {
         var go = new GameObject(name, typeof(RectTransform));
@@ -365,14 +339,14 @@ public class TournamentTests : World
     /// The elements of a list the scene fills: each a group of its own holding a part for each of its fields
     /// (a nested [Serializable] class filled the same way).
     /// </summary>
-    static T[] Parts<T>(GameObject parent, int count) => Enumerable.Range(0, count).Select(i => (T)Filled(typeof(T), Part<RectTransform>(parent, typeof(T).Name + i).gameObject)).ToArray();
+    static T[] Parts<T>(GameObject parent, int count) => Enumerable.Range(0, count).Select(i => (T)Filled(typeof(T), Child<RectTransform>(parent, typeof(T).Name + i).gameObject)).ToArray();
 
     static object Filled(System.Type type, GameObject group)
     {
         object o = System.Activator.CreateInstance(type);
         foreach (var f in type.GetFields())
             if (f.FieldType == typeof(GameObject))
-                f.SetValue(o, Part<RectTransform>(group, f.Name).gameObject);
+                f.SetValue(o, Child<RectTransform>(group, f.Name).gameObject);
             else if (typeof(Component).IsAssignableFrom(f.FieldType))
                 f.SetValue(o, Part(group, f.Name, f.FieldType));
             else if (f.FieldType.IsClass && f.FieldType.IsDefined(typeof(System.SerializableAttribute), false))
@@ -392,7 +366,7 @@ public class TournamentTests : World
         parth.transform.SetParent(panel.transform, false);
         parth.SetActive(false);
         ui.Parthnership = parth.AddComponent<UIParthnership>();
-        ui.Parthnership.TournamentSlider.Slider = Part<CustomSlider>(parth, "Slider");
+        ui.Parthnership.TournamentSlider.Slider = Child<CustomSlider>(parth, "Slider");
         ui.Parthnership.TournamentSlider.Lines = Parts<UIParthnership.T_Slider.Line>(parth, 4);
         ui.Parthnership.T_QuestPanel.T_ParthnershipFrame = Parts<UIParthnership.QuestPanel.ParthnershipFrame>(parth, 3);
         ui.LeaderboardPanel = Leaderboard(panel);
@@ -407,8 +381,8 @@ public class TournamentTests : World
         foreach (var counter in controller.GarageCounters)
             counter.body = new GameObject(counter.ID).AddComponent<Text>();
         garage.SetActive(true);
-        new GameObject("PurchasePanel", typeof(RectTransform)).AddComponent<PurchasePanel>();
-        new GameObject("FuelPanel", typeof(RectTransform)).AddComponent<FuelPanel>();
+        Ui<PurchasePanel>();
+        Ui<FuelPanel>();
     }
 
     /// <summary>
@@ -421,22 +395,22 @@ public class TournamentTests : World
         go.transform.SetParent(panel.transform, false);
         go.SetActive(false);
         var board = go.AddComponent<TournamentLeaderboardPanel>();
-        typeof(TournamentLeaderboardPanel).GetField("myRewardsViews", Private).SetValue(board, Parts<RewardView>(go, 3));
-        var container = (GameObject)Field(board, "leaderboardContainer");
-        var scroll = Part<ScrollRect>(container, "Scroll");
-        var list = Part<CustomLayoutImproved>(scroll.gameObject, "Content");
-        typeof(TournamentLeaderboardPanel).GetField("leaguesViews", Private).SetValue(board, new[] { 1, 2 }.Select(id =>
+        Set(board, "myRewardsViews", Parts<RewardView>(go, 3));
+        var container = Get<GameObject>(board, "leaderboardContainer");
+        var scroll = Child<ScrollRect>(container, "Scroll");
+        var list = Child<CustomLayoutImproved>(scroll.gameObject, "Content");
+        Set(board, "leaguesViews", new[] { 1, 2 }.Select(id =>
         {
             var block = new GameObject("League" + id, typeof(RectTransform));
             block.transform.SetParent(list.transform, false);
             block.AddComponent<CustomLayoutImproved>();
-            var rewards = Part<RewardsContainer>(block, "Rewards");
-            typeof(RewardsContainer).GetField("rewardViews", Private).SetValue(rewards, Parts<RewardView>(rewards.gameObject, 3));
-            var body = Part<CustomLayoutImproved>(block, "Body");
+            var rewards = Child<RewardsContainer>(block, "Rewards");
+            Set(rewards, "rewardViews", Parts<RewardView>(rewards.gameObject, 3));
+            var body = Child<CustomLayoutImproved>(block, "Body");
             var league = block.AddComponent<LeagueTitle>();
             league.leagueId = id;
-            typeof(LeagueTitle).GetField("rewardsContainer", Private).SetValue(league, rewards);
-            typeof(LeagueTitle).GetField("rows", Private).SetValue(league, Enumerable.Range(0, 5).Select(i => Part<LeaderboardTableRow>(body.gameObject, "Row" + i)).ToArray());
+            Set(league, "rewardsContainer", rewards);
+            Set(league, "rows", Enumerable.Range(0, 5).Select(i => Child<LeaderboardTableRow>(body.gameObject, "Row" + i)).ToArray());
             return league;
         }).ToArray());
         return go;
@@ -451,7 +425,7 @@ public class TournamentTests : World
         Resources.Register("UI/FinishTournament", go);
         var finish = go.AddComponent<FinishTournament>();
         finish.Palletes = Parts<FinishTournament.PlayerPallete>(go, 2);
-        finish.tournamentSlider._tournamentSlider = Part<CustomSlider>(go, "Slider");
+        finish.tournamentSlider._tournamentSlider = Child<CustomSlider>(go, "Slider");
         return go;
     }
 
@@ -472,19 +446,19 @@ public class TournamentTests : World
             screen.SetActive(false);
             var s = loadingScreen = screen.AddComponent<TournamentLoadingScreen>();
             foreach (var name in new[] { "leftDetails", "rightDetails" })
-                typeof(TournamentLoadingScreen).GetField(name, Private).SetValue(s, Enumerable.Range(0, 3).Select(i => Part<Image>(screen, name + i)).ToArray());
+                Set(s, name, Enumerable.Range(0, 3).Select(i => Child<Image>(screen, name + i)).ToArray());
             foreach (var name in new[] { "leftCarNumbers", "rightCarNumbers" })
-                typeof(TournamentLoadingScreen).GetField(name, Private).SetValue(s, Enumerable.Range(0, 4).Select(i => Part<Text>(screen, name + i)).ToArray());
-            typeof(Loader).GetField("tournamentScreen", Private).SetValue(Loader.Instance, s);
+                Set(s, name, Enumerable.Range(0, 4).Select(i => Child<Text>(screen, name + i)).ToArray());
+            Set(Loader.Instance, "tournamentScreen", s);
         }
         else if (scene == Loader.TRACK1_SCENE)
         {
             var manager = new GameObject("TournamentRaceManager");
             manager.SetActive(false);
             var m = manager.AddComponent<TournamentRaceManager>();
-            typeof(TournamentRaceManager).GetField("opponentScoreCurve", Private).SetValue(m, new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
+            Set(m, "opponentScoreCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
             manager.SetActive(true);
-            typeof(FinishUICreator).GetField("finishPrefabTournamentMode", Private).SetValue(Object.FindObjectOfType<FinishUICreator>(), FinishPrefab());
+            Set(Object.FindObjectOfType<FinishUICreator>(), "finishPrefabTournamentMode", FinishPrefab());
         }
     }
 }

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -36,6 +39,18 @@ public abstract class World : IDisposable
         Engine.Frames(1);
     }
 
+    /// <summary>What the Firebase tree holds at the path (null when nothing), read as the game's client reads it.</summary>
+    protected static JToken Server(string path)
+    {
+        System.Threading.Tasks.Task<Firebase.Database.DataSnapshot> read = null;
+        Engine.Run(() => read = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child(path).GetValueAsync());
+        RunUntil(() => read.IsCompleted, 5f);
+        string json = read.Result.GetRawJsonValue();
+        return string.IsNullOrEmpty(json) ? null : JToken.Parse(json);
+    }
+
+    protected static DataBase.PlayerData Player => ProfileData.Instance.PlayerData;
+
     /// <summary>
     /// Starts the game as the start program does, from the Initialization scene, and runs it until it
     /// reaches the garage: managers created, signed in, profile loaded, contracts requested.
@@ -63,6 +78,43 @@ public abstract class World : IDisposable
     {
         return new GameObject(name ?? typeof(T).Name).AddComponent<T>();
     }
+
+    /// <summary>A component on a new inactive object, to be set up before it wakes.</summary>
+    protected static T Inactive<T>(string name = null) where T : Component
+    {
+        var go = new GameObject(name ?? typeof(T).Name);
+        go.SetActive(false);
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>A UI component whose scene fields are set before its object wakes up, as a scene file holds them.</summary>
+    protected static T Ui<T>(Action<T> set = null) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        set?.Invoke(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>A UI child (on a RectTransform) under the parent, with a T on it.</summary>
+    protected static T Child<T>(GameObject parent, string name = null) where T : Component
+    {
+        var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+        go.transform.SetParent(parent.transform, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    protected static void Click(Button button) => Engine.Run(() => button.OnPointerClick(null));
+
+    /// <summary>Sets a serialized field (private, or a base class's) as the scene or the prefab holds it.</summary>
+    protected static void Set(object owner, string field, object value) => FieldOf(owner.GetType(), field).SetValue(owner, value);
+
+    protected static T Get<T>(object owner, string field) => (T)FieldOf(owner.GetType(), field).GetValue(owner);
+
+    static FieldInfo FieldOf(Type t, string field) =>
+        t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? FieldOf(t.BaseType, field);
 
     /// <summary>A car prefab as Cars/TrafficCars holds it: the car with its controller, body and four wheels.</summary>
     protected static void CarPrefab(string nameId)

@@ -1,5 +1,5 @@
 // Stands in for Unity's coroutines and yield instructions: null, WaitForSeconds (game time), WaitForSecondsRealtime,
-// WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction, nested IEnumerator, Coroutine
+// WaitForEndOfFrame, WaitForFixedUpdate, CustomYieldInstruction, nested IEnumerator, Coroutine
 // and AsyncOperation. Coroutines stop when their GameObject is deactivated or the behaviour is destroyed.
 using System;
 using System.Collections;
@@ -36,18 +36,6 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         float until = -1f;
@@ -71,7 +59,6 @@ namespace UnityEngine
     {
         public bool isDone { get; protected set; }
         public float progress { get; protected set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         readonly Func<AsyncOperation, bool> step;

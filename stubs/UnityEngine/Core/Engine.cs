@@ -16,11 +16,10 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Behaviour> behaviours = new List<Behaviour>();
-        internal static readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
         static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
         internal static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
 
-        /// <summary>Exceptions thrown by the game's messages, coroutines and invokes (logged and swallowed, as Unity does).</summary>
+        /// <summary>Exceptions thrown by the game's messages and coroutines (logged and swallowed, as Unity does).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
         /// <summary>Raised at the start of each frame, and after the Update messages (for stand-ins that poll per frame).</summary>
         public static event Action FrameStarted, Updated;
@@ -71,7 +70,6 @@ namespace UnityEngine
             }
             ForLive("Update");
             Updated?.Invoke();
-            RunInvokes();
             Coroutines.Resume(Coroutines.Wait.Frame);
             Drain();
             ForLive("LateUpdate");
@@ -159,10 +157,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Sends a message (e.g. OnApplicationQuit, OnApplicationPause(true), OnApplicationFocus(false)) to every live script.</summary>
-        public static void Broadcast(string message, object arg = null)
-            => Run(() => { foreach (var b in behaviours.ToArray()) if (!b.destroyed && b.go.Live) SendMessage(b, message, arg, arg != null); });
-
         /// <summary>Awake (once) and OnEnable (when enabled) for a behaviour whose GameObject is live.</summary>
         internal static void Awaken(Behaviour b)
         {
@@ -236,7 +230,7 @@ namespace UnityEngine
             if (c.destroyed) return;
             if (c is Behaviour b)
             {
-                if (b is MonoBehaviour mb) { Coroutines.Stop(mb, x => true); invokes.RemoveAll(i => i.target == mb); }
+                if (b is MonoBehaviour mb) Coroutines.Stop(mb, x => true);
                 if (b.awoken) SendMessage(b, "OnDestroy");
                 behaviours.Remove(b);
             }
@@ -255,36 +249,16 @@ namespace UnityEngine
             }
         }
 
-        // ---- Invoke / InvokeRepeating ----
-
-        internal sealed class PendingInvoke { public MonoBehaviour target; public string method; public float at, rate; }
-
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float rate)
-            => invokes.Add(new PendingInvoke { target = target, method = method, at = Time.time + time, rate = rate });
-
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (i.at > Time.time || !invokes.Contains(i)) continue;
-                if (i.rate > 0f) i.at += i.rate; else invokes.Remove(i);
-                if (Object.IsNull(i.target)) { invokes.Remove(i); continue; }
-                var m = FindMethod(i.target.GetType(), i.method, 0);
-                if (m == null) Debug.LogError($"Trying to Invoke method: {i.target.GetType().Name}.{i.method} couldn't be called.");
-                else Call(i.target, m, null);
-            }
-        }
-
         // ---- reset between tests ----
 
-        /// <summary>Destroys every object and clears scenes, invokes, coroutines, queued work, time and the stand-ins' caches.</summary>
+        /// <summary>Destroys every object and clears scenes, coroutines, queued work, time and the stand-ins' caches.</summary>
         public static void Reset()
         {
             Run(() =>
             {
                 foreach (var g in objects.Where(g => g.tf.parentT == null).ToArray()) DestroyNow(g);
             });
-            objects.Clear(); behaviours.Clear(); invokes.Clear(); destroyQueue.Clear(); operations.Clear();
+            objects.Clear(); behaviours.Clear(); destroyQueue.Clear(); operations.Clear();
             Coroutines.Clear();
             scheduler.Clear();
             fixedAccumulator = 0f;

@@ -14,7 +14,6 @@ namespace UnityEngine
         internal bool active = true;
         internal SceneData sceneData;   // meaningful on roots only; null = an asset (prefab), outside every scene
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, SceneManager.SceneForNewObjects) { }
         public GameObject(string name, params Type[] components) : this(name)
         {

@@ -13,10 +13,8 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] data;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { data = bytes; }
-        public byte[] bytes => data;
         public string text
         {
             get
@@ -109,7 +107,6 @@ namespace UnityEngine
 
         /// <summary>The registered assets and text files under <paramref name="path"/>; a folder with none holds one blank placeholder.</summary>
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             var prefix = path.TrimEnd('/') + "/";
@@ -125,9 +122,7 @@ namespace UnityEngine
             return arr;
         }
 
-        public static ResourceRequest LoadAsync(string path) => new ResourceRequest(path, typeof(Object));
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(path, type);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
 }

@@ -23,14 +23,11 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData data;
         internal Scene(SceneData data) { this.data = data; }
         public string name => data?.name;
-        public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects()
         {
             var d = data;
             return Engine.objects.Where(g => g.tf.parentT == null && g.sceneData == d && d != null).ToArray();
         }
-        public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-        public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public bool Equals(Scene other) => data == other.data;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => data?.handle ?? 0;

@@ -66,14 +66,11 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-
         float fill = 1f;
         Sprite overrideValue;
 
         public Sprite sprite { get; set; }
         public Sprite overrideSprite { get { return overrideValue != null ? overrideValue : sprite; } set { overrideValue = value; } }
-        public Type type { get; set; }
         public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
         public float alphaHitTestMinimumThreshold { get; set; }
     }
@@ -142,12 +139,9 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
         float minValueField, maxValueField = 1f, valueField;
         RectTransform handle;
 
-        public Direction direction { get; set; }
         /// <summary>The handle (a prefab's "Handle" child).</summary>
         public RectTransform handleRect { get { if (handle == null) handle = ScrollRect.Child(transform, "Handle"); return handle; } set { handle = value; } }
 
@@ -164,8 +158,6 @@ namespace UnityEngine.UI
     {
         RectTransform contentValue, viewportValue;
         Vector2 position = new Vector2(0f, 1f);
-
-        public Vector2 velocity { get; set; }
 
         /// <summary>The scrolled view (a prefab's "Viewport" child), and the content under it.</summary>
         public RectTransform viewport { get { if (viewportValue == null) viewportValue = Child(transform, "Viewport"); return viewportValue; } set { viewportValue = value; } }
