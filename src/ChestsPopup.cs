@@ -38,8 +38,6 @@ public class ChestsPopup : PopUp
     private void Awake()
     {
         Instance = this;
-        if (cards == null || cards.Length == 0)
-            cards = GetComponentsInChildren<ChestRewardItemUI>(true);
     }
 
     public static void Show()

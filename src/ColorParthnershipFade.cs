@@ -24,12 +24,7 @@ public class ColorParthnershipFade
 
     private void setColor(Color color)
     {
-        if (Targets == null)
-            return;
         foreach (var target in Targets)
-        {
-            if (target != null)
-                target.color = color;
-        }
+            target.color = color;
     }
 }

@@ -21,8 +21,7 @@ public class CustomSlider : Slider
         set
         {
             subValue = value;
-            float range = SubValueMax - minValue;
-            SubFill.fillAmount = range > 0 ? Mathf.Clamp01((this.value + subValue - minValue) / range) : 0f;
+            SubFill.fillAmount = Mathf.Clamp01((this.value + subValue - minValue) / (SubValueMax - minValue));
             BlueTextValue.gameObject.SetActive(subValue >= 0);
             RedTextValue.gameObject.SetActive(subValue < 0);
         }

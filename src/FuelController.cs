@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public class FuelController : MonoBehaviour
 {
@@ -22,9 +23,9 @@ public class FuelController : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.INITIALIZATION)
+        if (SceneManager.GetActiveScene().name == Loader.INITIALIZATION)
             return;
-        if (ProfileData.Instance == null || GameData.Instance == null || GameData.Instance.GameDataBase == null)
+        if (ProfileData.Instance == null || GameData.Instance == null)
             return;
         var player = ProfileData.Instance.PlayerData;
         FuelData fuel = GameData.Instance.GameDataBase.FuelData;

@@ -32,15 +32,7 @@ public static class NetworkTime
         if (update && !requested)
         {
             requested = true;
-            try
-            {
-                FirebaseController.GetServerTime(onServerTime);
-            }
-            catch (Exception e)
-            {
-                requested = false;
-                Debug.LogError("NetworkTime: server time not requested: " + e.Message);
-            }
+            FirebaseController.GetServerTime(onServerTime);
         }
         return NowCached;
     }
@@ -59,20 +51,18 @@ public static class NetworkTime
     }
 
     /// <summary>
-    /// The answer is the server's unix time, in seconds or milliseconds. An empty or unreadable
-    /// answer leaves the clock as it was.
+    /// The answer is the server's unix time in seconds. A failed or unreadable answer leaves the
+    /// clock as it was.
     /// </summary>
     private static void onServerTime(string answer)
     {
         requested = false;
         long serverTime;
-        if (string.IsNullOrEmpty(answer) || !long.TryParse(answer.Trim().Trim('"'), out serverTime))
+        if (string.IsNullOrEmpty(answer) || !long.TryParse(answer, out serverTime))
         {
             Debug.LogError("NetworkTime: no server time in answer: " + answer);
             return;
         }
-        if (serverTime > 100000000000L)
-            serverTime /= 1000;
 
         offset = serverTime - DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         Initialized = true;

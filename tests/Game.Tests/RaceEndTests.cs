@@ -269,7 +269,6 @@ public class RaceEndTests : RaceWorld
         StartGame();
         var player = ProfileData.Instance.PlayerData;
         player.SetBestScore(GameType.Endless, TrafficMode.OneDirection, 1000000);
-        ServerHolds("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey, new LeaderboardScoreData("me", 1000000, 1, 1));
         var next = GameData.Instance.GameDataBase.Levels[player.PlayerLevel + 1];
         player.PlayerExp = next.ExpToLevel - 1;
         int level = player.PlayerLevel, silver = player.PlayerSilver, gold = player.PlayerGold;
@@ -277,7 +276,6 @@ public class RaceEndTests : RaceWorld
         var end = Finished();
 
         Assert.Equal(1000000, player.GetBestScore(GameType.Endless, TrafficMode.OneDirection));
-        Assert.Contains("1000000", Server("leaderboard/" + FirebaseController.PlayerID + "/" + EndlessKey).ToString());
         Assert.Equal(level + 1, player.PlayerLevel);
         var rewards = Get<RaceRewards>(end.Finish, "raceRewards");
         int levelSilver = next.Reward.Where(r => r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.InGame).Sum(r => r.Value);

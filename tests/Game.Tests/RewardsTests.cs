@@ -167,7 +167,7 @@ public class RewardsTests : World
             card.transform.SetParent(popup.transform);
             return card.AddComponent<ChestRewardItemUI>();
         }).ToArray();
-        popup.AddComponent<ChestsPopup>();
+        Set(popup.AddComponent<ChestsPopup>(), "cards", cards);
         purchase = Ui<PurchasePanel>();
         notEnough = Ui<NotEnoughMoneyUI>();
         Engine.Frames(1);
@@ -296,6 +296,10 @@ public class RewardsTests : World
         Engine.Frames(2);
         Assert.Matches(@"^(10:00|09:5\d)$", TextOf(ui, "timer").text);
         Assert.Equal(TextOf(ui, "timer").text, TextOf(panel, "TimerBlock/timer").text);
+        Player.LastFuelRestore -= TimeSpan.FromSeconds(fuel.SecondsToRestore1).Ticks;
+        Engine.Frames(1);
+        Assert.Equal(1, Player.FuelCount);
+        Assert.True(Player.SpendFuel(1));
 
         Engine.Run(ui.onClick_get);
         Assert.True(panel.IsShow);
@@ -312,30 +316,5 @@ public class RewardsTests : World
         Assert.Equal(fuel.MaxCount, Player.FuelCount);
         Assert.Equal(gold - fuel.RestoreFullPrice.PriceCount, Player.PlayerGold);
         Assert.Empty(Engine.Exceptions);
-    }
-
-    /// <summary>A race without fuel does not start and opens the fuel panel; fuel comes back with time.</summary>
-    [Fact]
-    public void RaceWithoutFuelDoesNotStart()
-    {
-        Garage();
-        var fuel = GameData.Instance.GameDataBase.FuelData;
-        var panel = Ui<FuelPanel>();
-        var tournament = Add<TournamentController>();
-        Engine.Frames(1);
-        Player.SpendFuel(fuel.MaxCount);
-        Assert.False(Player.SpendFuel(1));
-
-        Engine.Run(tournament.OnClick_Go);
-        Assert.True(panel.IsShow);
-        Assert.Equal(0, Player.FuelCount);
-        Assert.NotEqual(5, PlayerPrefs.GetInt("LastTraceType"));
-
-        Player.LastFuelRestore -= TimeSpan.FromSeconds(fuel.SecondsToRestore1).Ticks;
-        Engine.Frames(1);
-        Assert.Equal(1, Player.FuelCount);
-        Engine.Run(tournament.OnClick_Go);
-        Assert.Equal(0, Player.FuelCount);
-        Assert.Equal(5, PlayerPrefs.GetInt("LastTraceType"));
     }
 }

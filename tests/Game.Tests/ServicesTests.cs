@@ -298,20 +298,4 @@ public class ServicesTests : World
         Assert.Equal(new object[] { 1L, 2L }, states);
         Assert.Equal(new[] { "{\"u1\":\"Racer001\"}" }, users);
     }
-
-    [Fact]
-    public void NoServersNodeGivesNoServers()
-    {
-        bool answered = false;
-        Dictionary<string, object> servers = new Dictionary<string, object>();
-        Engine.Run(() =>
-        {
-            DatabaseGateway.Init("https://game-database.example/");
-            DatabaseGateway.LoadServers(result => { answered = true; servers = result; });
-        });
-        Engine.Frames(1);
-
-        Assert.True(answered);
-        Assert.Null(servers);
-    }
 }

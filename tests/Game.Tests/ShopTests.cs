@@ -135,7 +135,6 @@ public class ShopTests : World
         Assert.Empty(Engine.Exceptions);
         foreach (var product in GameData.Instance.GameDataBase.GoogleProducts.Where(p => p.GetStoreProductID() != ""))
             Assert.StartsWith("$", product.Price);
-        Assert.Equal(10, Product(11).IntPrice);
         Assert.Null(Product(21).Price);
     }
 

@@ -351,6 +351,8 @@ public class TournamentTests : World
                 f.SetValue(o, Part(group, f.Name, f.FieldType));
             else if (f.FieldType.IsClass && f.FieldType.IsDefined(typeof(System.SerializableAttribute), false))
                 f.SetValue(o, Filled(f.FieldType, group));
+            else if (f.FieldType.IsArray)
+                f.SetValue(o, System.Array.CreateInstance(f.FieldType.GetElementType(), 0));
         return o;
     }
 
