@@ -20,11 +20,8 @@ public class Car : CarSound
     public CarData Data;
 
     public Material[] BodyMaterial;
-    [NonSerialized]
     public Material Color;
-    [NonSerialized]
     public Material Custom;
-    [NonSerialized]
     public Material ChameleonMaterial;
     [Header("Новый тип света(Mesh)")]
     [NonSerialized]

@@ -335,7 +335,7 @@ public class CompainFinish : MonoBehaviour
                     NextButtonText.text = Localizator.Get("ingame_restart");
                 }
             }
-            else if (CampainManager.Instance.CurrentChapter + 1 < chapters.Length - 1)
+            else
             {
                 Debug.Log("Next");
                 Next.interactable = true;

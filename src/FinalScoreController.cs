@@ -67,6 +67,8 @@ public class FinalScoreController : MonoBehaviour {
 	public void initialize (RaceResult result, RaceRewards rewards) {
 		this.rewards = rewards;
 		isInitialized = true;
+		analyticsData = new Analytics_Finish (ProfileData.CurrentCar.Id, ProfileData.CurrentCar.Stars, RaceManager.Config.GameType.ToString (), (int)RaceManager.Config.Track,
+			result.score, rewards.UserExp, rewards.UserMoney, ProfileData.Instance.PlayerData.PlayerLevel, false, (int)ScoreManager.RaceTime);
 		//-init
 		gameObject.SetActive (true);
 		GameManager.Instance.CurrentCar.engineRunning = false;

@@ -230,6 +230,8 @@ public class RentBar : MonoBehaviour
 
         AddPrices(price5, price10, priceFull, carId);
 
+        PriceAuto(price5, For5Track, "5");
+        PriceAuto(price10, For10Track, "10");
         // Full, Details and Offer all buy the whole car with the full price.
         PriceAuto(priceFull, Full, "Auto");
 		PriceAuto(priceFull, Details, "Auto");

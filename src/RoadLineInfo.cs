@@ -61,7 +61,7 @@ public class RoadLineInfo
                     // The gap allows half of each car's length plus 2 units of margin.
                     float deltaLength = carBot.carLength / 2 + nextCarBot.carLength / 2 + 2;
                     if(!carBot.isOppositeDirection)
-                        if (carBot.t.position.z + deltaLength > nextCarBot.t.position.z || carBot.t.position.z - deltaLength < nextCarBot.t.position.z)
+                        if (carBot.t.position.z + deltaLength > nextCarBot.t.position.z && carBot.t.position.z - deltaLength < nextCarBot.t.position.z)
                         {
                             carBot.setMaxSpeed(Mathf.Min(nextCarBot.SpeedKMH - 5f, 120f));
                             changedSpeed = true;

@@ -25,6 +25,11 @@ public class ScoreManager : TimerAudio
         get { return Instance == null ? 0 : Instance.oppositeBonusTime; }
     }
 
+    public static float RaceTime
+    {
+        get { return Instance == null ? 0 : Instance.raceTime; }
+    }
+
     public static int CurrentCheckpointIndex
     {
         get { return Instance == null ? 0 : Instance.currentCheckPointsCounter; }

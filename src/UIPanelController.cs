@@ -231,6 +231,7 @@ public class UIPanelController : MonoBehaviour
         Silver.onClick.AddListener(actionOne);
         Gold.onClick.AddListener(actionOne);
         FakeButtonTournament.onClick.AddListener(actionOne);
+        Leaderboard.onClick.AddListener(actionOne);
         actionOne = new UnityEngine.Events.UnityAction(ShowScreen);
 
         actionOne += new UnityEngine.Events.UnityAction(HideBack);
@@ -285,6 +286,10 @@ public class UIPanelController : MonoBehaviour
 
         actionOne = new UnityEngine.Events.UnityAction(ShowContracts);
         Contracts.onClick.AddListener(actionOne);
+
+        actionOne = new UnityEngine.Events.UnityAction(ShowLeaderboard);
+        actionOne += new UnityEngine.Events.UnityAction(ShowBack);
+        Leaderboard.onClick.AddListener(actionOne);
 
 
         Go.onClick.AddListener(GoButton);

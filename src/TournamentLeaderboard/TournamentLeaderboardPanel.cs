@@ -433,7 +433,7 @@ namespace TournamentLeaderboard
                         dataRows = data.league10_bottom;
                         // Fixed place offsets for the bottom and top tables; top1 keeps 0 so its
                         // row is first place.
-                        startPlace = 25;
+                        startPlace = 49;
                         rewards = data.rewards.league10;
                         break;
                     case 11:

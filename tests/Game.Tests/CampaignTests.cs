@@ -149,6 +149,26 @@ public class CampaignTests : World
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void AWonMissionOfALaterChapterOffersTheNextOne()
+    {
+        StartGame();
+        Player.PlayerLevel = 3;
+        for (int quest = 0; quest < 2; quest++) Progress(0, quest).ApplyRewarded = new[] { true, true, true };
+        Player.CarrerProgress.Chapters[0].ApplyRewarded = true;
+        Player.CarrerProgress.CupsCount = 6;
+        var map = CampaignMap();
+        Click(map.Next);
+        Play(map, 0);
+
+        var finish = Finish(new RaceResult(100000, 100000, 100, 100, 100, 10));
+        Assert.Equal(1, CampainManager.Instance.CurrentChapter);
+        Assert.Equal(Localizator.Get("brief_next"), finish.NextButtonText.text);
+        Click(finish.Next);
+        Assert.Equal(1, CampainManager.Instance.CurrentQuest);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     static Button QuestButton(UICampainController map, int quest)
     {
         var slot = map.QuestPanel.dummy[quest];

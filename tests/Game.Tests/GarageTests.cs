@@ -134,6 +134,20 @@ public partial class GarageTests : World
     }
 
     [Fact]
+    public void StoreRentsACarForItsRentPrice()
+    {
+        Garage();
+        Player.PlayerSilver = 40000;
+        var store = Store(3);
+
+        store.PanelPricesAndRent.For10Track.btn.onClick.Invoke();
+
+        Assert.Equal(40000 - 3500, Player.PlayerSilver);
+        Assert.Equal((RentType.RENT, 10), (Saved().GetCarById(3).RentType, Saved().GetCarById(3).MaxIndexRent));
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void StoreSendsALockedCarToUnlockAndConfirmsAGoldCar()
     {
         Garage();
@@ -250,6 +264,11 @@ public partial class GarageTests : World
         Assert.Equal(1, ProfileData.CurrentCar.ColorBodyIndex);
         Assert.Equal(5000 - 1500, Player.PlayerSilver);
         Assert.True(Saved().GetCarById(1).IsColorPurchased[1]);
+        var car = Singleton<GameManager>.Instance.CurrentCar;
+        var paint = car.GetComponentsInChildren<Renderer>().Single(r => r.CompareTag("Body")).sharedMaterials[0];
+        Assert.StartsWith(car.Color.name, paint.name);
+        Assert.True(paint.HasProperty("_ColorDiffuse"));
+        Assert.Same(car.Color, car.BodyMaterial[0]);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -296,9 +315,10 @@ public partial class GarageTests : World
     /// <summary>The garage canvas with the panel controller (its counters set as the scene sets them) and the prefabs its buttons open.</summary>
     static UIPanelController Panels()
     {
-        foreach (var path in new[] { "UI/Panel[AutoStore]", "UI/Panel[Customization]", "UI/Panel-Upgrades", "UI/Panel[MapSelection]", "UI/Panel[Settings]", "UI/Panel[Contracts]" })
+        foreach (var path in new[] { "UI/Panel[AutoStore]", "UI/Panel[Customization]", "UI/Panel-Upgrades", "UI/Panel[MapSelection]", "UI/Panel[Settings]", "UI/Panel[Contracts]", "UI/Panel[Leaderboard]" })
             Resources.Register(path, new GameObject(path.Substring(3), typeof(RectTransform)));
         var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+        canvas.transform.SetParent(new GameObject("Garage").transform);
         var panels = Ui<UIPanelController>(c =>
         {
             c.transform.SetParent(canvas.transform);
@@ -312,7 +332,7 @@ public partial class GarageTests : World
     }
 
     static bool Open(UIPanelController panels, string name) =>
-        panels.transform.parent.GetComponentsInChildren<RectTransform>().Any(t => t.name == name + "(Clone)");
+        panels.transform.root.GetComponentsInChildren<RectTransform>().Any(t => t.name == name + "(Clone)");
 
     [Fact]
     public void GarageButtonsOpenTheirPanelsAndBackClosesThem()
@@ -320,7 +340,7 @@ public partial class GarageTests : World
         Garage();
         var panels = Panels();
         var buttons = new[] { (panels.AutoStore, "Panel[AutoStore]"), (panels.Custom, "Panel[Customization]"), (panels.Upgrade, "Panel-Upgrades"),
-            (panels.Changes, "Panel[MapSelection]"), (panels.Settings, "Panel[Settings]") };
+            (panels.Changes, "Panel[MapSelection]"), (panels.Settings, "Panel[Settings]"), (panels.Leaderboard, "Panel[Leaderboard]") };
 
         foreach (var (button, panel) in buttons)
         {

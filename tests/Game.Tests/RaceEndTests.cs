@@ -235,6 +235,11 @@ public class RaceEndTests : RaceWorld
         Assert.Equal(score, uploaded.Score);
         Escape();
         RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE, 20f);
+        var finish = UnityEngine.Analytics.Analytics.Events.Single(e => e.Key == "finish").Value;
+        Assert.Equal(ProfileData.CurrentCar.Id, finish["carName"]);
+        Assert.Equal("Endless", finish["mode"]);
+        Assert.Equal(new object[] { score, rewards.UserExp, rewards.UserMoney }, new[] { finish["score"], finish["exp"], finish["money"] });
+        Assert.True((int)finish["time"] > 0);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -182,6 +182,27 @@ public class RaceTests : RaceWorld
         Clean();
     }
 
+    [Fact]
+    public void ABotSlowsForTheBotAheadOnlyWithinTheGap()
+    {
+        var race = StartRace(GameType.Time);
+        var rear = WaitForBot(race, b => !b.isOppositeDirection);
+        var front = WaitForBot(race, b => !b.isOppositeDirection && b != rear);
+        var line = new RoadLineInfo(1, rear.t.position.x);
+        line.allCars.AddRange(new[] { rear, front });
+        Engine.Run(() => { rear.SetSpeed(70); front.SetSpeed(50); });
+
+        front.t.position = rear.t.position + new Vector3(0, 0, 45);
+        Engine.Run(() => line.CheckBotsSpeed(new CarController[0]));
+        Assert.Equal(70, rear.maxSpeed);
+
+        front.t.position = rear.t.position + new Vector3(0, 0, 5);
+        int ahead = front.SpeedKMH;
+        Engine.Run(() => line.CheckBotsSpeed(new CarController[0]));
+        Assert.Equal(ahead - 5, rear.maxSpeed);
+        Clean();
+    }
+
     // ---- 20. Road ----
 
     [Fact]
@@ -223,11 +244,9 @@ public class RaceTests : RaceWorld
         var car = race.Player;
         var flasherUI = race.EventsUI.transform.Find("flasherContainer").gameObject;
         var lamp = car.transform.Find("BodyPivot/migalca_police_body (1)").gameObject;
-        RunUntil(() =>
-        {
-            car.speedMS = 100 / 3.6f;
-            return race.Flasher.enabled;
-        }, 25);
+        car.speedMS = 100 / 3.6f;
+        Engine.Run(() => Assert.True(TrafficManager.TryToSpawnFlasher()));
+        Assert.True(race.Flasher.enabled);
         var bot = WaitForBot(race, b => !b.isOppositeDirection && !b.IsCortegeBot && !b.IsTruckBot);
         var line = bot.currentLine;
         car.speedMS = bot.speed / 3.6f;
@@ -240,6 +259,12 @@ public class RaceTests : RaceWorld
         Assert.NotSame(line, bot.currentLine);
         Drive(10);
         Assert.False(CarFlasher.IsFlasherActiveStatic || flasherUI.activeSelf || lamp.activeSelf);
+        // The events manager starts an event of its own 15 to 20 s into the race.
+        RunUntil(() =>
+        {
+            car.speedMS = 100 / 3.6f;
+            return race.Flasher.enabled || race.Truck.IsBusy || race.Cortege.Any(b => b.IsBusy);
+        }, 20);
         Clean();
     }
 

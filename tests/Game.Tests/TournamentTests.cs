@@ -188,6 +188,8 @@ public class TournamentTests : World
         ServerHolds("tournament/ann", new { name = "Ann", score = 50, league = 1, season, carId = 2, carRating = 1.1 });
         ServerHolds("tournament/bob", new { name = "Bob", score = 10, league = 1, season, carId = 1, carRating = 1.0 });
         ServerHolds("tournament/cid", new { name = "Cid", score = 120, league = 2, season, carId = 1, carRating = 1.4 });
+        for (int i = 0; i < 55; i++)
+            ServerHolds("tournament/p" + i, new { name = "P" + i, score = 1000 + i, league = 10, season, carId = 1, carRating = 1.0 });
         var button = Add<TournamentGarageButton>();
 
         Engine.Run(() => panel.onClick_leaderboard());
@@ -197,8 +199,11 @@ public class TournamentTests : World
 
         string Shown(Component c, string field) => Get<Text>(c, field).text;
         var rows = panel.LeaderboardPanel.GetComponentsInChildren<LeagueTitle>().Select(l => Get<LeaderboardTableRow[]>(l, "rows").Where(r => r.gameObject.activeSelf).ToArray()).ToArray();
-        Assert.Equal(new[] { "2 Ann 50", "3 Me 30", "4 Bob 10" }, rows[0].Select(r => Shown(r, "place") + " " + Shown(r, "username") + " " + Shown(r, "score")));
-        Assert.Equal(new[] { "1 Cid 120" }, rows[1].Select(r => Shown(r, "place") + " " + Shown(r, "username") + " " + Shown(r, "score")));
+        string[] Lines(LeaderboardTableRow[] shown) => shown.Select(r => Shown(r, "place") + " " + Shown(r, "username") + " " + Shown(r, "score")).ToArray();
+        Assert.Equal(new[] { "57 Ann 50", "58 Me 30", "59 Bob 10" }, Lines(rows[0]));
+        Assert.Equal(new[] { "56 Cid 120" }, Lines(rows[1]));
+        // League 10's bottom block: the 50th best of its 55 players and those below.
+        Assert.Equal(new[] { "50 P5 1005", "51 P4 1004", "52 P3 1003", "53 P2 1002", "54 P1 1001" }, Lines(rows[2]));
         Assert.Same(TournamentLeaderboardPanel.ActiveStrip, Get<Image>(rows[0][1], "background").overrideSprite);
         Assert.Null(Get<Image>(rows[0][0], "background").overrideSprite);
         Assert.Equal("Rookie league", Shown(board, "leagueField"));
@@ -401,7 +406,7 @@ public class TournamentTests : World
         var container = Get<GameObject>(board, "leaderboardContainer");
         var scroll = Child<ScrollRect>(container, "Scroll");
         var list = Child<CustomLayoutImproved>(scroll.gameObject, "Content");
-        Set(board, "leaguesViews", new[] { 1, 2 }.Select(id =>
+        Set(board, "leaguesViews", new[] { 1, 2, 10 }.Select(id =>
         {
             var block = new GameObject("League" + id, typeof(RectTransform));
             block.transform.SetParent(list.transform, false);

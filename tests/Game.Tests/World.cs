@@ -116,7 +116,8 @@ public abstract class World : IDisposable
     static FieldInfo FieldOf(Type t, string field) =>
         t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? FieldOf(t.BaseType, field);
 
-    /// <summary>A car prefab as Cars/TrafficCars holds it: the car with its controller, body and four wheels.</summary>
+    /// <summary>A car prefab as Cars/TrafficCars holds it: the car with its controller, body (a renderer tagged Body and
+    /// the paint materials) and four wheels.</summary>
     protected static void CarPrefab(string nameId)
     {
         var go = new GameObject(nameId);
@@ -131,8 +132,15 @@ public abstract class World : IDisposable
         var chassis = new GameObject("Chassis").transform;
         chassis.SetParent(body);
         new GameObject("collider").transform.SetParent(chassis);
+        var paint = new GameObject("Body", typeof(MeshRenderer)) { tag = "Body" };
+        paint.transform.SetParent(body);
+        paint.GetComponent<Renderer>().sharedMaterials = new[] { new Material { name = "Body" } };
         go.AddComponent<CarController>();
-        go.AddComponent<Car>().BodyMaterial = new Material[1];
+        var car = go.AddComponent<Car>();
+        car.BodyMaterial = new Material[1];
+        car.Color = new Material { name = "Body_Color" };
+        car.Custom = new Material { name = "Body_Custom" };
+        car.ChameleonMaterial = new Material { name = "Body_Chameleon" };
     }
 
     public virtual void Dispose()
