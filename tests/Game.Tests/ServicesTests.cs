@@ -43,25 +43,24 @@ public class ServicesTests : World
         Assert.Contains(tip.text, new[] { Localizator.Get("tip_1"), Localizator.Get("tip_2") });
         Assert.StartsWith("Pass", Localizator.Get("tip_1"));
 
-        Resources.Register("DB/Translations/ru", new TextAsset("{\"garage\":\"Гараж\"}"));
         Localizator.SetLanguage(Language.ru);
 
         Assert.Equal("Гараж", garage.text);
-        Assert.Equal("go", Localizator.Get("go"));
+        Assert.Equal("no_such_key", missing.text);
         Assert.Equal((int)Language.ru, PlayerPrefs.GetInt("Language"));
     }
 
     [Fact]
     public void TheFirstStartTakesTheDeviceLanguageAndLaterStartsKeepIt()
     {
-        Resources.Register("DB/Translations/ru", new TextAsset("{\"garage\":\"Гараж\"}"));
-        Application.systemLanguage = SystemLanguage.Russian;
-        Add<Localizator>();
+        Application.systemLanguage = SystemLanguage.German;
+        StartGame();
+        Assert.Equal(Loader.GARAGE_SCENE, SceneManager.GetActiveScene().name);
         Application.systemLanguage = SystemLanguage.English;
         Add<Localizator>();
 
-        Assert.Equal(Language.ru, Localizator.language);
-        Assert.Equal("Гараж", Localizator.Get("garage"));
+        Assert.Equal(Language.de, Localizator.language);
+        Assert.Equal("Wird geladen", Localizator.Get("loading"));
     }
 
     // 6. Audio and settings
