@@ -200,7 +200,9 @@ public class ChestModelController : MonoBehaviour
 
     private void OnDisable()
     {
-        ChestModelController.Reset();
+        // A chest replaced by a newer one leaves the new Instance alone.
+        if (Instance == this)
+            ChestModelController.Reset();
     }
 
     public static void OpenCard(int cardIndex)

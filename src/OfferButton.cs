@@ -153,6 +153,7 @@ public class OfferButton : MonoBehaviour
             sale.text =
                 string.Format(Localizator.Get("offer_sale"), googlePlayProduct.Discount);
             title.text = Localizator.Get("offer_title");
+            timer.gameObject.SetActive(true);
             background.sprite = Resources.Load<Sprite>("Offers/" + offer.imageName + "_button");
         }
         else if (specialOffer != null)

@@ -88,9 +88,9 @@ public class OffersButtonsController : MonoBehaviour
         if ((WeekendOfferData == null) || WeekendOfferData.remainingTime <= 0)
             items.Remove(OfferType.Weekend);
 
-        // Fallback items are added only when neither the first-days nor the weekend offer is
-        // present; Add does not skip entries already there.
-        if (!items.Contains(OfferType.FirstDays) && !items.Contains(OfferType.Weekend))
+        // Fallback items are added once, only when neither the first-days nor the weekend offer is
+        // present.
+        if (!items.Contains(OfferType.FirstDays) && !items.Contains(OfferType.Weekend) && !items.Contains(OfferType.NoADS))
         {
             items.Add(OfferType.NoADS);
             items.Add(OfferType.RandomSpecial1);

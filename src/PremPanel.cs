@@ -23,10 +23,12 @@ public class PremPanel : MonoBehaviour
 	[SerializeField] private bool initedOnStart = false;
 
 	private PremiumBankItem item;
+	private Sprite premSprite;
 
 	private void Awake()
 	{
 		Instance = this;
+		premSprite = premImage.sprite;
 		// A scene-placed panel starts hidden; a loaded one is shown right after instantiation by
 		// Show.
 		if(initedOnStart)
@@ -48,7 +50,7 @@ public class PremPanel : MonoBehaviour
 
 	public void hide()
 	{
-		// Drops the sprite reference before hiding.
+		// Drops the sprite reference before hiding; show puts it back.
 		premImage.sprite = null;
 		gameObject.SetActive(false);
 		if(!initedOnStart)
@@ -61,6 +63,7 @@ public class PremPanel : MonoBehaviour
 
 	public void show()
 	{
+		premImage.sprite = premSprite;
 		gameObject.SetActive(true);
 	}
 

@@ -31,12 +31,13 @@ public class RentData
     {
         // Any change resets the race counter; RENT adds races to what is left of the limit, NONE
         // clears it, FULL keeps it.
+        int used = this.CurrentIndexRent;
         this.CurrentIndexRent = 0;
 
         switch (type)
         {
             case RentType.RENT:
-                this.MaxIndexRent += value;
+                this.MaxIndexRent += value - used;
                 break;
             case RentType.NONE:
                 this.MaxIndexRent = 0;

@@ -111,6 +111,7 @@ public class RewardPanel : PopUp
                     if (TournamentController.Instance.IsActiveTournament)
                     {
                         showAdvButton.gameObject.SetActive(true);
+                        showAdvButton.interactable = true;
                     }
                     else
                         showAdvButton.gameObject.SetActive(false);

@@ -52,6 +52,11 @@ public class RewardsTests : World
         Assert.Equal(silver + 2000, Player.PlayerSilver);
         Assert.Equal("2000", TextOf(panel, "textValueField").text);
         Assert.Equal(2, Advertisement.Shown.Count);
+        Assert.False(panel.showAdvButton.interactable);
+        // A later money reward, during a tournament, can be doubled again.
+        TournamentController.Instance.IsActiveTournament = true;
+        RewardPanel.Show(new Reward { Type = GiftType.Money, SubIndex = 0, Value = 10 });
+        Assert.True(panel.showAdvButton.interactable);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -209,6 +214,12 @@ public class RewardsTests : World
         Assert.Equal(gold - general.CardsPrices[0].PriceCount, Player.PlayerGold);
         RunUntil(() => ChestsPopup.CanTakeCards);
         Assert.Equal(general.CardsPrices[1].PriceCount.ToString(), Model(2).openPrice.text);
+
+        // The next chest opened over the shown one keeps its own cards.
+        Player.AddChests(ChestType.General, 1);
+        Engine.Run(ChestsPopup.Show);
+        Engine.Frames(2);
+        Assert.All(Enumerable.Range(0, 3), i => Assert.NotNull(Model(i)));
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -276,6 +287,19 @@ public class RewardsTests : World
         Assert.False(Player.IsCarPurchased(3));
         Assert.False(info.gameObject.activeSelf);
         Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>A car rented again keeps its driven races counted: 2 rented, 1 driven, 2 more leave 3.</summary>
+    [Fact]
+    public void RentingAgainAddsToTheRacesLeft()
+    {
+        Garage();
+        new Reward { Type = GiftType.Car, SubIndex = 3, Value = 2 }.TakeReward();
+        GameManager.Instance.SetInitCar(3);
+        ProfileData.Instance.OnFinishTrack();
+        new Reward { Type = GiftType.Car, SubIndex = 3, Value = 2 }.TakeReward();
+        var rent = Player.GetCarById(3);
+        Assert.Equal(3, rent.MaxIndexRent - rent.CurrentIndexRent);
     }
 
     // ---- 46. Fuel ----

@@ -284,6 +284,20 @@ public class ShopTests : World
         Assert.Empty(Engine.Exceptions);
     }
 
+    /// <summary>A panel placed in the scene starts hidden and, shown for an item, keeps its premium image.</summary>
+    [Fact]
+    public void ScenePremPanelShowsItsImageForAnItem()
+    {
+        var bank = OpenBank(Garage());
+        var sprite = new Sprite();
+        var panel = Ui<PremPanel>(p => { Set(p, "initedOnStart", true); Get<Image>(p, "premImage").sprite = sprite; });
+        Assert.False(panel.gameObject.activeSelf);
+
+        In<PremiumBankItem>(bank, "Prem201").onClick_open();
+        Assert.True(panel.gameObject.activeSelf);
+        Assert.Same(sprite, Get<Image>(panel, "premImage").sprite);
+    }
+
     [Fact]
     public void NoAdsAndKeysAreGranted()
     {
@@ -329,6 +343,12 @@ public class ShopTests : World
         var button = Object.FindObjectOfType<OfferButton>();
         Assert.True(OfferButton.IsActive(1));
         Assert.Equal(Product(401).Price, Text(button, "newPrice"));
+        // A special offer hides the timer; the timed offer shown after it brings it back.
+        var timed = GameData.Instance.GameDataBase.GetOffer(1);
+        button.Show(GameData.Instance.GameDataBase.GetSpecialOffer(1));
+        Assert.False(Get<Text>(button, "timer").gameObject.activeSelf);
+        button.Show(timed);
+        Assert.True(Get<Text>(button, "timer").gameObject.activeSelf);
 
         button.onClick();
         var popup = Object.FindObjectOfType<OfferPopUpManager>();
