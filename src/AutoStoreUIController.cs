@@ -449,8 +449,6 @@ public class AutoStoreUIController : MonoBehaviour, IStatsUpdate
 			PanelStatistic.StarsPanel.SetActive(true);
 			break;
 		case RentType.NONE:
-			PanelStatistic.StarsPanel.SetActive(true);
-			break;
 		default:
 			if (ProfileData.Instance.PlayerData.UnlockedCars[carData.Id] == false)
 			{

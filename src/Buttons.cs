@@ -41,6 +41,9 @@ public class Buttons : MonoBehaviour {
 			}
 			i++;
 		}
+		// With no such car there is nothing to switch to.
+		if (countCarsRent == 0)
+			return;
 		switch (type)
 		{
 			case "FORWARD":

@@ -477,8 +477,8 @@ public class CustomizationUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Expects "Color" or "Disk". Any other string rebuilds the current type. Switching tabs first
-    /// tears down the other tab's panels, committing or reverting its preview.
+    /// Expects "Color" or "Disk". Any other string rebuilds the current type. Opening a tab first
+    /// tears down the panels built, committing or reverting their preview.
     /// </summary>
     public void OnInitialized(string type)
     {
@@ -487,8 +487,7 @@ public class CustomizationUI : MonoBehaviour
         {
             case "Color":
             {
-                if (CustomizeType == CustomizeType.DISKS)
-                    OnDestruct();
+                OnDestruct();
                 CustomizeType = CustomizeType.COLORS;
                 // OldIndex is the fallback that OnDestruct restores when the player leaves on an
                 // unowned item.
@@ -497,8 +496,7 @@ public class CustomizationUI : MonoBehaviour
                 break;
             case "Disk":
             { 
-                if (CustomizeType == CustomizeType.COLORS)
-                    OnDestruct();
+                OnDestruct();
                     CustomizeType = CustomizeType.DISKS;
                 CurrentIndexDisk = OldIndexDisk = ProfileData.CurrentCar.DiskAndColorIndex[0];
             }
@@ -545,7 +543,10 @@ public class CustomizationUI : MonoBehaviour
     public void OnDestruct()
     {
         // Commits an owned selection to the profile. For an unowned one, it reverts to the last
-        // committed index and re-applies it to the car model.
+        // committed index and re-applies it to the car model. With no panels built there is no
+        // selection to commit.
+        if (Items == null)
+            return;
         switch (CustomizeType)
         {
             case CustomizeType.COLORS:
@@ -583,9 +584,8 @@ public class CustomizationUI : MonoBehaviour
         }
 
 
-        // After teardown the state is back to a fresh colours view with index 0. Setting this to
-        // COLORS means a later tab switch to "Disk" sees COLORS and tears down again, which is
-        // harmless because the content is already empty.
+        // After teardown the state is back to a fresh colours view with index 0, and Items is
+        // null, so a later tab switch or close does not tear down again.
         CustomizeType = CustomizeType.COLORS;
         CurrentIndexColor = 0;
         CurrentIndexDisk = 0;

@@ -86,9 +86,6 @@ public class MapSelectionUI : MonoBehaviour
     private IEnumerator Start() //3
     {
         UIPanelController.ShowFuelButton();
-        // The subscription is removed in OnDisable, but Start runs only once. After the menu is
-        // disabled and enabled again, fuel updates no longer arrive.
-        ProfileData.Instance.PlayerData.OnChangeFuelCount += updateFuelCounter;
         updateFuelCounter();
 
         // Waits two frames so that the menus the fast steps click through have been set up.
@@ -190,6 +187,8 @@ public class MapSelectionUI : MonoBehaviour
         ScrollViewType.SetActive(true);
         ScrollViewSingle.SetActive(false);
         ScrollViewLevel.SetActive(false);
+        // Subscribed on each enable, as OnDisable removes it.
+        ProfileData.Instance.PlayerData.OnChangeFuelCount += updateFuelCounter;
 
         // The lock panel covers the league until the player reaches leagueLevelLock.
         leagueLockPanel.SetActive(ProfileData.Instance.PlayerData.PlayerLevel < leagueLevelLock);

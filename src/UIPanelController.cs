@@ -474,8 +474,8 @@ public class UIPanelController : MonoBehaviour
             SettingsPanel.gameObject.SetActive(false);
             Destroy(SettingsPanel.gameObject);
             SettingsPanel = null;
+            SetAlphaTapFingers();
         }
-        SetAlphaTapFingers();
     }
 
     void ShowLeaderboard()
@@ -623,8 +623,8 @@ public class UIPanelController : MonoBehaviour
             GoPanel.gameObject.SetActive(false);
             Destroy(GoPanel.gameObject);
             GoPanel = null;
+            SetAlphaTapFingers();
         }
-        SetAlphaTapFingers();
     }
 
     /// <summary>

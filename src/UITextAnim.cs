@@ -44,12 +44,12 @@ public class UITextAnim : MonoBehaviour
                         }
                         break;
                     case TypeGoodness.AA:
-                        if (i > 1) {
+                        if (i < 2) {
                             continue;
                         }
                         break;
                     case TypeGoodness.AAA:
-                        if (i > 2) {
+                        if (i < 3) {
                             continue;
                         }
                         break;

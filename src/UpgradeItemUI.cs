@@ -359,8 +359,8 @@ public class UpgradeItemUI : MonoBehaviour
         if (advReduceCor != null) StopCoroutine(advReduceCor);
         LoadingOverlay.Hide();
         ProfileData.CurrentCar.ReduceUpgradeTimer(detailType);
-        long timeTick = carData.GetUpgradeEndTicks(detailType);
-        timerField.initialize(timeTick, Localizator.Get("upgrade_timer"));
+        upgradeTimer = carData.GetUpgradeEndTicks(detailType);
+        timerField.initialize(upgradeTimer, Localizator.Get("upgrade_timer"));
     }
 
     public void onClick_purchase()

@@ -109,7 +109,7 @@ namespace UI {
                     if ((ProfileData.Instance.PlayerData.PlayerLevel + 1) < currentCarRef.LevelLock) {
                         statsBar.SetStatus(string.Format(Localizator.Get("level_is_required"), currentCarRef.LevelLock), 3);
                     } else {
-                        statsBar.SetStatus(Localizator.Get("does_not_purchased"), 2);
+                        statsBar.SetStatus(Localizator.Get("does_not_purchased"), 0);
                     }
                     break;
             }

@@ -175,6 +175,21 @@ public partial class GarageTests : World
     }
 
     [Fact]
+    public void StoreShowsACarNotOwnedAsNotOwned()
+    {
+        Garage();
+        var stats = Store(3).PanelStatistic;
+        Assert.Equal("", stats.TextStatus.text);
+        Assert.False(stats.ImageStatus.enabled);
+
+        stats.gameObject.SetActive(false);
+        stats.gameObject.SetActive(true);
+        Assert.Equal(Localizator.Get("does_not_purchased"), stats.TextStatus.text);
+        Assert.True(stats.StatusPanel.activeSelf);
+        Assert.False(stats.ImageStatus.enabled);
+    }
+
+    [Fact]
     public void NewCarMarkerShowsOnceAndAgainForANewProfile()
     {
         Garage();
@@ -310,6 +325,43 @@ public partial class GarageTests : World
         ui.gameObject.SetActive(false);
         Assert.Equal(1, ProfileData.CurrentCar.DiskAndColorIndex[0]);
         Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void CustomisationTabsBuildOneSetAndKeepTheSavedColourOnReopen()
+    {
+        Garage();
+        ProfileData.CurrentCar.IsColorPurchased[1] = true;
+        ProfileData.CurrentCar.ColorBodyIndex = 1;
+        var ui = Customization();
+
+        ui.defaultViewButton.onClick.Invoke();
+        Engine.Frames(2);
+        Assert.Equal(4, ui.ScrollViewColor.content.childCount);
+        ui.DisksButton.onClick.Invoke();
+        ui.DisksButton.onClick.Invoke();
+        Engine.Frames(2);
+        Assert.Equal((0, 3), (ui.ScrollViewColor.content.childCount, ui.ScrollViewDisks.content.childCount));
+
+        ui.gameObject.SetActive(false);
+        ui.gameObject.SetActive(true);
+        ui.DisksButton.onClick.Invoke();
+        Engine.Frames(2);
+        ui.gameObject.SetActive(false);
+        Assert.Equal(1, ProfileData.CurrentCar.ColorBodyIndex);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TextAnimLaysOutAllButTheFirstCharactersItsTypeSkips()
+    {
+        var anim = Ui<UITextAnim>(a => { for (int i = 0; i < 14; i++) Child<Text>(a.gameObject); });
+        Engine.Frames(1);
+        bool[] Laid(int n) => anim.TextCombo.Take(n).Select(t => t.rectTransform.sizeDelta.y == 120).ToArray();
+        Assert.Equal(new[] { false, false, false, true }, Laid(4));
+
+        anim.StartCoroutine(anim.ActivateAnimText("abc", UITextAnim.TypeGoodness.AA));
+        Assert.Equal(new[] { false, false, true }, Laid(3));
     }
 
     /// <summary>The garage canvas with the panel controller (its counters set as the scene sets them) and the prefabs its buttons open.</summary>
