@@ -318,9 +318,9 @@ public class CompainFinish : MonoBehaviour
                 ProfileData.Instance.PlayerData.CarrerProgress.Chapters[CampainManager.Instance.CurrentChapter].ApplyRewarded = CampainManager.Instance.IsShowReward = true;
                 CampainManager.Instance.TempChapterNumber = CampainManager.Instance.CurrentChapter + 1;
                 CampainManager.Instance.TempChapterReward = chapters[CampainManager.Instance.CurrentChapter].Reward;
-                // Next is offered only if the following chapter index is below chapters.Length - 1
-                // and the cup condition holds. Otherwise the button becomes Restart.
-                if (CampainManager.Instance.CurrentChapter + 1 < chapters.Length - 1 && CampainManager.Instance.CheckConditionCups(CampainManager.Instance.CurrentChapter))
+                // Next is offered only if a following chapter exists and the cup condition holds.
+                // Otherwise the button becomes Restart.
+                if (CampainManager.Instance.CurrentChapter + 1 < chapters.Length && CampainManager.Instance.CheckConditionCups(CampainManager.Instance.CurrentChapter))
                 {
                     Debug.Log("Next");
                     Next.interactable = true;

@@ -157,9 +157,9 @@ public class ContractCarSelector : MonoBehaviour
 
         // Free cars come first and cars already in a contract go last.
         AllCars = SortedCars(AllCars);
-        // Frames are created only when the scroll content is empty. Later calls reuse the same
-        // dictionary and only restyle it, so frames must be keyed by every id in AllCars.
-        frames = ConstructFrame(AllCarsScroll.content.childCount == 0, frames);
+        // Frames are created when the scroll content is empty or a listed car (one bought since)
+        // has none yet. Later calls reuse the same dictionary and only restyle it.
+        frames = ConstructFrame(AllCarsScroll.content.childCount == 0 || AllCars.Any(id => !frames.ContainsKey(id)), frames);
 
         foreach (int id in AllCars)
         {
@@ -246,8 +246,8 @@ public class ContractCarSelector : MonoBehaviour
     }
 
     /// <summary>
-    /// trigger true means build a new frame for every car. Otherwise the passed dictionary is
-    /// returned unchanged.
+    /// trigger true means build a new frame for every car that has none yet. Otherwise the passed
+    /// dictionary is returned unchanged.
     /// </summary>
     Dictionary<int, ContractCarFrame> ConstructFrame(bool trigger, Dictionary<int, ContractCarFrame> frames)
     {
@@ -255,9 +255,10 @@ public class ContractCarSelector : MonoBehaviour
 
         if (trigger)
         {
-            result = new Dictionary<int, ContractCarFrame>();
+            result = frames ?? new Dictionary<int, ContractCarFrame>();
             foreach (int id in AllCars)
             {
+                if (result.ContainsKey(id)) continue;
                 result.Add(id, Instantiate(PanelCarPrefab).GetComponent<ContractCarFrame>());
                 result[id].transform.SetParent(AllCarsScroll.content, false);
                 result[id].RatingText.text = ProfileData.Instance.PlayerData.CarsFixed[DataBase.PlayerData.GetCarKey(id)].Stars.ToString();
@@ -437,10 +438,10 @@ public class ContractCarSelector : MonoBehaviour
 
                 break;
             case ContractState.Completed:
-                // Deactivating here runs OnDisable, which resets the selection. The updates below
-                // still run afterwards.
+                // Deactivating here runs OnDisable, which resets the selection and clears the
+                // contract, so the updates below are skipped.
                 gameObject.SetActive(false);
-                break;
+                return;
         }
 
         UpdateSelectors();
@@ -473,13 +474,14 @@ public class ContractCarSelector : MonoBehaviour
         FirebaseController.StartContract(onStartContract, contract.Id, ChoiseCars.ToArray(), ChoiseRating.ToArray());
         StartCoroutine(ContractManager.Instance.waitForInternetTimeout());
 
-        // All three buttons stay disabled until StartUpdate, SwitchUpdate or SkipUpdate turns them
-        // back on.
+        // All three buttons stay disabled until StartUpdate, SwitchUpdate, SkipUpdate or a refusal
+        // turns them back on.
         this.Selector.SwitchButton.interactable = this.Selector.SkipButton.interactable = this.Selector.StartButton.interactable = false;
     }
     private void onStartContract(BaseResponse response)
     {
-        // A null response is ignored, and the loading overlay stays up.
+        // A null response is ignored, and the loading overlay stays up until the timeout closes
+        // the screen. A refusal hides it and gives the buttons back.
         if (response == null) return;
 
         ContractManager.NoInternetNeeded = false;
@@ -527,6 +529,11 @@ public class ContractCarSelector : MonoBehaviour
                 GameManager.Instance.Purchase(this.contract.ContractFuel, MoneyType.ContractFuel);
                 FirebaseController.GetContractsData(ContractManager.Instance.GlobalData);
             }
+        }
+        else if (this)
+        {
+            LoadingOverlay.Hide();
+            UpdateSelectors();
         }
     }
 
@@ -602,6 +609,11 @@ public class ContractCarSelector : MonoBehaviour
                 FirebaseController.GetContractsData(ContractManager.Instance.GlobalData);
             }
         }
+        else if (this)
+        {
+            LoadingOverlay.Hide();
+            UpdateSelectors();
+        }
     }
 
     public void SwitchUpdate()
@@ -622,8 +634,9 @@ public class ContractCarSelector : MonoBehaviour
             // added and opened.
             if (hasContract) continue;
             
-            // The new quest's time is added under the old contract's _id.
-            Controller.TimeQuest.Add(contract._id, Controller.AddTime(quest));
+            // The new quest's time is also set under the old contract's _id, which the open
+            // briefing's timer reads until the new briefing replaces it.
+            Controller.TimeQuest[contract._id] = Controller.AddTime(quest);
             Controller.OnClick_Contract(quest);
         }
 
@@ -664,6 +677,11 @@ public class ContractCarSelector : MonoBehaviour
                 GameManager.Instance.Purchase(contract.PriceToSkip.PriceCount, contract.PriceToSkip.MoneyType);
                 FirebaseController.GetContractsData(ContractManager.Instance.GlobalData);
             }
+        }
+        else if (this)
+        {
+            LoadingOverlay.Hide();
+            this.Selector.SkipButton.interactable = true;
         }
     }
     public void Skip()

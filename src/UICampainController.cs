@@ -475,7 +475,7 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
 
             // A cup not yet earned gets a dimmed cup icon with alpha 0.3 and the "not won"
             // background, while its reward content stays fully visible. An earned cup does the
-            // reverse.
+            // reverse, its icon restored from an earlier briefing's dimming.
             if (!ProfileData.Instance.PlayerData.CarrerProgress.Chapters[currentChapter].QuestData[buttonIndex].ApplyRewarded[i])
             {
                 Debug.Log(buttonIndex + ":buttonIndex " + i + ":cups");
@@ -486,6 +486,7 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
             else
             {
                 QuestPopUp.RewardSlider.value = (QuestPopUp.RewardSlider.maxValue / 3) * (i + 1);
+                QuestPopUp.Cups[i].cupsImage.color = Color.white;
                 QuestPopUp.BackgroundRewardImage[i].sprite = WinReward;
                 QuestPopUp.ContentRewardCanvas[i].alpha = 0.3f;
             }

@@ -19,7 +19,11 @@ public class CampaignTests : World
         var map = CampaignMap();
         int fuel = Player.FuelCount;
 
+        Click(QuestButton(map, 1));
+        Click(map.QuestPopUp.Back);
         Click(QuestButton(map, 0));
+        Assert.Equal(Color.white, map.QuestPopUp.Cups[0].cupsImage.color);
+        Assert.Equal(0.3f, map.QuestPopUp.Cups[1].cupsImage.color.a);
         Click(map.QuestPopUp.Back);
         Click(QuestButton(map, 1));
         Click(map.QuestPopUp.Ok);
@@ -166,6 +170,15 @@ public class CampaignTests : World
         Assert.Equal(Localizator.Get("brief_next"), finish.NextButtonText.text);
         Click(finish.Next);
         Assert.Equal(1, CampainManager.Instance.CurrentQuest);
+
+        // The chapter's last mission, won with the cups for the next chapter, offers that chapter.
+        RunUntil(() => SceneManager.GetActiveScene().name == Loader.GARAGE_SCENE);
+        Play(CampaignMap(), 1);
+        finish = Finish(new RaceResult(100000, 100000, 100, 100, 100, 10));
+        Assert.Equal(Localizator.Get("brief_next"), finish.NextButtonText.text);
+        Click(finish.Next);
+        Assert.Equal(2, CampainManager.Instance.CurrentChapter);
+        Assert.Equal(0, CampainManager.Instance.CurrentQuest);
         Assert.Empty(Engine.Exceptions);
     }
 

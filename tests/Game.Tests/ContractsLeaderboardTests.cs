@@ -109,6 +109,45 @@ public class ContractsLeaderboardTests : World
     }
 
     [Fact]
+    public void AStartTheBackEndRefusesGivesTheScreenBack()
+    {
+        StartGame();
+        OwnsTwoCars(contractFuel: 1);
+        ServerBoard(Contract("a", 1, "Available"), Contract("b", 2, "Available"), Contract("c", 6, "Available"));
+        var selector = Briefing(ContractsScreen(), "a");
+        Click(Frame(selector, 3));
+
+        // Started meanwhile on another device.
+        ServerHolds("contracts/" + FirebaseController.PlayerID + "/a/_state", "InProgress");
+        Click(selector.Selector.StartButton);
+        Engine.Frames(60);
+        Assert.False(Overlay);
+        Assert.Equal(1, Player.ContractFuel);
+        Assert.False(Player.CarsFixed["car_3"].IsContract);
+    }
+
+    [Fact]
+    public void TheBriefingListsACarBoughtSinceAndClosesForACompletedContract()
+    {
+        StartGame();
+        OwnsTwoCars(contractFuel: 0);
+        ServerBoard(Contract("a", 1, "Available"), Contract("b", 2, "Available"), Contract("c", 6, "Available"));
+        var farm = ContractsScreen();
+        var selector = Briefing(farm, "a");
+        farm.PanelBriefing.Panel.SetActive(false);
+
+        Player.CarsFixed["car_4"].UpdateRentData(RentType.FULL);
+        Briefing(farm, "b");
+        Assert.True(Frame(selector, 4).interactable);
+        Assert.Equal(3, selector.AllCarsScroll.content.childCount);
+
+        Engine.Run(() => selector.UpdateBriefing(Contract("b", 2, "Completed").ToObject<ContractQuest>()));
+        Engine.Frames(30);
+        Assert.False(selector.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void SkippedContractIsPaidAndItsCarFreed()
     {
         StartGame();
@@ -165,8 +204,30 @@ public class ContractsLeaderboardTests : World
         Switch(selector);
         Assert.Equal(15, Player.PlayerGold);
         Assert.True(farm.Quests.ContainsKey(next));
+        Assert.False(Overlay);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void ASwitchWhoseReloadBringsTwoNewContractsOpensThem()
+    {
+        StartGame();
+        OwnsTwoCars(contractFuel: 0);
+        ServerBoard(Contract("a", 1, "Available"), Contract("b", 2, "Available"), Contract("c", 6, "Available"));
+        var farm = ContractsScreen();
+        var selector = Briefing(farm, "a");
+
+        // Taken off the board meanwhile, so the reload after the switch fills two places.
+        ServerHolds("contracts/" + FirebaseController.PlayerID + "/c", null);
+        Switch(selector);
+        RunUntil(() => !farm.Quests.ContainsKey("a") && selector.contract?._id != "a");
+        Engine.Frames(30);
+        Assert.Equal(3, farm.Quests.Count);
+        Assert.False(selector.IsSwitch);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    static bool Overlay => UnityEngine.Object.FindObjectOfType<LoadingOverlay>() != null;
 
     static void OwnsTwoCars(int contractFuel)
     {

@@ -37,8 +37,8 @@ namespace Farm.Code
                     throw new ArgumentOutOfRangeException(nameof(state), state, null);
             }
             _quest.PriceText.text = reward.Value.ToString();
-            // Each part uses the format 0.00, so 5 seconds is shown as 5.00.
-            _quest.TimeText.text = $"{time.Hours:0.00} : {time.Minutes:0.00} : {time.Seconds:0.00}";
+            // Each part is padded to two digits, so 5 seconds is shown as 05.
+            _quest.TimeText.text = $"{time.Hours:00} : {time.Minutes:00} : {time.Seconds:00}";
             _quest.RewardImage.sprite = reward.GetHighQualityIcon();
         }
     }
