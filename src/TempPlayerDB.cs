@@ -7,11 +7,10 @@ public class TempPlayerDB : MonoBehaviour
     public int currentQuest
     {
         get { return ProfileData.Instance.PlayerData.QuestData.currentQuest; }
-        // The setter also adds the assigned value to the season counter, so setting 3 adds 3 and
-        // not 1.
+        // The setter also counts one quest toward the season counter.
         set { ProfileData.Instance.PlayerData.QuestData.currentQuest = value;
 
-            ProfileData.Instance.PlayerData.QuestData.currentSeasonQuestCounter += value;
+            ProfileData.Instance.PlayerData.QuestData.currentSeasonQuestCounter++;
         }
     }
     [JsonIgnore]

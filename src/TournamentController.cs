@@ -45,9 +45,12 @@ public class TournamentController : MonoBehaviour
     private void Start()
     {
         Debug.Log(TournamentManager.Instance.endTime + ": EndTime");
-        // Replaces the loaded season's reward map with a single default entry under the key "3".
-        TournamentManager.Instance.DB.Seasons[TournamentManager.Instance.DB.LoadedSeason].SeasonQuestReward = new Dictionary<string, Reward>();
-        TournamentManager.Instance.DB.Seasons[TournamentManager.Instance.DB.LoadedSeason].SeasonQuestReward.Add("3", new Reward());
+        // A loaded season without a reward map gets a single default entry under the key "3".
+        if (TournamentManager.Instance.DB.Seasons[TournamentManager.Instance.DB.LoadedSeason].SeasonQuestReward == null)
+        {
+            TournamentManager.Instance.DB.Seasons[TournamentManager.Instance.DB.LoadedSeason].SeasonQuestReward = new Dictionary<string, Reward>();
+            TournamentManager.Instance.DB.Seasons[TournamentManager.Instance.DB.LoadedSeason].SeasonQuestReward.Add("3", new Reward());
+        }
     }
     public void InitializeTournament()
     {
@@ -66,8 +69,9 @@ public class TournamentController : MonoBehaviour
     public string GetTextLeague(int league)
     {
         string[] leagueString = new string[] { "league_1", "league_2", "league_3", "league_4", "league_5", "league_6", "league_7", "league_8", "league_9", "league_10", "league_11", "league_12", "league_13" };
-        // Expects league 1..13; the value maps to index league-1, and anything else throws.
-        return Localizator.Get(leagueString[league-1]);
+        // Expects league 1..13; the value maps to index league-1, and a value outside shows the
+        // nearest league.
+        return Localizator.Get(leagueString[Mathf.Clamp(league, 1, leagueString.Length)-1]);
     }
     public Sprite AddCup(int currentLeague)
     {
@@ -205,7 +209,9 @@ public class TournamentController : MonoBehaviour
                 }
                 TournamentQuestController.Instance.CheckDailyQuestTimer();
                 PanelTournament.UpdateStats();
-                // Each call adds one more listener to the Go button and to the car buttons.
+                // The Go listener is removed first so that a repeated call keeps one; each call adds
+                // one more listener to the car buttons.
+                PanelTournament.ButtonPanel.GoButton.onClick.RemoveListener(OnClick_Go);
                 PanelTournament.ButtonPanel.GoButton.onClick.AddListener(OnClick_Go);
                 IsActiveTournament = true;
             }

@@ -218,10 +218,12 @@ public class TournamentQuestController : MonoBehaviour
     }
     
     /// <summary>
-    /// Restarts the chain at its first quest and arms the countdown to the next day.
+    /// Restarts the chain at its first quest, cancels a running quest delay and arms the countdown
+    /// to the next day.
     /// </summary>
     public void UpdateChainQuests()
     {
+        if (QuestRoutine != null) StopCoroutine(QuestRoutine);
         QuestData.currentQuest = 0;
         QuestData.subQuest = 0;
         State = QuestState.QUEST_IN_PROGRESS;

@@ -104,8 +104,9 @@ public class TournamentRewardsPanel : PopUp
     {
         if (Instance != null)
         {
-            Instance.initialize(rewards);
+            // Shown first, so that initialize can close it again.
             Instance.show();
+            Instance.initialize(rewards);
         }
     }
 

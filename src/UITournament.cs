@@ -334,15 +334,18 @@ public class UITournament : MonoBehaviour {
 
         TournamentQuest currentQuest = getCurrentQuest(TournamentQuestController.Instance.State);
 
-        // Car rewards use a RawImage texture; every other type uses a sprite.
+        // Car rewards use a RawImage texture; every other type uses a sprite. The other image is
+        // hidden.
         if(currentQuest.Reward[0].Type == GiftType.Car)
         {
             RewardPanel._RawImage.texture = currentQuest.Reward[0].GetIcon().texture;
+            RewardPanel._RawImage.gameObject.SetActive(true);
             RewardPanel._Image.gameObject.SetActive(false);
         }
         else
         {
             RewardPanel._Image.sprite = currentQuest.Reward[0].GetHighQualityIcon();
+            RewardPanel._Image.gameObject.SetActive(true);
             RewardPanel._RawImage.gameObject.SetActive(false);
         }
         RewardPanel.Value_RewardText.text = currentQuest.Reward[0].Value.ToString();
@@ -354,8 +357,8 @@ public class UITournament : MonoBehaviour {
         }
         else
         {
-            // The goal is read from Seasons[0], unlike getCurrentQuest, which uses LoadedSeason.
-            RewardPanel.CounterRewardText.text = ProfileData.Instance.PlayerData.QuestData.subQuest + " / " + TournamentManager.Instance.DB.Seasons[0].League[TournamentController.Instance.leagueIndex].RandomQuestChain[0].QuestChain[ProfileData.Instance.PlayerData.QuestData.currentQuest].Condition.Value;
+            // The goal is read from the loaded season, as getCurrentQuest reads the quest.
+            RewardPanel.CounterRewardText.text = ProfileData.Instance.PlayerData.QuestData.subQuest + " / " + TournamentManager.Instance.DB.Seasons[TournamentManager.Instance.DB.LoadedSeason].League[TournamentController.Instance.leagueIndex].RandomQuestChain[0].QuestChain[ProfileData.Instance.PlayerData.QuestData.currentQuest].Condition.Value;
         }
 
         ChestButton.onClick.RemoveListener(OnClick_Chest);

@@ -141,7 +141,9 @@ namespace TournamentLeaderboard
             }
 
             leagueTitle.text = Localizator.Get("league_" + leagueId);
-            rewardsContainer.Initialize(rewards);
+            // The rewards dropdown is optional, as in Awake.
+            if (rewardsContainer != null)
+                rewardsContainer.Initialize(rewards);
 
             if (bodyLayout != null)
             {
@@ -284,9 +286,10 @@ namespace TournamentLeaderboard
 
         private void onLoadTournamentData(TournamentCompleteGameResponse res)
         {
-            // A failed tournament-data load closes the screen.
+            // A failed tournament-data load hides the overlay and closes the screen.
             if (res == null)
             {
+                LoadingOverlay.Hide();
                 onClick_back();
                 return;
             }
@@ -297,8 +300,8 @@ namespace TournamentLeaderboard
         System.Collections.IEnumerator initializeMyInfoPanel(TournamentCompleteGameResponse res)
         {
             // Waits for the leaderboard callback, since the two requests may finish in either
-            // order. If that load fails the screen closes, the coroutine stops with it, and the
-            // overlay is not hidden here.
+            // order. If that load fails the screen closes and the coroutine stops with it; the
+            // overlay is then hidden by onLoadLeaderboard.
             while (data == null)
             {
                 yield return null;
@@ -360,6 +363,7 @@ namespace TournamentLeaderboard
             if (data == null)
             {
                 Debug.LogError("Leaderboard data is null");
+                LoadingOverlay.Hide();
                 onClick_back();
                 return;
             }

@@ -56,6 +56,20 @@ public class TournamentTests : World
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void AnotherServerAnswerKeepsOneGoAndALeagueBelowOneShowsTheFirstLeague()
+    {
+        var panel = OpenTournament(Rival(3000));
+        int fuel = Player.FuelCount;
+        var answer = new TournamentCompleteGameResponse { status = "success", league = 0, currentSeason = Quests.CurrentSeason, startTournamentTime = TournamentManager.Instance.startTime };
+
+        Engine.Run(() => TournamentController.Instance.GetTournamentData(answer));
+        Assert.Equal("Rookie league", panel.LeaguePanel.LeagueText.text);
+        Engine.Run(() => panel.ButtonPanel.GoButton.onClick.Invoke());
+        Assert.Equal(fuel - 1, Player.FuelCount);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // 32. Tournament finish and quests
 
     [Fact]
@@ -120,6 +134,12 @@ public class TournamentTests : World
         Finish(Rival(0));
         // The quest's reward again, the season's reward not.
         Assert.Equal(silver + 1000 + 10000 + 1000, Player.PlayerSilver);
+
+        // The season's reward map stays as loaded: its reward at six quests.
+        Quests.currentSeasonQuestCounter = 6;
+        long gold = Player.PlayerGold;
+        Engine.Run(() => TournamentQuestController.Instance.RewardSeason());
+        Assert.Equal(gold + 50, Player.PlayerGold);
     }
 
     [Fact]
@@ -139,6 +159,42 @@ public class TournamentTests : World
         Reopen();
         Assert.Equal(0, Quests.currentQuest);
         Assert.True(Quests.NextChainTime > NetworkTime.NowCached);
+    }
+
+    [Fact]
+    public void AChainRestartedAtTheDayBoundaryKeepsItsFirstQuestAndShowsItsReward()
+    {
+        OpenTournament();
+        // The second quest's reward is a car.
+        TournamentManager.Instance.DB.Seasons[0].League[0].RandomQuestChain[0].QuestChain[1].Reward[0] = new Reward { Type = GiftType.Car, SubIndex = 2 };
+        Finish(Rival(0));
+        // The day ends in 2 s, the delay of the next quest in 5 s.
+        Quests.NextChainTime = NetworkTime.NowCached + 2;
+        Quests.NextQuestTime = NetworkTime.NowCached + 5;
+        Reopen();
+        var reward = UITournament.Instance.RewardPanel;
+        Assert.True(reward._RawImage.gameObject.activeSelf);
+
+        Engine.Frames(60 * 7);
+        Assert.Equal(0, Quests.currentQuest);
+        Assert.Equal(QuestState.QUEST_IN_PROGRESS, Quests.currentState);
+        Assert.True(reward._Image.gameObject.activeSelf);
+        Assert.False(reward._RawImage.gameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void TheQuestGoalShownIsTheLoadedSeasons()
+    {
+        OpenTournament();
+        var db = TournamentManager.Instance.DB;
+        var earlier = Newtonsoft.Json.JsonConvert.DeserializeObject<Season>(Newtonsoft.Json.JsonConvert.SerializeObject(db.Seasons[0]));
+        earlier.League[0].RandomQuestChain[0].QuestChain[0].Condition.Value = 9;
+        db.Seasons = new[] { earlier, db.Seasons[0] };
+        db.LoadedSeason = 1;
+
+        Reopen();
+        Assert.Equal("0 / 1", UITournament.Instance.RewardPanel.CounterRewardText.text);
     }
 
     [Fact]
@@ -191,9 +247,11 @@ public class TournamentTests : World
         for (int i = 0; i < 55; i++)
             ServerHolds("tournament/p" + i, new { name = "P" + i, score = 1000 + i, league = 10, season, carId = 1, carRating = 1.0 });
         var button = Add<TournamentGarageButton>();
+        var board = panel.LeaderboardPanel.GetComponent<TournamentLeaderboardPanel>();
+        // League 2's block has no rewards dropdown.
+        Set(Get<LeagueTitle[]>(board, "leaguesViews")[1], "rewardsContainer", null);
 
         Engine.Run(() => panel.onClick_leaderboard());
-        var board = panel.LeaderboardPanel.GetComponent<TournamentLeaderboardPanel>();
         RunUntil(() => Get<GameObject>(board, "leaderboardContainer").activeSelf);
         Engine.Frames(60);
 
@@ -213,6 +271,23 @@ public class TournamentTests : World
         Assert.Equal("Season ends in 4d 11h", Shown(button, "Timer"));
         Assert.Equal("Season " + (season + 1), Shown(button, "Week"));
         Assert.Empty(Engine.Exceptions);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void AFailedLoadClosesTheLeaderboardAndHidesTheOverlay(bool leaderboardFails)
+    {
+        var panel = OpenTournament();
+        var overlay = new GameObject("LoadingOverlay", typeof(RectTransform), typeof(CanvasGroup), typeof(Image)).AddComponent<LoadingOverlay>();
+        int season = TournamentManager.Instance.DataOnServer.currentSeason;
+        // An entry without a league that the server cannot read: of this season in the leaderboard, of the
+        // last one as the player's own.
+        ServerHolds("tournament/" + (leaderboardFails ? "broken" : FirebaseController.PlayerID), new { season = leaderboardFails ? season : season - 1 });
+
+        Engine.Run(() => panel.onClick_leaderboard());
+        RunUntil(() => !panel.LeaderboardPanel.activeSelf);
+        Assert.False(overlay.IsShow);
     }
 
     // 34. Server gifts
@@ -301,6 +376,8 @@ public class TournamentTests : World
     static void Reopen()
     {
         Engine.Run(() => UIPanelController.Instance.Back.onClick.Invoke());
+        // The click's frame ends, and the panel with it.
+        Engine.Frames(1);
         Engine.Run(() => MapSelectionUI.ChooseTournament());
         RunUntil(() => TournamentController.Instance.IsActiveTournament);
     }
