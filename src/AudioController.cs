@@ -61,6 +61,7 @@ public class AudioController : Singleton<AudioController>
 		/// <param name="value">An arbitrary number from 0.0 to 1.0</param>
 		set {
 			PlayerPrefs.SetFloat (MusicVolumeKey, value);
+			UpdateVolume (allMusicAudioSources, value);
 			UpdateVolume (musicSource, value);	
 
 			// The listener is muted only when both volumes are zero, so music at zero still leaves
@@ -371,6 +372,7 @@ public class AudioController : Singleton<AudioController>
 	{
 		initialize ();
 		UpdateVolume (allSoundAudioSources, SoundVolume);
+		UpdateVolume (allMusicAudioSources, MusicVolume);
 		UpdateVolume (musicSource, MusicVolume);
 		AudioListener.volume = SoundVolume == 0f && MusicVolume == 0f ? 0f : 1f;
 

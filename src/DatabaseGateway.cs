@@ -36,6 +36,7 @@ public sealed class DatabaseGateway
 					{
 						Debug.LogError(e.Message);
 					}
+					callback(null);
 				}
 				else if (task.IsCompleted)
 				{
@@ -47,11 +48,11 @@ public sealed class DatabaseGateway
 	public static void Load(string path, KeyValuePair<string, double> filter, Action<DataSnapshot> callback)
 	{
 		FirebaseDatabase.DefaultInstance
-			.GetReference(path).EqualTo(filter.Value, filter.Key)
+			.GetReference(path).OrderByChild(filter.Key).EqualTo(filter.Value)
 			.GetValueAsync().ContinueWith(task => {
 				if (task.IsFaulted)
 				{
-					// Unlike the other Load, a failure calls the callback with null.
+					// As in the other Load, a failure calls the callback with null.
 					callback(null);
 				}
 				else if (task.IsCompleted)

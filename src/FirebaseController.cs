@@ -120,7 +120,7 @@ public class FirebaseController : MonoBehaviour
                         Debug.LogError("Could not resolve all Firebase dependencies: " + dependencyStatus);
                         Initialized = true;
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
         }
         else
         {
@@ -196,7 +196,7 @@ public class FirebaseController : MonoBehaviour
             ConnectionType = 1;
             ConnectedToFirebase = true;
             Ready = true;
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     private static void AuthAnon()
@@ -245,7 +245,7 @@ public class FirebaseController : MonoBehaviour
             Debug.LogFormat("Firebase_controller User signed in successfully: {0} ({1})",
             user.DisplayName, user.UserId);
             Ready = true;
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public static void WaitAndSaveProfileData(DataBase.PlayerData playerData)
@@ -336,6 +336,7 @@ public class FirebaseController : MonoBehaviour
             Debug.Log("Load profile data: " + userId);
             Debug.Log("DATABASE: " + (FirebaseDatabase.DefaultInstance.RootReference == null));
 
+            skipped = false;
             loadProfileCoroutine = Instance.StartCoroutine(waitForTimeout(callback));
 
             Task<DataSnapshot> task = FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(userId).GetValueAsync();
@@ -381,7 +382,7 @@ public class FirebaseController : MonoBehaviour
                         }
                         callback(resultProfileData);
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
         }
     }
 
@@ -573,7 +574,7 @@ public class FirebaseController : MonoBehaviour
                     callback(null);
                 }
             }
-        });
+        }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public static void GetMineScore(int mode, int gameType, LeaderboardData data, Action<LeaderboardData> callback)
@@ -616,7 +617,7 @@ public class FirebaseController : MonoBehaviour
                         callback(data);
                     }
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
     }
 
@@ -650,7 +651,7 @@ public class FirebaseController : MonoBehaviour
                         callback(data);
                     }
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     static int getPlayerPlace(LeaderboardData data)
@@ -808,7 +809,7 @@ public class FirebaseController : MonoBehaviour
                         }
                         callback(result);
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
         }
         else
         {

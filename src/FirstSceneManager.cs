@@ -92,12 +92,14 @@ public class FirstSceneManager : MonoBehaviour
     private bool shouldShowRequestPermissionRationale()
     {
         Debug.Log("start shouldShowRequestPermissionRationale");
-        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-        AndroidJavaClass compat = new AndroidJavaClass("android.support.v4.app.ActivityCompat");
-        bool resul = compat.CallStatic<bool>("shouldShowRequestPermissionRationale", activity, UniAndroidPermission.GetPermittionStr(AndroidPermission.READ_EXTERNAL_STORAGE));
-        Debug.Log("shouldShowRequestPermissionRationale resul=" + resul);
-        return resul;
+        using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+        using (AndroidJavaClass compat = new AndroidJavaClass("android.support.v4.app.ActivityCompat"))
+        {
+            bool resul = compat.CallStatic<bool>("shouldShowRequestPermissionRationale", activity, UniAndroidPermission.GetPermittionStr(AndroidPermission.READ_EXTERNAL_STORAGE));
+            Debug.Log("shouldShowRequestPermissionRationale resul=" + resul);
+            return resul;
+        }
     }
     #endregion
     #region OpenPermissionSettings

@@ -282,6 +282,12 @@ public class InitializationManager : MonoBehaviour
             ProfileData.Instance.PlayerData.UnlockedCars = new Dictionary<string, bool>();
         }
 
+        // A profile without a track list gets the default track a new profile starts with.
+        if (ProfileData.Instance.PlayerData.purchasedTraces == null)
+        {
+            ProfileData.Instance.PlayerData.purchasedTraces = new List<int> { GameData.Instance.GameDataBase.DefaultTraceId };
+        }
+
         // Makes sure every store car has an entry in CarsFixed and an unlock flag. Car 1, cars
         // with a store product and rentable cars start unlocked, and Detail cars are always
         // unlocked.
@@ -339,6 +345,10 @@ public class InitializationManager : MonoBehaviour
         // Moves the old top-level season quest flag into QuestData and clears the old field.
         if (ProfileData.Instance.PlayerData.IsSeasonQuestComplete != null)
         {
+            if (ProfileData.Instance.PlayerData.QuestData == null)
+            {
+                ProfileData.Instance.PlayerData.QuestData = new TournamentQuestData();
+            }
             ProfileData.Instance.PlayerData.QuestData.IsSeasonQuestComplete = ProfileData.Instance.PlayerData.IsSeasonQuestComplete;
             ProfileData.Instance.PlayerData.IsSeasonQuestComplete = null;
         }

@@ -34,7 +34,8 @@ public class IphoneXUIUpdater : MonoBehaviour
             initialPositions = new Vector2[transforms.Length];
             for (int i = 0; i < transforms.Length; i++)
             {
-                initialPositions[i] = transforms[i].localPosition;
+                if (transforms[i] != null)
+                    initialPositions[i] = transforms[i].localPosition;
             }
         }
 

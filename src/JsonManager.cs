@@ -44,8 +44,8 @@ public class JsonManager : MonoBehaviour
         Debug.Log("JSON MANAGER: deserialize");
 
         // The V1 migration runs only when the old key exists and no V2 save does, so it happens
-        // once; afterwards the V1 key is deleted and the V2 branch below reads the freshly written
-        // result.
+        // once; the V1 key is deleted when the V2 save is written, and the V2 branch below reads
+        // the freshly written result.
         if (PlayerPrefs.HasKey("ProfileData") && !PlayerPrefs.HasKey("ProfileDataV2"))
         {
             Debug.LogWarning("Start with Profile data V1");
@@ -106,9 +106,11 @@ public class JsonManager : MonoBehaviour
 
             ProfileData.Instance.PlayerData = tempData;
 
-            // Saved locally only; the migrated profile is not pushed to the server here.
+            // Saved locally only; the migrated profile is not pushed to the server here. The V1
+            // key goes only once the V2 save is written (none is written without cars).
             Serialize(false);
-            PlayerPrefs.DeleteKey("ProfileData");
+            if (PlayerPrefs.HasKey("ProfileDataV2"))
+                PlayerPrefs.DeleteKey("ProfileData");
         }
 
         if (PlayerPrefs.HasKey("ProfileDataV2"))

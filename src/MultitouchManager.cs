@@ -7,8 +7,17 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public class MultitouchManager : MonoBehaviour
 {
+    private static MultitouchManager instance;
+
     private void Awake()
     {
+        // A copy from loading the scene again removes itself; the first one stays.
+        if (instance != null)
+        {
+            Destroy(this);
+            return;
+        }
+        instance = this;
         SceneManager.sceneLoaded += new UnityEngine.Events.UnityAction<Scene, LoadSceneMode>(this.onSceneLoaded);
         Object.DontDestroyOnLoad((Object) this);
     }

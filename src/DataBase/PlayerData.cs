@@ -349,10 +349,9 @@ namespace DataBase
             {
                 PlayerExp += exp;
                 // Loops so one large gain can pass several levels; surplus carries over, e.g. 250
-                // exp against thresholds of 100 and 120 gives two level-ups with 30 left. The
-                // guard is checked only once, so a gain that passes the last table entry indexes
-                // past its end.
-                while (PlayerExp >= GameData.Instance.GameDataBase.Levels[PlayerLevel + 1].ExpToLevel)
+                // exp against thresholds of 100 and 120 gives two level-ups with 30 left. It stops
+                // at the last table entry, keeping the surplus.
+                while (PlayerLevel + 1 < GameData.Instance.GameDataBase.Levels.Count && PlayerExp >= GameData.Instance.GameDataBase.Levels[PlayerLevel + 1].ExpToLevel)
                 {
                     PlayerExp -= GameData.Instance.GameDataBase.Levels[PlayerLevel + 1].ExpToLevel;
                     LevelUp();

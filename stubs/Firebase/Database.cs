@@ -36,7 +36,6 @@ namespace Firebase.Database
         internal int? Last;
         internal bool HasEqualTo;
         internal JToken EqualToValue;
-        internal string EqualToKey;
 
         internal Query(string path)
         {
@@ -45,11 +44,11 @@ namespace Firebase.Database
 
         internal bool IsFiltered => OrderChild != null || Last.HasValue || HasEqualTo;
 
-        internal string Spec => Path + "|" + OrderChild + "|" + Last + "|" + HasEqualTo + "|" + EqualToValue + "|" + EqualToKey;
+        internal string Spec => Path + "|" + OrderChild + "|" + Last + "|" + HasEqualTo + "|" + EqualToValue;
 
         Query copy()
         {
-            return new Query(Path) { OrderChild = OrderChild, Last = Last, HasEqualTo = HasEqualTo, EqualToValue = EqualToValue, EqualToKey = EqualToKey };
+            return new Query(Path) { OrderChild = OrderChild, Last = Last, HasEqualTo = HasEqualTo, EqualToValue = EqualToValue };
         }
 
         public Query OrderByChild(string path)
@@ -66,12 +65,11 @@ namespace Firebase.Database
             return q;
         }
 
-        public Query EqualTo(double value, string key)
+        public Query EqualTo(double value)
         {
             var q = copy();
             q.HasEqualTo = true;
             q.EqualToValue = new JValue(value);
-            q.EqualToKey = key;
             return q;
         }
 

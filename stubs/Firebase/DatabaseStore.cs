@@ -229,8 +229,7 @@ namespace Firebase.Database
                 var ordered = children.OrderBy(orderValue, Comparer<JToken>.Create(CompareValues))
                     .ThenBy(c => c.Key, Comparer<string>.Create(CompareKeys)).ToList();
                 if (query.HasEqualTo)
-                    ordered = ordered.Where(c => CompareValues(orderValue(c), query.EqualToValue) == 0
-                        && (query.EqualToKey == null || c.Key == query.EqualToKey)).ToList();
+                    ordered = ordered.Where(c => CompareValues(orderValue(c), query.EqualToValue) == 0).ToList();
                 if (query.Last.HasValue && ordered.Count > query.Last.Value)
                     ordered = ordered.Skip(ordered.Count - query.Last.Value).ToList();
                 var result = new JObject();

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using DataBase;
 using GooglePlayGames;
 using Newtonsoft.Json;
@@ -65,7 +68,7 @@ public class ProfileTests : World
     public void AV1SaveIsMigratedOnceAtStartUp()
     {
         PlayerPrefs.SetString("ProfileData",
-            "{\"PlayerLevel\":3,\"PlayerSilver\":1000,\"Cars\":{\"0\":{\"Id\":\"Nissan_370Z\",\"RentType\":2,\"Config\":{\"K\":1.0}}}}");
+            "{\"PlayerLevel\":3,\"PlayerSilver\":1000,\"IsSeasonQuestComplete\":[true,false,false,false],\"Cars\":{\"0\":{\"Id\":\"Nissan_370Z\",\"RentType\":2,\"Config\":{\"K\":1.0}}}}");
 
         StartGame();
 
@@ -76,6 +79,8 @@ public class ProfileTests : World
         Assert.Equal(1000 + 2000 * 16 + 3000, player.PlayerSilver);
         Assert.False(PlayerPrefs.HasKey("ProfileData"));
         Assert.Equal(36000, LocalSave().PlayerSilver);
+        Assert.True(player.QuestData.IsSeasonQuestComplete[0]);
+        Assert.Equal(new[] { GameData.Instance.GameDataBase.DefaultTraceId }, player.purchasedTraces);
 
         Engine.Reset();
         InitializationManager.currentState = InitializationManager.InitializationState.FIREBASE;
@@ -102,6 +107,42 @@ public class ProfileTests : World
         Assert.Equal(777, ProfileData.Instance.PlayerData.PlayerSilver);
         Assert.Equal(3, LocalSave().PlayerGold);
         Assert.True(LocalSave().version > remote.version);
+    }
+
+    [Fact]
+    public void AGainPastTheLastLevelStopsThere()
+    {
+        StartGame();
+        int last = GameData.Instance.GameDataBase.Levels.Count - 1;
+        Player.PlayerLevel = last - 1;
+
+        Engine.Run(() => Player.AddExp(GameData.Instance.GameDataBase.Levels[last].ExpToLevel * 2));
+
+        Assert.Equal(last, Player.PlayerLevel);
+        Assert.Equal(GameData.Instance.GameDataBase.Levels[last].ExpToLevel, Player.PlayerExp);
+    }
+
+    [Fact]
+    public void AProfileLoadAfterOneThatTimedOutAnswersOnTheMainThreadWithTheServerCopy()
+    {
+        SignIn();
+        FirebaseController.SaveProfileData(new PlayerData { version = 5 });
+        var answers = new List<PlayerData>();
+        int answeredOn = 0;
+        // A four-second frame: the server's answer comes after the three-second wait, which answers null.
+        Engine.Run(() => FirebaseController.LoadProfileData(answers.Add));
+        Engine.Frames(1, 4f);
+
+        // Called as on a device, whose main thread runs in no task: a plain ContinueWith there runs on a worker thread.
+        Engine.Run(() => new Task(() => FirebaseController.LoadProfileData(p => { answers.Add(p); answeredOn = Environment.CurrentManagedThreadId; }),
+            TaskCreationOptions.HideScheduler).RunSynchronously());
+        RunUntil(() => answers.Count == 2, 5f);
+        Engine.Frames(300);
+
+        Assert.Null(answers[0]);
+        Assert.Equal(5, answers[1].version);
+        Assert.Equal(Environment.CurrentManagedThreadId, answeredOn);
+        Assert.Equal(2, answers.Count);
     }
 
     [Fact]

@@ -116,6 +116,18 @@ public class ServicesTests : World
         AudioController.SoundVolume = 0.8f;
         Assert.Equal(1f, AudioListener.volume);
         Assert.Equal(0.8f, PlayerPrefs.GetFloat("SoundsVolume"));
+
+        AudioSource sceneMusic = null;
+        SceneManager.Builder = scene =>
+        {
+            sceneMusic = Add<AudioSource>("scene music");
+            sceneMusic.tag = AudioController.MusicAudioSourceTag;
+            sceneMusic.volume = 0.8f;
+        };
+        SceneManager.LoadScene(Loader.TRACK1_SCENE);
+        Assert.Equal(0f, sceneMusic.volume);
+        AudioController.MusicVolume = 0.5f;
+        Assert.Equal(0.4f, sceneMusic.volume);
     }
 
     // 7. Analytics
@@ -274,9 +286,10 @@ public class ServicesTests : World
     {
         ServerHolds("servers", new Dictionary<string, object>
         {
-            ["eu"] = new { data = new { rooms = new Dictionary<string, object> { ["1"] = new { state = 1, users = new { u1 = "Racer001" } } } } }
+            ["eu"] = new { data = new { rooms = new Dictionary<string, object> { ["1"] = new { state = 1, users = new { u1 = "Racer001" } }, ["2"] = new { state = 2 } } } }
         });
         Dictionary<string, object> servers = null;
+        DataSnapshot waiting = null;
         var states = new List<object>();
         var users = new List<string>();
         EventHandler<ValueChangedEventArgs> onState = (s, e) => states.Add(e.Snapshot.Value);
@@ -286,6 +299,7 @@ public class ServicesTests : World
         {
             DatabaseGateway.Init("https://game-database.example/");
             DatabaseGateway.LoadServers(result => servers = result);
+            DatabaseGateway.Load("servers/eu/data/rooms", new KeyValuePair<string, double>("state", 1), result => waiting = result);
             DatabaseGateway.WatchRoom("eu", 1, onState, onUsers);
         });
         Engine.Frames(2);
@@ -294,7 +308,15 @@ public class ServicesTests : World
         DatabaseGateway.UnWatchRoom("eu", 1, onState, onUsers);
 
         Assert.Equal(new[] { "eu" }, servers.Keys);
+        Assert.Equal(new[] { "1" }, waiting.Children.Select(room => room.Key));
         Assert.Equal(new object[] { 1L, 2L }, states);
         Assert.Equal(new[] { "{\"u1\":\"Racer001\"}" }, users);
+
+        // A read that fails (the database answers what cannot be read) still answers.
+        System.IO.File.WriteAllText(Environment.GetEnvironmentVariable("FIREBASE_DB_FILE"), "{");
+        bool answered = false;
+        Engine.Run(() => DatabaseGateway.Load("servers", result => answered = result == null));
+        Engine.Frames(2);
+        Assert.True(answered);
     }
 }
