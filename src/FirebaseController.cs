@@ -498,7 +498,7 @@ public class FirebaseController : MonoBehaviour
                     Debug.Log("GetCurrentVersion: " + response);
                     callback(response);
                 }
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
     }
 
     public static void RequestLeaderboard(int mode, int gameType, Action<LeaderboardData> callback)

@@ -508,8 +508,9 @@ public class InitializationManager : MonoBehaviour
                 g.SetActive(false);
             }
         }
-        else
+        else if (currentState == InitializationState.APPLICATION_VERSION)
         {
+            // An answer after the 5-second wait has moved the state on leaves it there.
             currentState = InitializationState.PROFILEDATA;
         }
     }

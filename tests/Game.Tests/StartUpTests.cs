@@ -26,6 +26,21 @@ public class StartUpTests : World
     }
 
     [Fact]
+    public void AVersionAnswerAfterTheWaitDoesNotLoadTheProfileAgain()
+    {
+        ServerHolds("currentVersionAndroid", Application.version);
+        SceneManager.Builder = Scenes.Build;
+        SceneManager.LoadScene(Loader.INITIALIZATION);
+        RunUntil(() => InitializationManager.currentState == InitializationManager.InitializationState.CONTRACTDATA);
+
+        // The version answer that a slow network brings after the 5-second wait moved loading on.
+        Engine.Run(() => typeof(InitializationManager).GetMethod("onLoadVersion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(Object.FindObjectOfType<InitializationManager>(), new object[] { Application.version }));
+
+        Assert.Equal(InitializationManager.InitializationState.CONTRACTDATA, InitializationManager.currentState);
+    }
+
+    [Fact]
     public void NewerStoreVersionStopsAtTheUpdateView()
     {
         ServerHolds("currentVersionAndroid", "99.0");
