@@ -97,6 +97,8 @@ public class AssessmentPanel : PopUp
             StarsPanel.SetActive(false);
             Close.gameObject.SetActive(false);
             Rate.gameObject.SetActive(false);
+            Yes.gameObject.SetActive(true);
+            No.gameObject.SetActive(true);
 
             HeaderText.text = Localizator.Get("rate_funthisgame");
 
@@ -128,10 +130,9 @@ public class AssessmentPanel : PopUp
                 PlayerPrefs.SetInt("Delay", 10);
             });
 
-            Rate.onClick.AddListener(() =>
-            {
-                OnClick_Rate();
-            });
+            // Added again on each showing, so the earlier showing's Rate listener is dropped first.
+            Rate.onClick.RemoveListener(OnClick_Rate);
+            Rate.onClick.AddListener(OnClick_Rate);
 
             // Stays disabled until a star is picked, so RateIndex is always a chosen value when
             // Rate runs.

@@ -24,6 +24,8 @@ public class Billboard : MonoBehaviour
 
 	public void customUpdate()
 	{
-		transform.LookAt(m_Camera.transform);
+		// A sign enabled during a frame is called before its Start has found the camera.
+		if (m_Camera != null)
+			transform.LookAt(m_Camera.transform);
 	}
 }

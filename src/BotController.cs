@@ -384,6 +384,7 @@ public class BotController : MonoBehaviour
         targetX = t.position.x;
         // Progress 1 marks no change in flight, so changingLingTime reads 1 after placement.
         xLerp = 1;
+        changeLineWaitTime = 0;
         maxSpeed = speed = targetSpeed;
         this.direction = direction;
         lightingController.SetActiveFrontLightBilboard(RaceManager.Config.Track == TrackType.Night && this.direction < 0 && twoDirections);

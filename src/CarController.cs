@@ -387,11 +387,11 @@ public class CarController : MonoBehaviour
             }
         }
 
-        if (!prevSignalValue && inputSignal)
+        if (!prevSignalValue && inputSignal && isControllerByPlayer)
         {
             AudioController.CarSignalSoundStart();
         }
-        else if (prevSignalValue && !inputSignal)
+        else if (prevSignalValue && !inputSignal && isControllerByPlayer)
         {
             AudioController.CarSignalSoundStop();
         }
@@ -537,6 +537,10 @@ public class CarController : MonoBehaviour
 
         if (RaceManager.ReadyToPlay)
             distanceTraveled += DeltaDistance;
+
+        // Only the player's car feeds the HUD and the score.
+        if (!isControllerByPlayer)
+            return;
 
         InGameUI.SetDistance((int)distanceTraveled);
         InGameUI.SetSpeed(SpeedKMH);

@@ -115,7 +115,7 @@ public class CarSound : MonoBehaviour
         {
             engineSoundOn.pitch = Mathf.Lerp(engineSoundOn.pitch, 0f, Time.fixedDeltaTime * 50);
             engineSoundOff.pitch = Mathf.Lerp(engineSoundOff.pitch, 0f, Time.fixedDeltaTime * 50);
-            engineSoundIdle.pitch = Mathf.Lerp(engineSoundOff.pitch, 0f, Time.fixedDeltaTime * 50);
+            engineSoundIdle.pitch = Mathf.Lerp(engineSoundIdle.pitch, 0f, Time.fixedDeltaTime * 50);
 
             // The engine only stops once all three pitches have faded to 0.1 or below.
             if (engineSoundOn.pitch <= 0.1f && engineSoundOff.pitch <= 0.1f && engineSoundIdle.pitch <= 0.1f)

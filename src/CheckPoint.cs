@@ -20,10 +20,10 @@ public class CheckPoint : MonoBehaviour
             }
             else
             {
-                // Bonus time comes from the checkpoint just passed, and the trigger then jumps to
-                // the next distance along z.
+                // Bonus time comes from the checkpoint just passed, and the trigger then moves on
+                // along z by the gap to the next distance, keeping the first one's offset.
                 ScoreManager.AddRaceTime(checkPointData.Times[ScoreManager.CurrentCheckpointIndex - 1]);
-                transform.position = new Vector3(0, 0, checkPointData.Distances[ScoreManager.CurrentCheckpointIndex]);
+                transform.position = new Vector3(0, 0, transform.position.z + checkPointData.Distances[ScoreManager.CurrentCheckpointIndex] - checkPointData.Distances[ScoreManager.CurrentCheckpointIndex - 1]);
             }
         }
     }

@@ -9,7 +9,7 @@ public class ConfigurableBillboard : MonoBehaviour {
 	/// Camera.main has to exist at Awake. If it doesn't, the billboard never turns.
 	/// </summary>
 	void Awake(){
-		cam = Camera.main.transform;
+		cam = Camera.main != null ? Camera.main.transform : null;
 	}
 
 	void Update() {

@@ -58,7 +58,7 @@ public class FinalScoreController : MonoBehaviour {
 	private RaceRewards rewards;
 
 	/// <summary>
-	/// Static, so a single initialize makes every later destroyed instance send analytics.
+	/// Set by initialize and cleared once its analytics are sent, so each initialize sends once.
 	/// </summary>
 	private static bool isInitialized = false;
 
@@ -118,7 +118,7 @@ public class FinalScoreController : MonoBehaviour {
 
 		// The button label shows the payout for watching an ad: "x2" once the total reaches the
 		// minimum (25 fuel or 500 money), otherwise the minimum itself.
-		if (rewards.totalFuel > 0) {
+		if (RaceManager.Config.GameType == GameType.Survival) {
 			if (rewards.totalFuel >= 25) {
 				advCashField.text = "x2";
 			} else {
@@ -154,7 +154,7 @@ public class FinalScoreController : MonoBehaviour {
 	/// </summary>
 	private void onWatchAdv () {
 		// reward money x2
-		if (rewards.totalMoney > 0) {
+		if (RaceManager.Config.GameType != GameType.Survival) {
 			var advReward = 0;
 			if (rewards.totalMoney >= 500) {
 				advReward = rewards.totalMoney;
@@ -186,6 +186,7 @@ public class FinalScoreController : MonoBehaviour {
 	private void OnDestroy () {
 		if (isInitialized) {
 			AnalyticsManager.Send (analyticsData);
+			isInitialized = false;
 		}
 	}
 

@@ -193,8 +193,8 @@ public class RaceManager : MonoBehaviour
     }
 
     /// <summary>
-    /// With lives at 0 or below the player always respawns. Otherwise the race ends when the
-    /// crashes reach lives, so lives = 3 ends on the third crash.
+    /// With lives at 0 or below the player always respawns. Otherwise the player respawns until
+    /// the crashes reach lives, so lives = 3 ends on the third crash.
     /// </summary>
     public static void OnPlayerCrash()
     {
@@ -203,6 +203,8 @@ public class RaceManager : MonoBehaviour
         {
             if (Config.lives <= livesUsed)
                 RaceManager.RaceOver(GameOverType.Crash);
+            else
+                CarController.Player.WaitAndRespawn();
         }
         else
         {

@@ -87,6 +87,7 @@ public class GameManager : Singleton<GameManager>, Core.Interface.IPurchaseble
     private TypePlay _currentType = TypePlay.MENU;
 
     private ScreenOrientation prevOrientation;
+    private int prevTouchCount;
 
     public TypePlay GetTypePlay() { return _currentType; }
     public void SetTypePlay(TypePlay type)
@@ -319,9 +320,10 @@ public class GameManager : Singleton<GameManager>, Core.Interface.IPurchaseble
                 }
             }
         }
-        // SecretTrigger needs more than four touches, so it fires only at exactly five.
-        if (Input.touchCount == 5)
+        // SecretTrigger needs more than four touches, so it fires only when a fifth finger lands.
+        if (Input.touchCount == 5 && prevTouchCount != 5)
             SecretTrigger();
+        prevTouchCount = Input.touchCount;
         if (prevOrientation != Screen.orientation)
         {
             if (onChangeOrientation != null)

@@ -27,6 +27,7 @@ public class GameRecorder : MonoBehaviour
 	{
 		instance = this;
 		RecordWriting = new GameRecord(ProfileData.Instance.PlayerData.IdCurrentCar);
+		RecordReaders = new List<GameRecordReader>();
 	}
 	
 	void FixedUpdate ()
@@ -81,14 +82,14 @@ public class GameRecorder : MonoBehaviour
 	
 	void readTraffic()
 	{
-		if (RecordReading.data.trafficData == null || RecordReading.data.trafficData.Count == 0)
+		if (RecordReading.data.trafficData == null || RecordReading.data.trafficData.Count <= trafficReadingIndex)
 		{
 			TrafficManager.SetTournamentTrafficActive(false);
 			return;
 		}
 		float playerZ = CarController.Player.transform.position.z + 100f;
 		// Bots are spawned once their recorded z is less than 100 ahead of the player; the index
-		// stops at the last entry, after which traffic replay is switched off.
+		// moves past the last entry, after which traffic replay is switched off.
 		while (RecordReading.data.trafficData[trafficReadingIndex].pz < playerZ)
 		{
 			TrafficManager.SpawnBotFromRecord(RecordReading.data.trafficData[trafficReadingIndex]);
@@ -99,6 +100,7 @@ public class GameRecorder : MonoBehaviour
 			}
 			else
 			{
+				trafficReadingIndex++;
 				TrafficManager.SetTournamentTrafficActive(false);
 				break;
 			}

@@ -208,7 +208,7 @@ public class InputCam : MonoBehaviour
                 break;
         }
         
-        // Movement is applied to the parent, and Translate defaults to the parent's local space.
-        Cam.transform.parent.Translate(moveVector);
+        // Movement is applied to the parent; moveVector is already in world space.
+        Cam.transform.parent.position += moveVector;
     }
 }

@@ -157,13 +157,13 @@ public class PoliceBotController : BotController
     }
 
     /// <summary>
-    /// While active, only "Bot" triggers matter. Inactive cars use the normal bot handling.
+    /// While active, only the first "Bot" trigger matters. Inactive cars use the normal bot handling.
     /// </summary>
     protected override void OnTriggerEnter(Collider col)
     {
         if (this.isActive)
         {
-            if (col.tag == "Bot")
+            if (col.tag == "Bot" && !this.policeCollided)
                 this.deactivate();
         }
         else

@@ -269,7 +269,7 @@ public class RaceGoalUI : MonoBehaviour
 
         if (!updateQuestIconRequest)
         {
-            cupTopImages[2].fillAmount = cupTopImages[0].fillAmount = Mathf.Lerp(0.1f, 0.9f, progress);
+            cupTopImagesCheckpoints[2].fillAmount = cupTopImagesCheckpoints[0].fillAmount = Mathf.Lerp(0.1f, 0.9f, progress);
         }
     }
 
@@ -315,7 +315,7 @@ public class RaceGoalUI : MonoBehaviour
 
     private void updateQuestIcon(bool withAnimation = false)
     {
-        foreach(Image img in cupTopImages)
+        foreach(Image img in gType == GameType.Checkpoint ? cupTopImagesCheckpoints : cupTopImages)
         {
             img.sprite = careerCupsSprites[currentQuestIndex];
         }

@@ -78,7 +78,7 @@ public class SaveMePopup : MonoBehaviour
     private void fillCampainProgress()
     {
         int limit = GetCondition(GameData.Instance.GameDataBase.ChaptersCampain[CampainManager.Instance.CurrentChapter].QuestCampain[CampainManager.Instance.CurrentQuest].Cups);
-        bool complete = ScoreManager.Instance.result.score >= limit;
+        bool complete = ScoreManager.GetActualScore() >= limit;
 
         campainProgress.color = complete ? completeQuestColor : uncompleteQuestColor;
         campainProgress.text = string.Format("{0}/{1}", ScoreManager.GetActualScore(), limit);
@@ -92,7 +92,7 @@ public class SaveMePopup : MonoBehaviour
     {
         foreach (Cup c in cups)
         {
-            if (ScoreManager.Score < c.ScoreToWin)
+            if (ScoreManager.GetActualScore() < c.ScoreToWin)
             {
                 return c.ScoreToWin;
             }

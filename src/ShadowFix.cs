@@ -33,6 +33,6 @@ public class ShadowFix : MonoBehaviour
         // Lifted 0.05 above the road.
         transform.position = new Vector3(transform.parent.position.x, delt + 0.05f, transform.parent.position.z);
         Quaternion rot = Quaternion.LookRotation(pos);
-        transform.rotation = Quaternion.Euler((-90 + rot.x), transform.parent.rotation.eulerAngles.y, pos.z);
+        transform.rotation = Quaternion.Euler((-90 + rot.eulerAngles.x), transform.parent.rotation.eulerAngles.y, rot.eulerAngles.z);
     }
 }

@@ -50,8 +50,10 @@ public class TwoObjectIdea : MonoBehaviour
                     // Each step resets the probe to the current X/Z at height 1; v advances along
                     // this object's forward.
                     transform.localPosition = new Vector3(v.x, 1, v.z);
-                    // The point where the road is hit becomes the path point.
-                    Physics.Raycast(transform.position, transform.TransformDirection(Vector3.forward), out hit, Mathf.Infinity, LayerMask.GetMask("Road"));
+                    // The point where the road is hit becomes the path point; the path ends where
+                    // the road does.
+                    if (!Physics.Raycast(transform.position, transform.TransformDirection(Vector3.forward), out hit, Mathf.Infinity, LayerMask.GetMask("Road")))
+                        break;
                     var p = new GameObject("rightPoint" + i);
                     Rs.Add(p);
                     p.transform.position = hit.point;
@@ -82,7 +84,7 @@ public class TwoObjectIdea : MonoBehaviour
 
     private void OnDrawGizmos()
     {
-        if (IsRight)
+        if (IsRight && Rs != null)
         {
             foreach (var r in AnglesRight)
             {

@@ -19,7 +19,7 @@ public class sf_debbug : MonoBehaviour {
 	[SerializeField] GameObject[] canv;
 	[SerializeField] GameObject[] cams;
     [SerializeField] GameObject[] parts;    
-    GameObject car;
+    [SerializeField] GameObject car;
 
     /// <summary>
     /// Each button flips every object in its group independently, so a group with mixed active
@@ -69,8 +69,7 @@ public class sf_debbug : MonoBehaviour {
 				obj.SetActive(!obj.activeSelf);
 			}
 		}
-        // car is never assigned in this class, so this button needs it set before it can toggle
-        // anything.
+        // car is set in the scene like the groups above.
         if (GUI.Button (new Rect (400, 400, 200, 100), "Car")) {  
             car.SetActive(!car.activeSelf);
         }

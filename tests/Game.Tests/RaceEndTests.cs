@@ -198,6 +198,28 @@ public class RaceEndTests : RaceWorld
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void SaveMeInACampaignCheckpointRaceShowsTheCheckpointsToTheNextCup()
+    {
+        StartGame();
+        CampainManager.Instance.IsACampain = true;
+        CampainManager.Instance.CurrentQuest = 1;
+        var quest = GameData.Instance.GameDataBase.ChaptersCampain[0].QuestCampain[1];
+        var config = quest.Config;
+        config.timeLimit = 3;
+        var race = StartRace(config, quest.CheckPointConfig, scene: r => Set(r.SaveMe, "completeQuestColor", Color.green));
+        RunUntil(() =>
+        {
+            race.Player.speedMS = 25;
+            return race.SaveMe.gameObject.activeSelf;
+        }, 5f);
+        Assert.True(ScoreManager.Score > 3 && ScoreManager.CurrentCheckpointIndex == 0);
+        var progress = Get<Text>(race.SaveMe, "campainProgress");
+        Assert.Equal("0/1", progress.text);
+        Assert.NotEqual(Color.green, progress.color);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     // ---- 26. Finish and rewards ----
 
     static readonly string EndlessKey = "_" + (int)TrafficMode.OneDirection + "_" + (int)GameType.Endless;
@@ -265,6 +287,19 @@ public class RaceEndTests : RaceWorld
         Assert.Equal(silver + doubled + rewards.totalMoneyPrem - rewards.totalMoney, player.PlayerSilver);
         Assert.Equal(exp + rewards.totalExpPrem - rewards.totalExp, player.PlayerExp);
         Assert.False(Get<CanvasGroup>(end.Score, "premButton").GetComponent<Button>().interactable);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void ARaceThatEarnedNoMoneyOffersAndPaysTheAdsMinimumInMoney()
+    {
+        var end = Finished(0);
+        Assert.Equal(0, Get<RaceRewards>(end.Finish, "raceRewards").totalMoney);
+        Assert.Equal("500", Get<Text>(end.Score, "advCashField").text);
+        int silver = Player.PlayerSilver;
+        Click(Get<Button>(end.Score, "showAdvButton"));
+        Engine.Frames(2);
+        Assert.Equal(silver + 500, Player.PlayerSilver);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -382,5 +417,12 @@ public class RaceEndTests : RaceWorld
         AssessmentPanel.ShowRateFast();
         Assert.True(AssessmentPanel.IsShowing);
         Assert.True(panel.gameObject.activeSelf);
+
+        // Asked again, it starts from Yes and No, and five stars then open the store page once.
+        Assert.True(Get<Button>(panel, "Yes").gameObject.activeSelf && Get<Button>(panel, "No").gameObject.activeSelf);
+        Click(Get<Button>(panel, "Yes"));
+        Click(Get<Button[]>(panel, "Star")[4]);
+        Click(Get<Button>(panel, "Rate"));
+        Assert.Single(Application.OpenedUrls);
     }
 }

@@ -235,6 +235,86 @@ public class RaceTests : RaceWorld
         Clean();
     }
 
+    /// <summary>A box of road (layer and tag "Road") whose top is at <paramref name="top"/>, from z0 to z1.</summary>
+    static void RoadBox(float top, float z0, float z1)
+    {
+        var road = new GameObject("Road") { tag = "Road", layer = LayerMask.NameToLayer("Road") };
+        var box = road.AddComponent<BoxCollider>();
+        box.center = new Vector3(0, top - 0.5f, (z0 + z1) / 2);
+        box.size = new Vector3(10, 1, z1 - z0);
+    }
+
+    [Fact]
+    public void TheCarShadowTiltsWithTheSlopeAndThePathProbeStopsWhereTheRoadEnds()
+    {
+        // A slope: 0.5 m higher 2.5 m ahead of the car than 2.5 m behind it.
+        RoadBox(0, -4, -1);
+        RoadBox(0.5f, 1, 4);
+        var shadow = Child(new GameObject("Car"), "Shadow").AddComponent<ShadowFix>();
+        shadow.RoadTag = "Road";
+        Engine.Frames(1);
+        var expected = Quaternion.Euler(-90 - Mathf.Atan2(0.5f, 5) * Mathf.Rad2Deg, 0, 0);
+        Assert.InRange(Vector3.Angle(expected * Vector3.forward, shadow.transform.forward), 0, 0.1f);
+        Assert.InRange(Vector3.Angle(expected * Vector3.up, shadow.transform.rotation * Vector3.up), 0, 0.1f);
+        Assert.Equal(0.3f, shadow.transform.position.y, 3);
+
+        // The probe looks 45 degrees down and steps along the road from the spawn; the road ends at z = 9.
+        Add<Spawn>().enabled = false;
+        RoadBox(0, 5, 9);
+        var probe = Inactive<TwoObjectIdea>();
+        probe.transform.rotation = Quaternion.Euler(45, 0, 0);
+        probe.count = 20;
+        probe.IsRight = probe.IsCreate = true;
+        probe.gameObject.SetActive(true);
+        Engine.Frames(1);
+        var points = Enumerable.Range(0, 20).Select(i => GameObject.Find("rightPoint" + i)).Where(p => p != null).ToArray();
+        Assert.InRange(points.Length, 10, 12);
+        Assert.All(points, p => Assert.InRange(p.transform.position.z, 0.9f, 9));
+        Clean();
+    }
+
+    /// <summary>A script that puts up a sign in its Update, before the billboards' updater runs that frame.</summary>
+    sealed class SignPutter : MonoBehaviour
+    {
+        public Billboard Sign;
+        void Update() { if (Sign == null) Sign = new GameObject("Sign").AddComponent<Billboard>(); }
+    }
+
+    [Fact]
+    public void ASignPutUpDuringAFrameTurnsToTheCamera()
+    {
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" };
+        cam.AddComponent<Camera>();
+        cam.transform.position = new Vector3(10, 0, 0);
+        var putter = Add<SignPutter>();
+        Add<BillboardGlobalUpdater>();
+        Engine.Frames(2);
+        Assert.Equal(0, Vector3.Angle(Vector3.right, putter.Sign.transform.forward), 3);
+        Clean();
+    }
+
+    [Fact]
+    public void TheFreeCameraMovesTheWayItLooksAfterTurning()
+    {
+        var rig = new GameObject("Rig");
+        var free = Inactive<InputCam>();
+        free.Cam = free.RCCCam = Child(rig, "Camera").AddComponent<Camera>();
+        free.IsActiveCameraControl = true;
+        free.gameObject.SetActive(true);
+        // The right mouse button held while the mouse moves right: a quarter turn.
+        Input.SetMouseButton(1, true);
+        Input.SetAxis("Mouse X", 60);
+        Engine.Frames(1);
+        Input.SetMouseButton(1, false);
+        Input.SetAxis("Mouse X", 0);
+        Input.SetKey(KeyCode.UpArrow, true);
+        Drive(1);
+        Input.SetKey(KeyCode.UpArrow, false);
+        Assert.InRange(rig.transform.position.x, 0.9f, 1.1f);
+        Assert.Equal(0, rig.transform.position.z, 3);
+        Clean();
+    }
+
     // ---- 21. Traffic events ----
 
     [Fact]
@@ -355,9 +435,17 @@ public class RaceTests : RaceWorld
         bot.t.position = police.t.position + new Vector3(0, 0, 2);
         Drive(0.05f);
         Assert.Equal(0, police.speedMS);
-        Drive(3.1f);
+        // A second bot touching the stopped car in its wait returns it no second time.
+        Drive(1);
+        Send(police, race.Bots.First(b => b != bot).GetComponent<Collider>());
+        Drive(2.1f);
         Assert.False(police.isActive || police.IsBusy);
         Assert.DoesNotContain(police, race.Traffic.activeBots);
+        car.speedMS = 100 / 3.6f;
+        Engine.Run(() => Assert.True(TrafficManager.TryToSpawnPolice()));
+        police.t.position = new Vector3(car.t.position.x + 4, 0, car.t.position.z + 1.5f);
+        Drive(1.05f);
+        Assert.True(police.isActive && police.IsBusy);
         Clean();
     }
 
@@ -480,6 +568,28 @@ public class RaceTests : RaceWorld
         Clean();
     }
 
+    [Fact]
+    public void TheCampaignCheckpointGoalFillsItsOwnCupsTowardsTheNextCheckpoint()
+    {
+        StartGame();
+        CampainManager.Instance.IsACampain = true;
+        CampainManager.Instance.CurrentQuest = 1;
+        var quest = GameData.Instance.GameDataBase.ChaptersCampain[0].QuestCampain[1];
+        var race = StartRace(quest.Config, quest.CheckPointConfig, scene: EmptyRoad);
+        var cups = Get<UnityEngine.UI.Image[]>(race.Goal, "cupTopImagesCheckpoints");
+        Assert.True(race.Goal.transform.Find("containerCheckpoints").gameObject.activeSelf);
+        Assert.Equal("cup0", cups[0].sprite.name);
+
+        // Half way to the first checkpoint (1000 m), then past it: the next cup is shown.
+        race.Player.t.position += new Vector3(0, 0, 500);
+        Drive(1.1f);
+        Assert.InRange(cups[0].fillAmount, 0.5f, 0.55f);
+        race.Player.t.position += new Vector3(0, 0, 600);
+        Drive(0.1f);
+        Assert.Equal("cup1", cups[0].sprite.name);
+        Clean();
+    }
+
     // ---- 23. Race modes ----
 
     static string SaveMeTitle(Race race) => race.SaveMe.gameObject.activeSelf ? race.SaveMe.transform.Find("Title").GetComponent<UnityEngine.UI.Text>().text : null;
@@ -497,6 +607,23 @@ public class RaceTests : RaceWorld
         float z = car.t.position.z;
         Drive(1);
         Assert.Equal(z, car.t.position.z);
+        Clean();
+    }
+
+    [Fact]
+    public void ARaceWithLivesRespawnsTheCarUntilTheLastIsLost()
+    {
+        var race = StartRace(new RaceConfig(GameType.Endless, TrafficMode.OneDirection, TrackType.Noonday, 0, 3));
+        var car = race.Player;
+        for (int crash = 1; crash <= 3; crash++)
+        {
+            Send(car, WaitForBot(race, b => true).GetComponent<Collider>());
+            Assert.True(car.IsDead);
+            Assert.Equal(crash == 3, RaceManager.RaceFinished);
+            Drive(2.2f);
+            Assert.Equal(crash == 3, car.IsDead);
+        }
+        Assert.Equal("Crash!", SaveMeTitle(race));
         Clean();
     }
 

@@ -38,6 +38,11 @@ public class TournamentTests : World
         Assert.Equal(2, ai.GetComponent<Car>().CarId);
         Assert.Equal("Rival", Get<Text>(Object.FindObjectOfType<OpponentCarUI>(), "playerNameField").text);
         Assert.True(ai.transform.position.z > start + 50);
+        // While the player's car waits to respawn after a crash, the opponent's car does not count for the player.
+        float distance = ScoreManager.DistanceTraveled;
+        Engine.Run(() => RaceManager.OnPlayerCrash());
+        Engine.Frames(60);
+        Assert.Equal(distance, ScoreManager.DistanceTraveled);
         Assert.InRange(int.Parse(Get<Text>(Object.FindObjectOfType<RaceGoalUI>(), "opponentScoreField").text), 1, 2999);
         Assert.Empty(Engine.Exceptions);
     }
