@@ -201,10 +201,7 @@ public class RaceEndTests : RaceWorld
     [Fact]
     public void SaveMeInACampaignCheckpointRaceShowsTheCheckpointsToTheNextCup()
     {
-        StartGame();
-        CampainManager.Instance.IsACampain = true;
-        CampainManager.Instance.CurrentQuest = 1;
-        var quest = GameData.Instance.GameDataBase.ChaptersCampain[0].QuestCampain[1];
+        var quest = CheckpointMission();
         var config = quest.Config;
         config.timeLimit = 3;
         var race = StartRace(config, quest.CheckPointConfig, scene: r => Set(r.SaveMe, "completeQuestColor", Color.green));

@@ -571,10 +571,7 @@ public class RaceTests : RaceWorld
     [Fact]
     public void TheCampaignCheckpointGoalFillsItsOwnCupsTowardsTheNextCheckpoint()
     {
-        StartGame();
-        CampainManager.Instance.IsACampain = true;
-        CampainManager.Instance.CurrentQuest = 1;
-        var quest = GameData.Instance.GameDataBase.ChaptersCampain[0].QuestCampain[1];
+        var quest = CheckpointMission();
         var race = StartRace(quest.Config, quest.CheckPointConfig, scene: EmptyRoad);
         var cups = Get<UnityEngine.UI.Image[]>(race.Goal, "cupTopImagesCheckpoints");
         Assert.True(race.Goal.transform.Find("containerCheckpoints").gameObject.activeSelf);

@@ -95,6 +95,15 @@ public abstract class RaceWorld : World
         return Current;
     }
 
+    /// <summary>Starts the game with the campaign's checkpoint mission (chapter 1, mission 2) chosen, as the map chooses it.</summary>
+    protected static QuestCampain CheckpointMission()
+    {
+        StartGame();
+        CampainManager.Instance.IsACampain = true;
+        CampainManager.Instance.CurrentQuest = 1;
+        return GameData.Instance.GameDataBase.ChaptersCampain[0].QuestCampain[1];
+    }
+
     protected static readonly Action<Race> EmptyRoad = race => { foreach (var bot in race.Bots) bot.gameObject.SetActive(false); };
 
     protected static void Drive(float seconds) => Engine.Frames(Mathf.RoundToInt(seconds * 60f));
