@@ -7,8 +7,7 @@ public static class ColorConverter
     /// </summary>
     public static string ColorToHex(Color32 color)
     {
-        string hex = color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
-        return hex;
+        return color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2");
     }
     /// <summary>
     /// Reads only the first six characters as RRGGBB; any alpha part is ignored and alpha is always

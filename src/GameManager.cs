@@ -74,7 +74,6 @@ public class GameManager : Singleton<GameManager>, Core.Interface.IPurchaseble
     }
     public void SecretTrigger()
     {
-        Touch[] myTouches = Input.touches;
         if (Input.touches.Length > 4)
         {
             FPSCounter.SetActive(!FPSCounter.activeSelf);
@@ -136,14 +135,13 @@ public class GameManager : Singleton<GameManager>, Core.Interface.IPurchaseble
 
     public GameObject LoadedCar(string NameID, int carId)
     {
-        GameObject gameobj = Resources.Load<GameObject>("Cars/TrafficCars/" + NameID) as GameObject;
+        GameObject gameobj = Resources.Load<GameObject>("Cars/TrafficCars/" + NameID);
         gameobj.GetComponent<Car>().CarId = carId;
         return gameobj;
     }
     public GameObject LoadedOther(string path)
     {
-        GameObject gameobj = Resources.Load<GameObject>(path) as GameObject;
-        return gameobj;
+        return Resources.Load<GameObject>(path);
     }
 
     /// <summary>

@@ -100,7 +100,7 @@ public class JsonManager : MonoBehaviour
             tempData.CarsFixed = cars;
             // Migration bonus grows with the square of level plus one: at level 3 it adds 2000 *
             // 16 + 3000 = 35000 silver.
-            tempData.PlayerSilver += (int) 2000 * ((int) Mathf.Pow((tempData.PlayerLevel + 1), 2)) + 3000;
+            tempData.PlayerSilver += 2000 * ((int) Mathf.Pow((tempData.PlayerLevel + 1), 2)) + 3000;
 
             Debug.LogWarning("YOUR PROFILE DATA IS UPDATED FROM V1 TO V2");
 

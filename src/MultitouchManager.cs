@@ -18,8 +18,8 @@ public class MultitouchManager : MonoBehaviour
             return;
         }
         instance = this;
-        SceneManager.sceneLoaded += new UnityEngine.Events.UnityAction<Scene, LoadSceneMode>(this.onSceneLoaded);
-        Object.DontDestroyOnLoad((Object) this);
+        SceneManager.sceneLoaded += onSceneLoaded;
+        DontDestroyOnLoad(this);
     }
 
     private void onSceneLoaded(Scene scene, LoadSceneMode mode)
