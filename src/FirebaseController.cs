@@ -372,9 +372,9 @@ public class FirebaseController : MonoBehaviour
                         Debug.Log("SNAPSHOT: " + (snapshot == null));
                         try
                         {
-                            string writeProfileData = snapshot.GetRawJsonValue();
-                            Debug.Log(writeProfileData);
-                            resultProfileData = JsonConvert.DeserializeObject<DataBase.PlayerData>(writeProfileData);
+                            string profileJson = snapshot.GetRawJsonValue();
+                            Debug.Log(profileJson);
+                            resultProfileData = JsonConvert.DeserializeObject<DataBase.PlayerData>(profileJson);
                         }
                         catch (System.Exception e)
                         {
@@ -550,11 +550,11 @@ public class FirebaseController : MonoBehaviour
                     {
                         if (opponent.HasChild(innerKey))
                         {
-                            LeaderboardScoreData generateData = JsonConvert.DeserializeObject<LeaderboardScoreData>(opponent.Child(innerKey).GetRawJsonValue());
-                            opponents.Add(generateData);
+                            LeaderboardScoreData opponentScore = JsonConvert.DeserializeObject<LeaderboardScoreData>(opponent.Child(innerKey).GetRawJsonValue());
+                            opponents.Add(opponentScore);
                             if (!string.IsNullOrEmpty(playerId) && opponent.Key == playerId)
                             {
-                                result.me = generateData;
+                                result.me = opponentScore;
                             }
                         }
                     }
@@ -788,9 +788,9 @@ public class FirebaseController : MonoBehaviour
                         Debug.Log("SNAPSHOT: " + (snapshot == null));
                         try
                         {
-                            string writeResult = snapshot.GetRawJsonValue();
-                            Debug.Log(writeResult);
-                            result = JsonConvert.DeserializeObject<UserDynamicData>(writeResult);
+                            string resultJson = snapshot.GetRawJsonValue();
+                            Debug.Log(resultJson);
+                            result = JsonConvert.DeserializeObject<UserDynamicData>(resultJson);
 
                             if (result != null && !result.IsAlreadyTaken())
                             {
