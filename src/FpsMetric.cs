@@ -52,8 +52,8 @@ public class FpsMetric : MonoBehaviour
                 sum += metric;
             }
 
-            var count = sum / metrics.Count;
-            var analytics = new Analytics_Fps(count, QualitySettings.GetQualityLevel());
+            var averageFps = sum / metrics.Count;
+            var analytics = new Analytics_Fps(averageFps, QualitySettings.GetQualityLevel());
             AnalyticsManager.Send(analytics);
 
             isMetricSent = true;

@@ -54,9 +54,9 @@ public class InitializationManager : MonoBehaviour
         {
             if (currentPersantage < targetPersantage)
             {
-                float val = targetPersantage - currentPersantage;
+                float gap = targetPersantage - currentPersantage;
                 currentPersantage = Mathf.Clamp(
-                    currentPersantage + Mathf.Clamp(val / 15f, 0.5f, 1.5f),
+                    currentPersantage + Mathf.Clamp(gap / 15f, 0.5f, 1.5f),
                     0, targetPersantage);
                 setPercentage(currentPersantage);
             }

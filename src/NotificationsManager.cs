@@ -97,13 +97,13 @@ public class NotificationsManager : MonoBehaviour
 
 		Debug.Log ("NotificationsManager: Update Daily Notifications");
 
-		long nowTicks = NetworkTime.NowCached;
-		long playerTicksNext = ProfileData.Instance.PlayerData.PlayerNextUnixTime;
-		long timeSpan = playerTicksNext - nowTicks;
+		long nowSeconds = NetworkTime.NowCached;
+		long nextDailySeconds = ProfileData.Instance.PlayerData.PlayerNextUnixTime;
+		long secondsLeft = nextDailySeconds - nowSeconds;
 
-		if (timeSpan > 0) 
+		if (secondsLeft > 0) 
 		{
-			DateTime endTime = DateTime.Now.AddSeconds (timeSpan);
+			DateTime endTime = DateTime.Now.AddSeconds (secondsLeft);
 
 			var fireTime = checkForNight (endTime);
 			TimeSpan wait = fireTime - DateTime.Now;
@@ -140,16 +140,16 @@ public class NotificationsManager : MonoBehaviour
 	/// <param name="date">Date.</param>
 	private static DateTime checkForNight(DateTime date)
 	{
-		var now = date.TimeOfDay;
+		var timeOfDay = date.TimeOfDay;
 		var end = date;
-		if (now < minTime) 
+		if (timeOfDay < minTime) 
 		{
-			end = end.Add (minTime - now);
+			end = end.Add (minTime - timeOfDay);
 		}
-		if (now > maxTime) 
+		if (timeOfDay > maxTime) 
 		{
 			var max = new TimeSpan (24, 0, 0);
-			end = end.Add (max - now + minTime);
+			end = end.Add (max - timeOfDay + minTime);
 		}
 
 		return end;

@@ -17,19 +17,19 @@ public class RichTextFix : MonoBehaviour
 
     private string RichText(string[] text,int minFontSize)
     {
-        string temp = string.Empty;
-        int fz = 0;
+        string result = string.Empty;
+        int sizeStep = 0;
         for (int k = 0; k < text.Length; k++)
         {
             char[] arrChar = text[k].ToCharArray();
             for (int i = 0; i < arrChar.Length; i++)
             {
-                    temp += "<size=" + (minFontSize+fz) + ">" + arrChar[i] + "</size>";
+                    result += "<size=" + (minFontSize+sizeStep) + ">" + arrChar[i] + "</size>";
                     // Each character is one size up, or down when mirrored; fontSize 20 gives 20,
                     // 21, 22, carrying on across entries.
-                    fz += (IsMirror == false)?1:-1;
+                    sizeStep += (IsMirror == false)?1:-1;
             }
         }
-        return temp;
+        return result;
     }
 }
