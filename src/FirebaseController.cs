@@ -1050,16 +1050,15 @@ public class FirebaseController : MonoBehaviour
 
     private static string generatePlayerFakeId()
     {
-        return "generated_" + DateTime.Now.Ticks + "_" + generateMD5();
+        return "generated_" + DateTime.Now.Ticks + "_" + generateRandomHex();
     }
 
-    private static string generateMD5()
+    private static string generateRandomHex()
     {
         byte[] data = new byte[16];
         RNGCryptoServiceProvider cryptoProvider = new RNGCryptoServiceProvider();
         cryptoProvider.GetBytes(data);
-        string result = System.BitConverter.ToString(data).Replace("-", string.Empty).ToLower();
-        return result;
+        return System.BitConverter.ToString(data).Replace("-", string.Empty).ToLower();
     }
 
     public static void GetServerTime(Action<string> callback)
