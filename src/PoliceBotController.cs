@@ -27,7 +27,7 @@ public class PoliceBotController : BotController
     /// </summary>
     private void deactivate()
     {
-        this.player = (CarController) null;
+        this.player = null;
         GameEventsManager.FinishEvent();
         this.StartCoroutine(this.waitAndReturnBot());
         this.speedMS = 0.0f;
@@ -36,9 +36,9 @@ public class PoliceBotController : BotController
 
     private IEnumerator waitAndReturnBot()
     {
-        yield return (object) new WaitForSeconds(3f);
+        yield return new WaitForSeconds(3f);
         this.isActive = false;
-        TrafficManager.ReturnBotToTraffic((BotController) this);
+        TrafficManager.ReturnBotToTraffic(this);
         this.setActiveParticles(false);
     }
 
@@ -48,17 +48,17 @@ public class PoliceBotController : BotController
     /// </summary>
     private void updateMovement()
     {
-        float num1 = (Object) this.player != (Object) null ? this.player.inputSteering : 0.0f;
-        if ((double) num1 == 0.0)
-            this.steeringValue = Mathf.MoveTowards(this.steeringValue, num1, (float) (1.0 / (double) this.aligningTime * (double) Time.deltaTime));
+        float steeringInput = this.player != null ? this.player.inputSteering : 0.0f;
+        if (steeringInput == 0.0f)
+            this.steeringValue = Mathf.MoveTowards(this.steeringValue, steeringInput, (float) (1.0 / (double) this.aligningTime * (double) Time.deltaTime));
         else
-            this.steeringValue = Mathf.MoveTowards(this.steeringValue, num1, (float) (1.0 / (double) this.steeringReactionTime * (double) Time.deltaTime));
+            this.steeringValue = Mathf.MoveTowards(this.steeringValue, steeringInput, (float) (1.0 / (double) this.steeringReactionTime * (double) Time.deltaTime));
         // The sideways speed scales with the fraction of max speed. At zero speed the car cannot
         // drift sideways.
-        Vector3 vector3 = Vector3.forward * this.speedMS + new Vector3(this.steeringValue * this.steeringSpeedTruck * (this.speedMS / this.truckMaxSpeed), 0.0f, 0.0f);
-        this.t.position += vector3 * Time.deltaTime;
+        Vector3 velocity = Vector3.forward * this.speedMS + new Vector3(this.steeringValue * this.steeringSpeedTruck * (this.speedMS / this.truckMaxSpeed), 0.0f, 0.0f);
+        this.t.position += velocity * Time.deltaTime;
         // The x position is clamped to ±6.4. For example, x = -7 becomes -6.4.
-        if ((double) Mathf.Abs(this.t.position.x) <= 6.4000000953674316)
+        if (Mathf.Abs(this.t.position.x) <= 6.4f)
             return;
         Vector3 position = this.t.position;
         position.x = 6.4f * Mathf.Sign(this.t.position.x);
@@ -68,9 +68,9 @@ public class PoliceBotController : BotController
     private void updateSpeed()
     {
         // Once the player is cleared, the speed cap doubles to twice truckMaxSpeed.
-        float num = (Object) this.player == (Object) null ? 2f : 1f;
+        float speedFactor = this.player == null ? 2f : 1f;
         this.speedMS += this.accelerationTruck * Time.deltaTime;
-        this.speedMS = Mathf.Clamp(this.speedMS, 0.0f, this.truckMaxSpeed * num);
+        this.speedMS = Mathf.Clamp(this.speedMS, 0.0f, this.truckMaxSpeed * speedFactor);
     }
 
     protected override void Awake()
@@ -99,7 +99,7 @@ public class PoliceBotController : BotController
         this.isActive = true;
         // speed is in km/h and speedMS is in m/s. For example, 72 becomes 20.
         this.speedMS = this.speed / 3.6f;
-        TrafficManager.RemoveBotFromTraffic((BotController) this);
+        TrafficManager.RemoveBotFromTraffic(this);
         this.setActiveParticles(true);
         return true;
     }
@@ -121,7 +121,7 @@ public class PoliceBotController : BotController
         {
             base.customUpdate();
             // The chase starts once this car is less than 2 units ahead of the player on z.
-            if (!this.IsBusy || !((Object) CarController.Player.t != (Object) null) || (double) this.t.position.z - 2.0 - (double) CarController.Player.t.position.z >= 0.0)
+            if (!this.IsBusy || CarController.Player.t == null || (double) this.t.position.z - 2.0 - (double) CarController.Player.t.position.z >= 0.0)
                 return;
             this.Activate(CarController.Player);
         }
@@ -145,7 +145,7 @@ public class PoliceBotController : BotController
     /// </summary>
     public void ConfigurateCar(CarConfig config)
     {
-        Debug.Log((object) ("CONF " + ((Object) this.gameObject).name + ": " + config.ms.ToString() + " " + config.a.ToString() + " " + config.c.ToString()));
+        Debug.Log("CONF " + this.gameObject.name + ": " + config.ms.ToString() + " " + config.a.ToString() + " " + config.c.ToString());
         this.truckMaxSpeed = config.ms / 3.6f;
         // With a = 130 this gives 3. Any a below 52 gives a negative acceleration, which the speed
         // clamp holds at 0.
@@ -153,7 +153,7 @@ public class PoliceBotController : BotController
         this.steeringSpeedTruck = (config.c + config.ms) / 26f - 4f;
         this.steeringReactionTime = 20f / config.c;
         this.aligningTime = 20f / (config.c - 50f);
-        Debug.Log((object) (config.a.ToString() + " " + config.ms.ToString() + " " + config.c.ToString()));
+        Debug.Log(config.a.ToString() + " " + config.ms.ToString() + " " + config.c.ToString());
     }
 
     /// <summary>
