@@ -177,8 +177,8 @@ public class CarController : MonoBehaviour
         wheelsParticles[0].transform.localRotation         = wheelsParticles[1].transform.localRotation = Quaternion.identity;
         wheelsParticles[0].transform.localScale            = wheelsParticles[1].transform.localScale    = Vector3.one;
 
-        ParticleSystemRenderer r0 = wheelsParticles[0].GetComponent<ParticleSystemRenderer>() as ParticleSystemRenderer;
-        ParticleSystemRenderer r1 = wheelsParticles[1].GetComponent<ParticleSystemRenderer>() as ParticleSystemRenderer;
+        ParticleSystemRenderer r0 = wheelsParticles[0].GetComponent<ParticleSystemRenderer>();
+        ParticleSystemRenderer r1 = wheelsParticles[1].GetComponent<ParticleSystemRenderer>();
 
         Color smokeColor = ColorConverter.HexToColor("FFFFFF");
         if (RaceManager.Config.Track == TrackType.Desert)

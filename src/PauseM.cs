@@ -58,7 +58,7 @@ public class PauseM : MonoBehaviour
 	{
 		DestroyObject (this.gameObject);
 		// The settings panel is spawned under the same parent, taking this panel's place.
-		GameObject go = Instantiate (settings, transform.parent) as GameObject;
+		GameObject go = Instantiate (settings, transform.parent);
 		go.SetActive (true);
 	}
 

@@ -17,6 +17,6 @@ public class PoliceCPInspector : MonoBehaviour
     private IEnumerator Inspector()
     {
         while (true)
-            yield return (object) null;
+            yield return null;
     }
 }

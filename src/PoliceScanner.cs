@@ -12,7 +12,7 @@ public class PoliceScanner : MonoBehaviour
         {
             foreach (BotController player in lineInfo.allCars)
             {
-                if ((double) Vector3.Distance(this.transform.position, player.transform.position) < 20.0)
+                if (Vector3.Distance(this.transform.position, player.transform.position) < 20f)
                     return false;
             }
         }

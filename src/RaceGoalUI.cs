@@ -265,7 +265,7 @@ public class RaceGoalUI : MonoBehaviour
         float dScore = ScoreManager.DistanceTraveled - leftLimit;
 
         // Progress is unclamped here; Mathf.Lerp clamps it, so the fill stays between 0.1 and 0.9.
-        float progress = (dScore) / (float)(rightLimit - leftLimit);
+        float progress = (dScore) / (rightLimit - leftLimit);
 
         if (!updateQuestIconRequest)
         {

@@ -192,7 +192,7 @@ public class TrafficManager : MonoBehaviour
 	{
         if (bot.isChangingLine) return;
         if (bot.IsCortegeBot) return;
-        RoadLineInfo curLine = bot.currentLine as RoadLineInfo;
+        RoadLineInfo curLine = bot.currentLine;
 		if (curLine == null) return;
 		if ((targetDirection == 0 || targetDirection == 1) && curLine.isLineOkayForChange(bot, Instance.playerCars, curLine.rightLine, false))
 		{
@@ -331,8 +331,8 @@ public class TrafficManager : MonoBehaviour
 			float speed = Mathf.Max (CarController.Player.SpeedKMH * 0.7f, 30);
 			float position = CarController.Player.transform.position.z + 140;
 
-			linesInfo [line].allCars.Add (bot as BotController);
-			linesInfo [line].prevCarController = bot as BotController;
+			linesInfo [line].allCars.Add (bot);
+			linesInfo [line].prevCarController = bot;
 			bot.PlaceRelativeTo (position, linesInfo[line], 0, speed, WithTwoDirections);
 			activeBots.Add (bot);
             GameRecorder.AddTrafficBot(bot.carId, speed, line, 0, position);
@@ -353,11 +353,11 @@ public class TrafficManager : MonoBehaviour
 
 			float position = CarController.Player.transform.position.z + 140 + distanceBetweenCortegeCars * 8;
 
-			linesInfo[line].allCars.Add (bot as BotController);
-			linesInfo[line].prevCarController = bot as BotController;
+			linesInfo[line].allCars.Add (bot);
+			linesInfo[line].prevCarController = bot;
 			linesInfo[line].isCortegeLine = true;
             bot.PlaceRelativeTo(position, linesInfo[line], 0, speed, WithTwoDirections);
-			activeBots.Add (bot as BotController);
+			activeBots.Add (bot);
 
             GameRecorder.AddTrafficBot(bot.carId, speed, line, 0, position);
             distanceBetweenCortegeCars += 1;
