@@ -141,12 +141,12 @@ public class CarLighting : MonoBehaviour
 			{
 				turnSignalTimer = 0.25f;
 				// All four follow the left rear's state, so they never blink out of step.
-				bool b = !turnSignalLeft.enabled;
+				bool signalOn = !turnSignalLeft.enabled;
 
-				turnSignalLeft.enabled = b;
-				turnSignalRight.enabled = b;
-				turnSignalLeftFront.enabled = b;
-				turnSignalRightFront.enabled = b;
+				turnSignalLeft.enabled = signalOn;
+				turnSignalRight.enabled = signalOn;
+				turnSignalLeftFront.enabled = signalOn;
+				turnSignalRightFront.enabled = signalOn;
 			}
 		}
 	}

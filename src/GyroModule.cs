@@ -8,14 +8,14 @@ public class GyroModule : MonoBehaviour
 		{
 			// Tilt dead zone is ±0.05 and slope is 2; beyond ±0.5 the value is ±1, so 0.3 gives
 			// 0.6.
-			float num = Input.acceleration.x * 2f;
+			float tilt = Input.acceleration.x * 2f;
 			if (Input.acceleration.x > 0.05f)
 			{
-				return (Input.acceleration.x <= 0.5f) ? num : 1f;
+				return (Input.acceleration.x <= 0.5f) ? tilt : 1f;
 			}
 			if (Input.acceleration.x < -0.05f)
 			{
-				return (Input.acceleration.x >= -0.5f) ? num : -1f;
+				return (Input.acceleration.x >= -0.5f) ? tilt : -1f;
 			}
 			return 0f;
 		}

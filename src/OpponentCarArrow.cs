@@ -96,8 +96,8 @@ public class OpponentCarArrow : MonoBehaviour
 
             // The distance is measured to the player car, not the camera, and truncated to a whole
             // number.
-            var dist1 = (int) Mathf.Abs(targetPos.z - CarController.Player.transform.position.z);
-            distanceBottomField.text = distanceTopField.text = PrecashedStrings.getIntString(dist1);
+            var distance = (int) Mathf.Abs(targetPos.z - CarController.Player.transform.position.z);
+            distanceBottomField.text = distanceTopField.text = PrecashedStrings.getIntString(distance);
         }
         else
         {

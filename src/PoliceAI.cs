@@ -54,8 +54,7 @@ public class PoliceAI : BotController
         TrafficManager.Instance.IsPoliceTime = true;
         Xpos = CarController.transform.position.x;
         PoliceSplineFollower.computer = GetSideComputer();
-        Vector3 transform = CarController.transform.position;
-        SplinePoint.position = transform;
+        SplinePoint.position = CarController.transform.position;
         this.transform.position = new Vector3(this.transform.position.x, 0,
             this.transform.position.z);
         initializeWheelsData();
@@ -261,20 +260,20 @@ public class PoliceAI : BotController
 
     private IEnumerator SlowUpdate()
     {
-        var tmp = new WaitForSeconds(0.2f);
+        var wait = new WaitForSeconds(0.2f);
         while (true)
         {
-            yield return tmp;
-            RoadLineInfo Info = null;
+            yield return wait;
+            RoadLineInfo ownLine = null;
             foreach (var info in TrafficManager.Instance.linesInfo)
                 foreach (var bot in info.allCars)
                     if (bot == this)
                     {
-                        Info = info;
+                        ownLine = info;
                         break;
                     }
 
-            foreach (var bot in Info.allCars)
+            foreach (var bot in ownLine.allCars)
                 if (bot != this)
                     bot.speed *= 10;
         }

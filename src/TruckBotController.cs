@@ -213,9 +213,9 @@ public class TruckBotController : BotController
         // Keeps the truck within 6.4 of the road centre, just past the outer lanes at 5.5.
         if (Mathf.Abs(t.position.x) > 6.4f)
         {
-            Vector3 bruh = t.position;
-            bruh.x = 6.4f * Mathf.Sign(t.position.x);
-            t.position = bruh;
+            Vector3 position = t.position;
+            position.x = 6.4f * Mathf.Sign(t.position.x);
+            t.position = position;
         }
     }
 

@@ -12,13 +12,13 @@ public class TunnelLightingGlobal : MonoBehaviour
     public static Gradient ambientColorMinMax;
     
 
-    private Light l;
+    private Light sceneLight;
 
     private float lerpVal = 1;
     
     private void Awake()
     {
-        l = FindObjectOfType<Light>();
+        sceneLight = FindObjectOfType<Light>();
         IsTunnel = false;
     }
 
@@ -29,9 +29,9 @@ public class TunnelLightingGlobal : MonoBehaviour
         if(lerpVal != target)
         {
             lerpVal = Mathf.MoveTowards(lerpVal, target, Time.deltaTime * 3);
-            if(l != null)
+            if(sceneLight != null)
             {
-                l.intensity = Mathf.Lerp(minLightIntensity, maxLightIntensity, lerpVal);
+                sceneLight.intensity = Mathf.Lerp(minLightIntensity, maxLightIntensity, lerpVal);
             }
             RenderSettings.ambientSkyColor = ambientColorMinMax.Evaluate(lerpVal);
         }
