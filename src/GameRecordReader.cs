@@ -43,8 +43,7 @@ public class GameRecordReader : MonoBehaviour
 	public void SetRecord(GameRecord record)
 	{
 		this.record = record;
-		CarController cc = GetComponent<CarController>();
-		cc.ConfigurateCar(new CarConfig(record.ms, record.ac, record.c, record.carK));
+		GetComponent<CarController>().ConfigurateCar(new CarConfig(record.ms, record.ac, record.c, record.carK));
 		
 		// Empty or missing lists are flagged here so UpdateReader never indexes them.
 		gasInputIsOkay = record.data.gasInput != null && record.data.gasInput.Count > 0;

@@ -87,9 +87,7 @@ public class ScoreManager : TimerAudio
     {
         if (Instance != null)
         {
-            var type = Instance.currentType;
-
-            switch (type)
+            switch (Instance.currentType)
             {
                 case GameType.Checkpoint:
                     return CurrentCheckpointIndex;
