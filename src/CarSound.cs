@@ -221,7 +221,7 @@ public class CarSound : MonoBehaviour
     float MaxSoundValue()
     {
         // For example 58.33 km/h gives (58.33 - 8.33) / 5 = 10.
-        return (carController.SpeedKMH - 8.333334f) / 5f;
+        return (carController.SpeedKMH - CarController.minSpeed) / 5f;
     }
 
     void SoundsInitialize()
