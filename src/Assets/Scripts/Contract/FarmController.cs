@@ -227,9 +227,9 @@ namespace Farm.Code
         public TimeSpan AddTime(ContractQuest contract)
         {
             long endTimeValue = contract._startTime + contract.ContractLifeTime*1000;
-            long LifeTime = (endTimeValue - ContractManager.Instance.ContractData.NowTime) / 1000;
+            long secondsLeft = (endTimeValue - ContractManager.Instance.ContractData.NowTime) / 1000;
             
-            return TimeSpan.FromSeconds(LifeTime);
+            return TimeSpan.FromSeconds(secondsLeft);
         }
 
         public void ClearDummys()
@@ -251,18 +251,18 @@ namespace Farm.Code
         {
             if (timeRoutine != null)
             {
-                var list = new List<string>();
+                var stoppedIds = new List<string>();
                 foreach (var routine in timeRoutine)
                 {
                     if (routine.Value != null)
                     {
                         Debug.Log(routine.Key + " = Stopped Routine");
                         StopCoroutine(routine.Value);
-                        list.Add(routine.Key);
+                        stoppedIds.Add(routine.Key);
                     }
                 }
 
-                foreach( var id in list)
+                foreach( var id in stoppedIds)
                 {
                     timeRoutine.Remove(id);
                 }
@@ -287,8 +287,8 @@ namespace Farm.Code
         private void InitOther(ContractQuest contract, int placeValue)
         {   
             // The card is spawned inside the slot object that matches its place index.
-            var temp = Instantiate(Resources.Load<GameObject>("UI/Quest[Farm]"), DummyQuests.GetChild(placeValue), false);
-            FarmQuest farmQuest = temp.GetComponent<FarmQuest>();
+            var card = Instantiate(Resources.Load<GameObject>("UI/Quest[Farm]"), DummyQuests.GetChild(placeValue), false);
+            FarmQuest farmQuest = card.GetComponent<FarmQuest>();
             Quests.Add(contract._id, farmQuest);
             Quests[contract._id]._quest.PriceText.text = contract.Reward.Value.ToString();
             
@@ -353,10 +353,9 @@ namespace Farm.Code
             // Remaining run time: launch time plus TimeToComplete seconds, minus server time, in
             // whole seconds; the int cast limits it to int range.
             long endTimeValue = contract._launchTime + contract.TimeToComplete*1000;
-            long LifeTime = (endTimeValue - ContractManager.Instance.ContractData.NowTime) / 1000;
+            long secondsLeft = (endTimeValue - ContractManager.Instance.ContractData.NowTime) / 1000;
             
-            TimeSpan timeSpan = new TimeSpan(0, 0, (int)LifeTime);
-            TimeQuest[contract._id] = timeSpan;
+            TimeQuest[contract._id] = new TimeSpan(0, 0, (int)secondsLeft);
             Quests[contract._id]._quest.TimeText.text = TimeQuest[contract._id].ToString();
                 
             timeRoutine.Add(contract._id, StartCoroutine(TimeCoroutine(contract._id)));
