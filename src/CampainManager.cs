@@ -84,7 +84,7 @@ public class CampainManager : MonoBehaviour
 
 	public static int GetCurrentChapter()
 	{
-		int buffer = 0;
+		int passedChapters = 0;
 		// Counts leading chapters that are rewarded and meet the cup threshold, stopping at the
 		// first one that fails. The last chapter is never checked, so with 3 chapters where the
 		// first two pass the result is 2. Needs Instance set in Awake.
@@ -92,13 +92,13 @@ public class CampainManager : MonoBehaviour
 		{
 			if(  ProfileData.Instance.PlayerData.CarrerProgress.Chapters[i].ApplyRewarded && Instance.CheckConditionCups(i))
 			{
-				buffer++;
+				passedChapters++;
 			}
 			else
 			{
 				break;
 			}
 		}
-		return buffer;
+		return passedChapters;
 	}
 }
