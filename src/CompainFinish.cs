@@ -149,8 +149,7 @@ public class CompainFinish : MonoBehaviour
     /// </summary>
     public void FirstCount()
     {
-        var cup = 0;
-        StartCoroutine(Count(cup, currentScore, true, ScoreText));
+        StartCoroutine(Count(0, currentScore, true, ScoreText));
     }
 
     void InitNext(int nextIndex)
@@ -167,7 +166,7 @@ public class CompainFinish : MonoBehaviour
         {
             case 1:
             case 2:
-                scene = "TrafficTest";
+                scene = Loader.TRACK1_SCENE;
                 break;
         }
         Loader.Instance.LoadGameScene(scene);
@@ -201,7 +200,7 @@ public class CompainFinish : MonoBehaviour
             {
                 counter = maxVal;
             }
-            var cupsTemp = GameData.Instance.GameDataBase.ChaptersCampain[CampainManager.Instance.CurrentChapter].QuestCampain[CampainManager.Instance.CurrentQuest].Cups;
+            var questCups = GameData.Instance.GameDataBase.ChaptersCampain[CampainManager.Instance.CurrentChapter].QuestCampain[CampainManager.Instance.CurrentQuest].Cups;
             foreach (var item in texts)
             {
                 item.text = counter.ToString();
@@ -216,7 +215,7 @@ public class CompainFinish : MonoBehaviour
                 }
                 for (int i = 0; i < Cups.Length; i++)
                 {
-                    if (counter >= cupsTemp[i].ScoreToWin)
+                    if (counter >= questCups[i].ScoreToWin)
                     {
                         if (!cups[i])
                         {
@@ -351,8 +350,7 @@ public class CompainFinish : MonoBehaviour
             NextButtonText.text = Localizator.Get("ingame_restart");
         }
 
-        Color col;
-        col = isWon ? ColorConverter.HexToColor("008FFFFF") : ColorConverter.HexToColor("ff003CFF");
+        Color col = isWon ? ColorConverter.HexToColor("008FFFFF") : ColorConverter.HexToColor("ff003CFF");
         foreach (Transform child in winHeader.transform)
         {
             // The chained assignment paints the container, score title and score text with the
