@@ -204,9 +204,9 @@ public class ContractCarSelector : MonoBehaviour
                 frames[id].GetComponent<Button>().interactable = true;
                 // The listener captures a local copy of the id. All old listeners are removed
                 // first, so repeated refreshes do not stack extra calls to OnClickAddCar.
-                int num2 = id;
+                int carId = id;
                 frames[id].GetComponent<Button>().onClick.RemoveAllListeners();
-                frames[id].GetComponent<Button>().onClick.AddListener(() => OnClickAddCar(num2));
+                frames[id].GetComponent<Button>().onClick.AddListener(() => OnClickAddCar(carId));
                 frames[id].StateText.text = string.Empty;
                 Selector.Attention.text = Localizator.Get("contract_attention1");
             }
@@ -224,13 +224,13 @@ public class ContractCarSelector : MonoBehaviour
     /// </summary>
     List<int> SortedCars(List<int> Unsorted)
     {
-        List<int> due = new List<int>();
+        List<int> inContract = new List<int>();
         List<int> others = new List<int>();
         foreach (int id in Unsorted)
         {
             if (ProfileData.Instance.GetRentData(id).IsContract)
             {
-                due.Add(id);
+                inContract.Add(id);
             }
             else
             {
@@ -240,7 +240,7 @@ public class ContractCarSelector : MonoBehaviour
 
         Unsorted = new List<int>();
         Unsorted.AddRange(others);
-        Unsorted.AddRange(due);
+        Unsorted.AddRange(inContract);
 
         return Unsorted;
     }
@@ -295,7 +295,7 @@ public class ContractCarSelector : MonoBehaviour
         }
     }
 
-    public void OnClickAddCar(int num)
+    public void OnClickAddCar(int carId)
     {
         Debug.Log("OnClickAddCar");
         // Picks beyond the contract's car count are ignored. The new car goes into slot
@@ -304,11 +304,11 @@ public class ContractCarSelector : MonoBehaviour
         {
             return;
         }
-        this.ChoiseCars.Add(num);
+        this.ChoiseCars.Add(carId);
         CalculateRating();
-        this.Selector.ChoiseCarImages[this.CarCapacity].sprite = this.Selector.CarSprites[num];
+        this.Selector.ChoiseCarImages[this.CarCapacity].sprite = this.Selector.CarSprites[carId];
         this.Selector.ChooseCarRatings[CarCapacity].transform.parent.gameObject.SetActive(true);
-        this.Selector.ChooseCarRatings[CarCapacity].text = ProfileData.Instance.PlayerData.CarsFixed[DataBase.PlayerData.GetCarKey(num)].Stars.ToString();
+        this.Selector.ChooseCarRatings[CarCapacity].text = ProfileData.Instance.PlayerData.CarsFixed[DataBase.PlayerData.GetCarKey(carId)].Stars.ToString();
         this.Selector.ChoiseCarImages[this.CarCapacity].transform.parent.GetComponent<Image>().color = ColorConverter.HexToColor("008FFF");
         this.Selector.ChoiseCarImages[this.CarCapacity].transform.parent.GetComponent<Button>().interactable = true;
         this.CarCapacity++;
@@ -406,14 +406,14 @@ public class ContractCarSelector : MonoBehaviour
             case ContractState.InProgress:
                 this.Selector.IsProgress = true;
                 this.ChoiseCars = new List<int>();
-                var arr = ProfileData.Instance.PlayerData.ContractInProgressCars;
+                var inProgressCars = ProfileData.Instance.PlayerData.ContractInProgressCars;
                 // The cars stored in the profile for this contract id are restored into
                 // ChoiseCars.
-                if (arr != null)
-                    if (arr.ContainsKey(quest.Id.ToString()))
-                        for (int i = 0; i < arr[quest.Id.ToString()].Length; i++)
+                if (inProgressCars != null)
+                    if (inProgressCars.ContainsKey(quest.Id.ToString()))
+                        for (int i = 0; i < inProgressCars[quest.Id.ToString()].Length; i++)
                         {
-                            this.ChoiseCars.Add(arr[quest.Id.ToString()][i]);
+                            this.ChoiseCars.Add(inProgressCars[quest.Id.ToString()][i]);
                         }
                 float totalRating = 0;
                 if (quest._carsIds != null)
@@ -622,9 +622,9 @@ public class ContractCarSelector : MonoBehaviour
         foreach (ContractQuest quest in ContractManager.Instance.ContractData.UserData.Contracts)
         {
             bool hasContract = false;
-            foreach (ContractQuest _quest in this._tempContracts)
+            foreach (ContractQuest oldQuest in this._tempContracts)
             {
-                if (string.Equals(_quest._id, quest._id))
+                if (string.Equals(oldQuest._id, quest._id))
                 {
                     hasContract = true;
                     break;
