@@ -234,16 +234,16 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
         // The chapter index wraps over the Scheme count to pick backgrounds and layouts. Example:
         // with 5 schemes, chapter 7 loads "Campain/bg2" and uses the scheme whose ChapterSheme
         // lists 2.
-        int counter = (currentChapter % Scheme.Length);
+        int wrappedChapter = (currentChapter % Scheme.Length);
 
-        Background.sprite = Resources.Load<Sprite>("Campain/bg" + counter);
-        MaskImage.sprite = Resources.Load<Sprite>("Campain/bga" + counter);
-        QuestPanel.Panel.GetComponent<Image>().sprite = Resources.Load<Sprite>("Campain/cp" + counter);
+        Background.sprite = Resources.Load<Sprite>("Campain/bg" + wrappedChapter);
+        MaskImage.sprite = Resources.Load<Sprite>("Campain/bga" + wrappedChapter);
+        QuestPanel.Panel.GetComponent<Image>().sprite = Resources.Load<Sprite>("Campain/cp" + wrappedChapter);
         for (int i = 0; i < QuestPanel.dummy.Length; i++)
         {
             // Each Scheme's dummy array must be at least as long as QuestPanel.dummy, or this
             // indexing throws.
-            QuestPanel.dummy[i].anchoredPosition = Scheme[DummyCounter(counter)].dummy[i];
+            QuestPanel.dummy[i].anchoredPosition = Scheme[DummyCounter(wrappedChapter)].dummy[i];
         }
     }
 
@@ -269,11 +269,11 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
         var ChapterQuest = GameData.Instance.GameDataBase.ChaptersCampain[currentChapter].QuestCampain[index];
         var defaultIcon = obj.transform.GetChild(1).GetComponent<Image>();
         var Icon = obj.transform.GetChild(2).GetComponent<RawImage>();
-        var Cup = obj.transform.GetChild(3).gameObject;
+        var cupRow = obj.transform.GetChild(3).gameObject;
         Image[] cups = new Image[3];
         for (int i = 0; i < cups.Length; i++)
         {
-            cups[i] = Cup.transform.GetChild(i).GetComponent<Image>();
+            cups[i] = cupRow.transform.GetChild(i).GetComponent<Image>();
         }
 
         // childCount is read again on each pass while Destroy only removes objects at the end of
@@ -288,7 +288,7 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
 
         for (int i = 0; i < 3; i++)
         {
-            // Cup stays hidden unless at least one of the three reward flags is set, so a mission
+            // cupRow stays hidden unless at least one of the three reward flags is set, so a mission
             // with no cups earned shows no cup row at all.
             if (ProfileData.Instance.PlayerData.CarrerProgress.Chapters[currentChapter].QuestData[index].ApplyRewarded[i])
             {
@@ -302,7 +302,7 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
                     case 1: cups[0].sprite = Active_InActiveCup[0]; cups[1].sprite = Active_InActiveCup[0]; cups[2].sprite = Active_InActiveCup[1]; break;
                     case 2: cups[0].sprite = Active_InActiveCup[0]; cups[1].sprite = Active_InActiveCup[0]; cups[2].sprite = Active_InActiveCup[0]; break;
                 }
-                Cup.SetActive(true);
+                cupRow.SetActive(true);
             }
         }
 
@@ -442,10 +442,10 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
         // and at least 3 for the slider maximum above.
         for (int i = 0; i < QuestPopUp.Cups.Length; i++)
         {
-            Cup Cups = gameData.ChaptersCampain[currentChapter].QuestCampain[buttonIndex].Cups[i];
-            QuestPopUp.Cups[i].cupsText.text = Cups.ScoreToWin.ToString();
+            Cup cup = gameData.ChaptersCampain[currentChapter].QuestCampain[buttonIndex].Cups[i];
+            QuestPopUp.Cups[i].cupsText.text = cup.ScoreToWin.ToString();
 
-            foreach (var reward in Cups.Reward)
+            foreach (var reward in cup.Reward)
             {
                 if (reward.Type == GiftType.Money)
                 {
@@ -588,10 +588,10 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
         // The race config is pushed to RaceManager only after one fuel is spent and before loading
         // starts.
         ProfileData.Instance.PlayerData.SpendFuel(1);
-        var cupData = GameData.Instance.GameDataBase.ChaptersCampain[currentChapter].QuestCampain[buttonIndex];
-        RaceManager.SetGameMode(cupData.Config);
-        RaceManager.SetCardConfig(cupData.CardConfig);
-        RaceManager.SetCheckPointData(cupData.CheckPointConfig);
+        var questData = GameData.Instance.GameDataBase.ChaptersCampain[currentChapter].QuestCampain[buttonIndex];
+        RaceManager.SetGameMode(questData.Config);
+        RaceManager.SetCardConfig(questData.CardConfig);
+        RaceManager.SetCheckPointData(questData.CheckPointConfig);
         int trace = GetTraceId(currentChapter, buttonIndex);
         GameManager.Instance.CurrentTraceId = trace;
         Loader.Instance.startLoading(trace);
