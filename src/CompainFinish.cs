@@ -166,7 +166,7 @@ public class CompainFinish : MonoBehaviour
         {
             case 1:
             case 2:
-                scene = Loader.TRACK1_SCENE;
+                scene = "TrafficTest";
                 break;
         }
         Loader.Instance.LoadGameScene(scene);
