@@ -569,7 +569,7 @@ public class UICampainController : MonoBehaviour, ILoadPrefab
         QuestPopUp.Ok.onClick.AddListener(() => 
         {
             onClick_OkButton(buttonIndex);
-            PlayerPrefs.SetInt("LastTraceType", 0);
+            PlayerPrefs.SetInt("LastTraceType", (int)EnumGame.Campain);
         });
 
         QuestPopUp.Back.onClick.RemoveAllListeners();
