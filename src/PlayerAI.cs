@@ -176,9 +176,9 @@ public class PlayerAI : MonoBehaviour
             // The car steers only when it is more than 0.5 units off the lane centre.
             if (dx > 0.5f)
             {
-                float c = p.x - myPos.x;
-                IsLeft = c < 0;
-                IsRight = c > 0;
+                float offsetX = p.x - myPos.x;
+                IsLeft = offsetX < 0;
+                IsRight = offsetX > 0;
             }
             if (!IsLeft && !IsRight)
             {
@@ -288,7 +288,6 @@ public class PlayerAI : MonoBehaviour
             }
         }
 
-        Vector3 playerPos = transform.position;
         var distThreshold = new Vector2(1.5f, 4);
         for (var z = 0; z < obstaclesGridDepth; z++)
         {
@@ -336,13 +335,13 @@ public class PlayerAI : MonoBehaviour
     /// </summary>
     private int getLineFromX(float x)
     {
-        var key = 100f;
+        var minDistance = 100f;
         for (var i = 0; i < obstaclesGridWidth; i++)
         {
-            var xx = Mathf.Abs(linesX[i] - x);
-            if (xx < key)
+            var distance = Mathf.Abs(linesX[i] - x);
+            if (distance < minDistance)
             {
-                key = xx;
+                minDistance = distance;
                 if (i == obstaclesGridWidth - 1)
                 {
                     return i;
@@ -362,24 +361,24 @@ public class PlayerAI : MonoBehaviour
     /// </summary>
     private Vector3 getPointFromCoords(int x, int z)
     {
-        float xx = 0;
+        float laneX = 0;
         switch (x)
         {
             case 0:
-                xx = -5.5f;
+                laneX = -5.5f;
                 break;
             case 1:
-                xx = -2;
+                laneX = -2;
                 break;
             case 2:
-                xx = 2;
+                laneX = 2;
                 break;
             case 3:
-                xx = 5.5f;
+                laneX = 5.5f;
                 break;
         }
 
-        return new Vector3(xx, 1, getZFromCoord(z));
+        return new Vector3(laneX, 1, getZFromCoord(z));
     }
 
     private float getZFromCoord(int z)
