@@ -467,21 +467,21 @@ namespace TournamentLeaderboard
             yield return new WaitForSeconds(0.5f);
             if (LeaderboardTableRow.MineRow != null)
             {
-                RectTransform rt1 = LeaderboardTableRow.MineRow;
-                float y = rt1.anchoredPosition.y;
-                RectTransform cont = rt1.transform.parent as RectTransform;
-                float y2 = cont.anchoredPosition.y;
+                RectTransform mineRow = LeaderboardTableRow.MineRow;
+                float rowY = mineRow.anchoredPosition.y;
+                RectTransform container = mineRow.transform.parent as RectTransform;
+                float containerY = container.anchoredPosition.y;
 
-                ScrollRect r = rt1.GetComponentInParent<ScrollRect>();
-                float height = (r.transform as RectTransform).rect.height;
+                ScrollRect scrollRect = mineRow.GetComponentInParent<ScrollRect>();
+                float height = (scrollRect.transform as RectTransform).rect.height;
                 // Scrollable range is content height minus viewport height.
-                float totalHeight = (rt1.transform.parent.parent as RectTransform).sizeDelta.y - height;
+                float totalHeight = (mineRow.transform.parent.parent as RectTransform).sizeDelta.y - height;
                 // Row offset plus container offset, less half the viewport, centres the row, e.g.
                 // row 300 + container 500 − viewport 400/2 = 600.
-                float fin = Mathf.Abs(y) + Mathf.Abs(y2) - height / 2;
+                float targetOffset = Mathf.Abs(rowY) + Mathf.Abs(containerY) - height / 2;
                 // Normalized scroll is 1 at the top, so the ratio is inverted; with a 1200 range,
                 // 600 gives 0.5.
-                float yPos = Mathf.Clamp01(1 - (fin / totalHeight));
+                float yPos = Mathf.Clamp01(1 - (targetOffset / totalHeight));
 
                 // Values within 5% of either end snap to that end.
                 if (yPos > .95f)
@@ -489,7 +489,7 @@ namespace TournamentLeaderboard
                 if (yPos < 0.05f)
                     yPos = 0;
 
-                StartCoroutine(scrollTo(r, yPos));
+                StartCoroutine(scrollTo(scrollRect, yPos));
             }
         }
 
