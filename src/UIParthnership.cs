@@ -163,24 +163,24 @@ public class UIParthnership : MonoBehaviour
             // lookups in this file use leagueIndex; the two must point at the same league for a
             // frame's text and skip price to match.
             Season season = TournamentManager.Instance.DB.Seasons[TournamentManager.Instance.DB.LoadedSeason];
-            var QuestChain = season
+            var quest = season
                 .League[TournamentController.Instance.CurrentLeague - 1]
                 .RandomQuestChain[0]
                 .QuestChain[numberQuest];
 
-            TournamentQuestController tournamentController = TournamentQuestController.Instance;
+            TournamentQuestController questController = TournamentQuestController.Instance;
 
             
-            frame.Briefing.text = string.Format(Localizator.Get("quest_goal"), QuestChain.Condition.Value);
+            frame.Briefing.text = string.Format(Localizator.Get("quest_goal"), quest.Condition.Value);
 
-            frame.rewardImage.sprite = LoadMoneySprite(QuestChain.Reward[0].SubIndex);
+            frame.rewardImage.sprite = LoadMoneySprite(quest.Reward[0].SubIndex);
 
             frame.CompletedImage.gameObject.SetActive(true);
 
             frame.Frame.color = Color.gray;
             frame.Briefing.color = Color.gray;
 
-            frame.rewardText.text = QuestChain.Reward[0].Value.ToString();
+            frame.rewardText.text = quest.Reward[0].Value.ToString();
             
             // Hides the skip controls by default; only the frame right after the current quest,
             // during a delay, turns them back on below.
@@ -190,7 +190,7 @@ public class UIParthnership : MonoBehaviour
             // progress with its count.
             if (numberQuest == TempPlayerDB.Instance.currentQuest)
             {
-                if(tournamentController.State == QuestState.QUESTS_IS_REFRESH || tournamentController.State == QuestState.QUEST_IN_DELAY) {
+                if(questController.State == QuestState.QUESTS_IS_REFRESH || questController.State == QuestState.QUEST_IN_DELAY) {
                     // Empty current and max give only the separator, which the trim strips, so
                     // just the localized completed label is left.
                     frame.CompletedText.text = completeResult(string.Empty, string.Empty, true);
@@ -199,7 +199,7 @@ public class UIParthnership : MonoBehaviour
 
                     frame.Fade();
                 } else {
-                    frame.CompletedText.text = completeResult(ProfileData.Instance.PlayerData.QuestData.subQuest.ToString(), QuestChain.Condition.Value.ToString(), true);
+                    frame.CompletedText.text = completeResult(ProfileData.Instance.PlayerData.QuestData.subQuest.ToString(), quest.Condition.Value.ToString(), true);
                     frame.CompletedImage.gameObject.SetActive(false);
                     frame.DownFrame.color = ColorConverter.HexToColor("FFFFFFFF");
 
@@ -208,8 +208,8 @@ public class UIParthnership : MonoBehaviour
 
                 // Fill is 1 / goal times progress, for example a goal of 4 with 3 done gives 0.75.
                 // A goal of 0 makes Filling return infinity.
-                frame.ProgressQuestImage.fillAmount = Filling(QuestChain.Condition.Value) * ProfileData.Instance.PlayerData.QuestData.subQuest;
-                Debug.Log(Filling(QuestChain.Condition.Value) * ProfileData.Instance.PlayerData.QuestData.subQuest);
+                frame.ProgressQuestImage.fillAmount = Filling(quest.Condition.Value) * ProfileData.Instance.PlayerData.QuestData.subQuest;
+                Debug.Log(Filling(quest.Condition.Value) * ProfileData.Instance.PlayerData.QuestData.subQuest);
 
                 frame.Briefing.color = Color.white;
                 
@@ -276,8 +276,8 @@ public class UIParthnership : MonoBehaviour
         }
     }
 
-    Coroutine routine;
-    Coroutine routine2;
+    Coroutine questTimerRoutine;
+    Coroutine panelTimerRoutine;
 
     #region Init
     #region Time
@@ -368,11 +368,11 @@ public class UIParthnership : MonoBehaviour
         // SeasonRewardsCounts are numeric strings in ascending order; the first one above the
         // player's counter is the next milestone. For example, counter 7 with milestones 5 and 10
         // shows 3 left. If all are passed, the text is left as it was.
-        foreach(string i in TournamentManager.Instance.SeasonRewardsCounts)
+        foreach(string counter in TournamentManager.Instance.SeasonRewardsCounts)
         {
-            if(ProfileData.Instance.PlayerData.QuestData.currentSeasonQuestCounter < int.Parse(i))
+            if(ProfileData.Instance.PlayerData.QuestData.currentSeasonQuestCounter < int.Parse(counter))
             {
-                AttentionText.text = string.Format(Localizator.Get("season_quest_goal"), int.Parse(i) - ProfileData.Instance.PlayerData.QuestData.currentSeasonQuestCounter);
+                AttentionText.text = string.Format(Localizator.Get("season_quest_goal"), int.Parse(counter) - ProfileData.Instance.PlayerData.QuestData.currentSeasonQuestCounter);
                 break;
             }
         }
@@ -432,9 +432,9 @@ public class UIParthnership : MonoBehaviour
 
         // Only one panel timer at a time; OnDisable clears the handle, since Unity stops
         // coroutines when the object is disabled.
-        if (routine2 == null)
+        if (panelTimerRoutine == null)
         {
-            routine2 = StartCoroutine(TimerPanel());
+            panelTimerRoutine = StartCoroutine(TimerPanel());
         }
 
         Debug.Log(TournamentQuestController.Instance.State + " Init_State");
@@ -442,7 +442,7 @@ public class UIParthnership : MonoBehaviour
         {
             // The previous handle is not stopped here, so repeated rebuilds while in delay can
             // start more than one timer.
-            routine = StartCoroutine(ActiveQuestTimer(T_QuestPanel));
+            questTimerRoutine = StartCoroutine(ActiveQuestTimer(T_QuestPanel));
         }
         #endregion
 
@@ -455,7 +455,7 @@ public class UIParthnership : MonoBehaviour
         UITournament.Instance.enabled = true;
         // Unity has already stopped the coroutine when the object was disabled, so clearing the
         // handle lets the next OnEnable start a new one.
-        routine2 = null;
+        panelTimerRoutine = null;
     }
 
     /// <summary>
@@ -473,7 +473,7 @@ public class UIParthnership : MonoBehaviour
 
                 // Stops the countdown before the quest state changes, so it does not keep writing
                 // into a frame that is no longer a skip frame.
-                if (routine != null) StopCoroutine(routine);
+                if (questTimerRoutine != null) StopCoroutine(questTimerRoutine);
 
                 TournamentQuestController.Instance.UpdateQuest();
 
