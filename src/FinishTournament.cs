@@ -85,7 +85,7 @@ public class FinishTournament : MonoBehaviour
     }
     /// <summary>
     /// Marks the tournament as finished, builds both score entries and reports the result; the rest
-    /// of the screen is built in callback.
+    /// of the screen is built in onCompleteGame.
     /// </summary>
     public void Initialization()
     {
@@ -98,7 +98,7 @@ public class FinishTournament : MonoBehaviour
 
         // The win flag goes to the server, which returns the new league and score used by the
         // result screen.
-        FirebaseController.CompleteTournamentGame(IsWin, me.CarId, me.CarRating, opponent.CarRating, callback);
+        FirebaseController.CompleteTournamentGame(IsWin, me.CarId, me.CarRating, opponent.CarRating, onCompleteGame);
     }
     void FinishResult()
     {
@@ -114,18 +114,18 @@ public class FinishTournament : MonoBehaviour
             CenterImage.sprite = defeatPallete;
             // On a defeat the two palettes swap screen positions and ranks, so the opponent is
             // shown first while index 0 still holds the player.
-            Vector3 tempScore = Palletes[0]._pallete.GetComponent<RectTransform>().position;
+            Vector3 tempPosition = Palletes[0]._pallete.GetComponent<RectTransform>().position;
             Palletes[0]._pallete.GetComponent<RectTransform>().position = Palletes[1]._pallete.GetComponent<RectTransform>().position;
-            Palletes[1]._pallete.GetComponent<RectTransform>().position = tempScore;
+            Palletes[1]._pallete.GetComponent<RectTransform>().position = tempPosition;
             Palletes[0].Number.text = "2";
             Palletes[1].Number.text = "1";
         }
         // Icons load from Resources by car NameId; a missing sprite makes picture null and the
         // texture access throws.
-        Sprite picture = Resources.Load<Sprite>("Cars/Icons/" + GameData.Instance.GameDataBase.GetCarById(ProfileData.CurrentCar.carId).NameId);
-        Sprite pictures = Resources.Load<Sprite>("Cars/Icons/" + GameData.Instance.GameDataBase.GetCarById(opponent.CarId).NameId);
-        Palletes[0] = ConstructPallete(0, me, picture.texture);
-        Palletes[1] = ConstructPallete(1, opponent, pictures.texture);
+        Sprite myPicture = Resources.Load<Sprite>("Cars/Icons/" + GameData.Instance.GameDataBase.GetCarById(ProfileData.CurrentCar.carId).NameId);
+        Sprite opponentPicture = Resources.Load<Sprite>("Cars/Icons/" + GameData.Instance.GameDataBase.GetCarById(opponent.CarId).NameId);
+        Palletes[0] = ConstructPallete(0, me, myPicture.texture);
+        Palletes[1] = ConstructPallete(1, opponent, opponentPicture.texture);
     }
     /// <summary>
     /// Only a win while a quest is in progress moves the quest on. The save at the end runs on
@@ -196,7 +196,7 @@ public class FinishTournament : MonoBehaviour
         }
     }
 
-    private void callback(TournamentCompleteGameResponse response)
+    private void onCompleteGame(TournamentCompleteGameResponse response)
     {
         // A missing reply or a "time_exception" status skips the result screen and goes back to
         // the garage.
