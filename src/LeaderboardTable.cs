@@ -25,7 +25,7 @@ public class LeaderboardTable : MonoBehaviour {
 	
     private LeaderboardData data;
     private bool meAlreadyShown;
-    private int i;
+    private int rowNumber;
 
     void Awake() {
         clear();
@@ -44,18 +44,18 @@ public class LeaderboardTable : MonoBehaviour {
         scroll.normalizedPosition = Vector2.one;
         meAlreadyShown = false;
         this.data = data;
-        i = 1;
+        rowNumber = 1;
         StartCoroutine(initialize());
     }
 
     private IEnumerator initialize() {
         yield return null;
         int myPlace = data.myPlace;
-        while (i <= data.rows.Count) {
+        while (rowNumber <= data.rows.Count) {
             dots.gameObject.SetActive(true);
-            // rows are read back to front, so i = 1 is the last element at place 1. More rows than
+            // rows are read back to front, so rowNumber 1 is the last element at place 1. More rows than
             // rowsPool entries throws.
-            int index = data.rows.Count - i;
+            int index = data.rows.Count - rowNumber;
             int place = data.rows.Count - index;
             // The player's row is found by matching score, name and car together.
             bool isMine = data.me != null && data.rows[index].Score == data.me.Score && data.rows[index].Username == data.me.Username && data.rows[index].CarId == data.me.CarId;
@@ -67,14 +67,14 @@ public class LeaderboardTable : MonoBehaviour {
             }
             // Layout is refreshed and a frame yielded every 5 rows and after the last, spreading
             // the work over frames.
-            if (i % 5 == 0 || i == data.rows.Count) {
+            if (rowNumber % 5 == 0 || rowNumber == data.rows.Count) {
                 layout.Recalculate();
                 yield return null;
             }
-            i++;
+            rowNumber++;
         }
 
-        if (!meAlreadyShown && data.rows.Count == i - 1) {
+        if (!meAlreadyShown && data.rows.Count == rowNumber - 1) {
             meAlreadyShown = true;
             // The extra player row is shown only for places above 100.
             if (data.me != null && data.myPlace > 100) {
