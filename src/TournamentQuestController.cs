@@ -116,8 +116,7 @@ public class TournamentQuestController : MonoBehaviour
         var endDayTimer = NetworkTime.FromTimestamp(NetworkTime.GetNextDay());
         var now = NetworkTime.FromTimestamp(NetworkTime.NowCached);
             
-        var remaining = endDayTimer - now;
-        TimeToNextDay = remaining;
+        TimeToNextDay = endDayTimer - now;
         ChainQuestRoutine = StartCoroutine(TimeCoroutine(QuestState.QUESTS_IS_REFRESH));
     }
 
@@ -126,8 +125,7 @@ public class TournamentQuestController : MonoBehaviour
         var nextDayTimer = NetworkTime.FromTimestamp(ProfileData.Instance.PlayerData.QuestData.NextChainTime);
         var now = NetworkTime.FromTimestamp(NetworkTime.NowCached);
 
-        var remaining = nextDayTimer - now;
-        TimeToNextDay = remaining;
+        TimeToNextDay = nextDayTimer - now;
         ChainQuestRoutine = StartCoroutine(TimeCoroutine(QuestState.QUESTS_IS_REFRESH));
     }
 
@@ -143,8 +141,7 @@ public class TournamentQuestController : MonoBehaviour
 
     public bool NextQuestInspector(QuestState state)
     {
-        var time = NetworkTime.NowCached;
-        var currentTime = NetworkTime.FromTimestamp(time);
+        var currentTime = NetworkTime.FromTimestamp(NetworkTime.NowCached);
 
         switch (state)
         {
@@ -181,14 +178,14 @@ public class TournamentQuestController : MonoBehaviour
     /// </summary>
     IEnumerator TimeCoroutine(QuestState state)
     {
-        var t = TimeSpan.FromSeconds(1);
+        var oneSecond = TimeSpan.FromSeconds(1);
 
         if (state == QuestState.QUEST_IN_DELAY)
         {
             while (TimeToNextQuest.TotalSeconds > 0)
             {
                 yield return new WaitForSeconds(1f);
-                TimeToNextQuest -= t;
+                TimeToNextQuest -= oneSecond;
             }
             // Clears the saved delay before advancing, so reloading does not restart the wait.
             IsQuestTimerActived = false;
@@ -199,7 +196,7 @@ public class TournamentQuestController : MonoBehaviour
             while (TimeToNextDay.TotalSeconds > 0)
             {
                 yield return new WaitForSeconds(1f);
-                TimeToNextDay -= t;
+                TimeToNextDay -= oneSecond;
             }
             UpdateChainQuests();
         }

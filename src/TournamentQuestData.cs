@@ -8,9 +8,8 @@ public class TournamentQuestData
     /// </summary>
     public TournamentQuestData()
     {
-        int def;
-        subQuest = def = 0;
-        currentQuest = currentChanckLeague = currentSeasonQuestCounter = def;
+        subQuest = 0;
+        currentQuest = currentChanckLeague = currentSeasonQuestCounter = 0;
         NextQuestTime = NextChainTime = 0;
         IsSeasonQuestComplete = new bool[4];
     }
