@@ -139,9 +139,9 @@ public class TournamentController : MonoBehaviour
     }
     public void ParthnerShipUpdateQuests()
     {
-        DateTime dat = NetworkTime.FromTimestamp(NetworkTime.GetNextDay());
+        DateTime nextDay = NetworkTime.FromTimestamp(NetworkTime.GetNextDay());
         DateTime serverDateTime = NetworkTime.FromTimestamp(NetworkTime.NowCached);
-        PanelParthnership.T_DailyStatus.PanelTimer.text = string.Format(Localizator.Get("season_update_after"), dat - serverDateTime);
+        PanelParthnership.T_DailyStatus.PanelTimer.text = string.Format(Localizator.Get("season_update_after"), nextDay - serverDateTime);
     }
     public static string GetEndSeasonTime()
     {

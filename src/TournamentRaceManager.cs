@@ -30,9 +30,9 @@ public class TournamentRaceManager : MonoBehaviour
         var carId = RecordForReading.carId;
         var car = GameData.Instance.GameDataBase.GetCarById(carId);
         var prefab = Singleton<GameManager>.Instance.LoadedCar(car.NameId, carId);
-        var instance = Instantiate(prefab);
-        instance.transform.position = new Vector3(-2, 0, -21);
-        aiCarController = instance.GetComponent<CarController>();
+        var opponentCar = Instantiate(prefab);
+        opponentCar.transform.position = new Vector3(-2, 0, -21);
+        aiCarController = opponentCar.GetComponent<CarController>();
         aiCarController.ConfigurateCar(new CarConfig(RecordForReading.ms, RecordForReading.ac, RecordForReading.c,
             RecordForReading.carK));
         // Record is set in the same frame, before PlayerAI's Start runs, so SpawnUI can read the

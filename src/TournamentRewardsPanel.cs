@@ -75,8 +75,8 @@ public class TournamentRewardsPanel : PopUp
                             textValueField[i].text = string.Format(Localizator.Get("rent_current"), r.Value);
                         }
 
-                        Automobile a = GameData.Instance.GameDataBase.GetCarById(r.SubIndex);
-                        if(a != null)
+                        Automobile car = GameData.Instance.GameDataBase.GetCarById(r.SubIndex);
+                        if(car != null)
                         {
                             imageValueField[i].sprite = r.GetHighQualityIcon();
                         }
