@@ -8,7 +8,6 @@ public class tournamentJSOn : MonoBehaviour {
     /// same object.
     /// </summary>
     public void GetDataJSON () {
-        string val = JsonConvert.SerializeObject (GetComponent<TournamentManager>().DB);
-        Debug.Log (val);
+        Debug.Log (JsonConvert.SerializeObject (GetComponent<TournamentManager>().DB));
     }
 }
