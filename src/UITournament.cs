@@ -113,7 +113,7 @@ public class UITournament : MonoBehaviour {
 
         // A temporary copy of the shared Back button goes in the same parent, so this screen's
         // back action runs without changing the original button's listeners.
-        tempBtn = Instantiate(UIPanelController.Instance.Back) as Button;
+        tempBtn = Instantiate(UIPanelController.Instance.Back);
 
         tempBtn.transform.SetParent(UIPanelController.Instance.Back.transform.parent, false);
 
@@ -141,7 +141,7 @@ public class UITournament : MonoBehaviour {
         ChestsPopup.Show();
         // This overwrites tempBtn, so a button made earlier by OnClick_Parthnership is no longer
         // referenced here.
-        tempBtn = Instantiate(UIPanelController.Instance.Back) as Button;
+        tempBtn = Instantiate(UIPanelController.Instance.Back);
 
         tempBtn.transform.SetParent(UIPanelController.Instance.Back.transform.parent, false);
 
