@@ -88,7 +88,7 @@ public class TournamentController : MonoBehaviour
             TournamentQuestController.Instance.StopAllCoroutines();
             LoadingOverlay.Show();
             FirebaseController.RequestTournamentTrack(onLoadRecord);
-            PlayerPrefs.SetInt("LastTraceType", 5);
+            PlayerPrefs.SetInt("LastTraceType", (int)EnumGame.League);
         }
         else
         {
