@@ -67,11 +67,11 @@ public class UIParthnership : MonoBehaviour
         /// </summary>
         private Sprite LoadMoneySprite(int subIndex) {
             switch (subIndex) {
-                case 0:
+                case (int)MoneyType.Silver:
                     return Resources.Load<Sprite>("UI/MoneyReward/Silver");
-                case 1:
+                case (int)MoneyType.Gold:
                     return Resources.Load<Sprite>("UI/MoneyReward/Gold");
-                case 4:
+                case (int)MoneyType.ContractFuel:
                     return Resources.Load<Sprite>("UI/MoneyReward/contract_fuel");
                 default:
                     return Resources.Load<Sprite>("UI/MoneyReward/Silver");

@@ -233,9 +233,9 @@ public class UITournament : MonoBehaviour {
     {
         switch (subIndex)
         {
-            case 0:
+            case (int)MoneyType.Silver:
                 return Resources.Load<Sprite>("UI/MoneyReward/Silver");
-            case 1:
+            case (int)MoneyType.Gold:
                 return Resources.Load<Sprite>("UI/MoneyReward/Gold");
             default:
                 return Resources.Load<Sprite>("UI/MoneyReward/Silver");

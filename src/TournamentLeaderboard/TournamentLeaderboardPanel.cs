@@ -184,12 +184,12 @@ namespace TournamentLeaderboard
                     // Slot mapping: money SubIndex 0 goes to view 1, SubIndex 1 to view 0, details
                     // to view 2; other rewards are not shown. A repeated type overwrites the same
                     // view.
-                    if (r.Type == GiftType.Money && r.SubIndex == 0)
+                    if (r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.Silver)
                     {
                         rewardViews[1].textField.text = r.Value.ToString();
                         rewardViews[1].icon.transform.parent.gameObject.SetActive(true);
                     }
-                    else if(r.Type == GiftType.Money && r.SubIndex == 1)
+                    else if(r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.Gold)
                     {
                         rewardViews[0].textField.text = r.Value.ToString();
                         rewardViews[0].icon.transform.parent.gameObject.SetActive(true);
@@ -323,12 +323,12 @@ namespace TournamentLeaderboard
                 {
 
                     // Same slot mapping as RewardsContainer.
-                    if (r.Type == GiftType.Money && r.SubIndex == 0)
+                    if (r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.Silver)
                     {
                         myRewardsViews[1].textField.text = r.Value.ToString();
                         myRewardsViews[1].icon.transform.parent.gameObject.SetActive(true);
                     }
-                    else if (r.Type == GiftType.Money && r.SubIndex == 1)
+                    else if (r.Type == GiftType.Money && r.SubIndex == (int)MoneyType.Gold)
                     {
                         myRewardsViews[0].textField.text = r.Value.ToString();
                         myRewardsViews[0].icon.transform.parent.gameObject.SetActive(true);
