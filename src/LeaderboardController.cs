@@ -49,11 +49,11 @@ public class LeaderboardController : MonoBehaviour {
         FirebaseController.RequestLeaderboard((int) chosenConfig.trafficMode, (int) chosenConfig.gameType, onTableLoaded);
 	}
 
-    private void onTableLoaded(LeaderboardData table) {
+    private void onTableLoaded(LeaderboardData data) {
         // Replies for a mode or game type no longer chosen are dropped, so a slow older request
         // cannot overwrite the current table.
-        if (table != null && table.mode == (int) chosenConfig.trafficMode && table.gameType == (int) chosenConfig.gameType) {
-            this.table.Initialize(table);
+        if (data != null && data.mode == (int) chosenConfig.trafficMode && data.gameType == (int) chosenConfig.gameType) {
+            this.table.Initialize(data);
         }
     }
 
