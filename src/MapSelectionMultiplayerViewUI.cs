@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// 745: Currently does nothing, so mode buttons wired here have no effect.
+/// Currently does nothing, so mode buttons wired here have no effect.
 /// </summary>
 public class MapSelectionMultiplayerViewUI : MonoBehaviour
 {
