@@ -69,17 +69,17 @@ public class MapSelectionUI : MonoBehaviour
     private void Awake() //2
     {
         Instance = this;
-        int ower = ProfileData.Instance.PlayerData.GetBestScore(GameType.Time, TrafficMode.OneDirection);
+        int timeOneWayBest = ProfileData.Instance.PlayerData.GetBestScore(GameType.Time, TrafficMode.OneDirection);
         // A best score of 0 means the mode was never played, so it shows as blank. The four fields
         // are ordered Time/One, Time/Two, Endless/One, Endless/Two.
-        bestScoreFields[0].text = (ower == 0) ? string.Empty : ower.ToString();
-        int towr = ProfileData.Instance.PlayerData.GetBestScore(GameType.Time, TrafficMode.TwoDirections);
-        bestScoreFields[1].text = (towr == 0) ? string.Empty : towr.ToString();
+        bestScoreFields[0].text = (timeOneWayBest == 0) ? string.Empty : timeOneWayBest.ToString();
+        int timeTwoWaysBest = ProfileData.Instance.PlayerData.GetBestScore(GameType.Time, TrafficMode.TwoDirections);
+        bestScoreFields[1].text = (timeTwoWaysBest == 0) ? string.Empty : timeTwoWaysBest.ToString();
 
-        int oewr = ProfileData.Instance.PlayerData.GetBestScore(GameType.Endless, TrafficMode.OneDirection);
-        bestScoreFields[2].text = (oewr == 0) ? string.Empty : oewr.ToString();
-        int tewr = ProfileData.Instance.PlayerData.GetBestScore(GameType.Endless, TrafficMode.TwoDirections);
-        bestScoreFields[3].text = (tewr == 0) ? string.Empty : tewr.ToString();
+        int endlessOneWayBest = ProfileData.Instance.PlayerData.GetBestScore(GameType.Endless, TrafficMode.OneDirection);
+        bestScoreFields[2].text = (endlessOneWayBest == 0) ? string.Empty : endlessOneWayBest.ToString();
+        int endlessTwoWaysBest = ProfileData.Instance.PlayerData.GetBestScore(GameType.Endless, TrafficMode.TwoDirections);
+        bestScoreFields[3].text = (endlessTwoWaysBest == 0) ? string.Empty : endlessTwoWaysBest.ToString();
     }
 
     // Use this for initialization
