@@ -325,7 +325,7 @@ public class RentBar : MonoBehaviour
                 if (autoData.IsTournament == 1)
                 {
                     // Below level 4 the tournament route goes to a different screen.
-                    if (ProfileData.Instance.PlayerData.PlayerLevel < 4)
+                    if (ProfileData.Instance.PlayerData.PlayerLevel < MapSelectionUI.leagueLevelLock)
                     {
                         UIPanelController.Instance.Changes.onClick.Invoke();
                     }

@@ -66,7 +66,7 @@ public class UpgradeUINew : MonoBehaviour
                 {
                     // Players below level 4 are sent to the events panel; others go to tournament
                     // selection.
-                    if (ProfileData.Instance.PlayerData.PlayerLevel < 4)
+                    if (ProfileData.Instance.PlayerData.PlayerLevel < MapSelectionUI.leagueLevelLock)
                         UIPanelController.Instance.Changes.onClick.Invoke(); //------------open events panel like a back
                     else
                     {
