@@ -71,10 +71,10 @@ public class TraceContainerUI : MonoBehaviour
 				switch (RaceManager.Config.Mode)
 				{
 					case TrafficMode.OneDirection:
-						PlayerPrefs.SetInt("LastTraceType", 1);
+						PlayerPrefs.SetInt("LastTraceType", (int)EnumGame.Endless);
 						break;
 					case TrafficMode.TwoDirections:
-						PlayerPrefs.SetInt("LastTraceType", 2);
+						PlayerPrefs.SetInt("LastTraceType", (int)EnumGame.Endless_river);
 						break;
 				}
 				break;
@@ -82,10 +82,10 @@ public class TraceContainerUI : MonoBehaviour
 				switch (RaceManager.Config.Mode)
 				{
 					case TrafficMode.OneDirection:
-						PlayerPrefs.SetInt("LastTraceType", 3);
+						PlayerPrefs.SetInt("LastTraceType", (int)EnumGame.Time);
 						break;
 					case TrafficMode.TwoDirections:
-						PlayerPrefs.SetInt("LastTraceType", 4);
+						PlayerPrefs.SetInt("LastTraceType", (int)EnumGame.Time_river);
 						break;
 				}
 				break;
