@@ -38,15 +38,15 @@ public class UnlockPopup : PopUp
     {
         // Every Show is a no-op until an UnlockPopup has run Awake. After that, the most recently
         // awakened one is used.
-        if (!((UnityEngine.Object) UnlockPopup.instance != (UnityEngine.Object) null))
+        if (!(UnlockPopup.instance != null))
             return;
         switch (price.MoneyType)
         {
             case MoneyType.Gold:
-                UnlockPopup.instance.bodyField.text = string.Format(Localizator.Get("unlock_popup_gold"), (object) requiredMoneyValue);
+                UnlockPopup.instance.bodyField.text = string.Format(Localizator.Get("unlock_popup_gold"), requiredMoneyValue);
                 break;
             case MoneyType.InGame:
-                UnlockPopup.instance.bodyField.text = string.Format(Localizator.Get("unlock_popup_cash"), (object) requiredMoneyValue);
+                UnlockPopup.instance.bodyField.text = string.Format(Localizator.Get("unlock_popup_cash"), requiredMoneyValue);
                 break;
         }
         UnlockPopup.instance.titleField.text = Localizator.Get("unlock_popup_title_" + contentType.ToString());
@@ -62,7 +62,7 @@ public class UnlockPopup : PopUp
     /// </summary>
     public static void Show(UnlockManager.LockedContentType contentType, GooglePlayProduct requiredLot, Price price, Action onReadyToUnlock)
     {
-        if (!((UnityEngine.Object) UnlockPopup.instance != (UnityEngine.Object) null))
+        if (!(UnlockPopup.instance != null))
             return;
         UnlockPopup.instance.price = price;
         UnlockPopup.instance.requiredLot = requiredLot;
@@ -74,7 +74,7 @@ public class UnlockPopup : PopUp
 
     public static void Show(UnlockManager.LockedContentType contentType, GooglePlayProduct requiredLot, Action onReadyToUnlock)
     {
-        if (!((UnityEngine.Object) UnlockPopup.instance != (UnityEngine.Object) null))
+        if (!(UnlockPopup.instance != null))
             return;
         UnlockPopup.instance.bodyField.text = string.Format(Localizator.Get("unlock_popup_only_key"));
         UnlockPopup.instance.titleField.text = Localizator.Get("unlock_popup_title_" + contentType.ToString());

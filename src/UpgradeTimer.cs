@@ -39,10 +39,10 @@ public class UpgradeTimer {
     {
         get {
             DateTime now = DateTime.UtcNow;
-            float TotalSeconds = (float)((upgradeDateTime - now).TotalSeconds);
+            float secondsLeft = (float)((upgradeDateTime - now).TotalSeconds);
             // Time left as a fraction of the full duration, e.g. 1800 of 3600 seconds at price 10
             // costs 5; never below 1.
-            float timeK = (float)TotalSeconds / secondsBeforeUpdate;
+            float timeK = secondsLeft / secondsBeforeUpdate;
             return Mathf.Max(Mathf.CeilToInt(skipPrice.PriceCount * timeK), 1);
         }
     }
