@@ -298,14 +298,14 @@ public class AutoStoreUIController : MonoBehaviour, IStatsUpdate
 	{
 		var carId = ItemCars[_currentIndex].ItemId;
 
-		var c = GameData.Instance.GameDataBase.GetCarById(carId);
+		var automobile = GameData.Instance.GameDataBase.GetCarById(carId);
 		var spawn = FindObjectOfType(typeof(Spawn)) as Spawn;
-		var currentCar = Singleton<GameManager>.Instance.LoadedCar(c.NameId, c.Id);
-        Debug.Log("SwitchCar " + c.NameId);
+		var currentCar = Singleton<GameManager>.Instance.LoadedCar(automobile.NameId, automobile.Id);
+        Debug.Log("SwitchCar " + automobile.NameId);
         Debug.Log("SwitchCar " + carId);
         currentCar.GetComponent<Car>().CarId = carId;
 		// The prefab used for later spawns also gets the car id.
-		Singleton<GameManager>.Instance.CurrentSpawnCarPrefab = Singleton<GameManager>.Instance.LoadedCar(c.NameId, c.Id);
+		Singleton<GameManager>.Instance.CurrentSpawnCarPrefab = Singleton<GameManager>.Instance.LoadedCar(automobile.NameId, automobile.Id);
 		Singleton<GameManager>.Instance.CurrentSpawnCarPrefab.GetComponent<Car>().CarId = carId;
         // With no Spawn in the scene, only the loaded prefabs are updated and nothing is shown.
         if (spawn != null)

@@ -240,15 +240,15 @@ public class Car : CarSound
         // Old rims are destroyed first so that rebuilding does not stack a second set on the
         // wheels.
         DestroyDisks();
-        Transform tempWhels = this.transform.Find("WheelsPivot");
-        WheelDummy = new Transform[tempWhels.childCount];
+        Transform wheelsPivot = this.transform.Find("WheelsPivot");
+        WheelDummy = new Transform[wheelsPivot.childCount];
         CurrentDisks = new GameObject[WheelDummy.Length];
 
         for (var i = 0; i < WheelDummy.Length; i++)
         {
-            WheelDummy[i] = tempWhels.GetChild(i);
-            string temp = GameData.Instance.GameDataBase.GetCarById(CarId).Disks[index].Id;
-            CurrentDisks[i] = Instantiate(GameManager.Instance.LoadedOther("Disks/" + temp), WheelDummy[i], false);
+            WheelDummy[i] = wheelsPivot.GetChild(i);
+            string diskId = GameData.Instance.GameDataBase.GetCarById(CarId).Disks[index].Id;
+            CurrentDisks[i] = Instantiate(GameManager.Instance.LoadedOther("Disks/" + diskId), WheelDummy[i], false);
             CurrentDisks[i].tag = "Disks";
         }
     }

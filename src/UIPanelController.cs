@@ -747,9 +747,9 @@ public class UIPanelController : MonoBehaviour
     {
         if (Instance != null)
         {
-            bool b = ProfileData.Instance.PlayerData.GetCarsNumber() > 1;
-            Instance.PrevCar.gameObject.SetActive(b);
-            Instance.NextCar.gameObject.SetActive(b);
+            bool hasSeveralCars = ProfileData.Instance.PlayerData.GetCarsNumber() > 1;
+            Instance.PrevCar.gameObject.SetActive(hasSeveralCars);
+            Instance.NextCar.gameObject.SetActive(hasSeveralCars);
         }
     }
 
@@ -788,18 +788,18 @@ public class UIPanelController : MonoBehaviour
         userInfo.body.text = $"{tunings}/{maxTunings}";
     }
 
-    void ReturnPlayerCars(out int porvalues, out int maxvalue)
+    void ReturnPlayerCars(out int current, out int max)
     {
         int maxValueBuy = 0;
-        porvalues = 0;
+        current = 0;
         foreach (KeyValuePair<string, CarData> item in ProfileData.Instance.PlayerData.CarsFixed)
         {
             if (item.Value.RentType == RentType.FULL)
             {
-                porvalues++;
+                current++;
             }
         }
-        maxvalue = maxValueBuy + GameData.Instance.GameDataBase.AutomobileNumber();
+        max = maxValueBuy + GameData.Instance.GameDataBase.AutomobileNumber();
     }
 
     /// <summary>
@@ -812,10 +812,10 @@ public class UIPanelController : MonoBehaviour
         int maxValueWheels = (UpgradeItemUI.GetCurrentTear(ProfileData.CurrentCar.IndexLevelWheels) + 1) * 5;
         int maxValueTurbo = (UpgradeItemUI.GetCurrentTear(ProfileData.CurrentCar.IndexLevelTurbo) + 1) * 5;
 
-        int porvaluesMotor = ProfileData.CurrentCar.IndexLevelMotor - UpgradeItemUI.GetCurrentTear(ProfileData.CurrentCar.IndexLevelMotor);
-        int porvaluesWheels = ProfileData.CurrentCar.IndexLevelWheels - UpgradeItemUI.GetCurrentTear(ProfileData.CurrentCar.IndexLevelWheels);
-        int porvaluesTurbo = ProfileData.CurrentCar.IndexLevelTurbo - UpgradeItemUI.GetCurrentTear(ProfileData.CurrentCar.IndexLevelTurbo);
-        current = porvaluesMotor + porvaluesWheels + porvaluesTurbo;
+        int currentMotor = ProfileData.CurrentCar.IndexLevelMotor - UpgradeItemUI.GetCurrentTear(ProfileData.CurrentCar.IndexLevelMotor);
+        int currentWheels = ProfileData.CurrentCar.IndexLevelWheels - UpgradeItemUI.GetCurrentTear(ProfileData.CurrentCar.IndexLevelWheels);
+        int currentTurbo = ProfileData.CurrentCar.IndexLevelTurbo - UpgradeItemUI.GetCurrentTear(ProfileData.CurrentCar.IndexLevelTurbo);
+        current = currentMotor + currentWheels + currentTurbo;
         max = maxValueMotor + maxValueWheels + maxValueTurbo;
     }
 
