@@ -5,7 +5,7 @@ public class MenuMaskTransformer : MonoBehaviour
 {
     public SoftMaskScript MaskScript;
     private RectTransform rect;
-    private float _delay = 6f;
+    private float _step = 6f;
 
     private void Start()
     {
@@ -39,7 +39,7 @@ public class MenuMaskTransformer : MonoBehaviour
 
     /// <summary>
     /// After half a second, the mask's first target is faded to 0.33 alpha and the rect is moved
-    /// right by _delay units each frame. Past x 1200 it pauses 3 seconds, then restarts at x -200.
+    /// right by _step units each frame. Past x 1200 it pauses 3 seconds, then restarts at x -200.
     /// The loop never ends by itself.
     /// </summary>
     public System.Collections.IEnumerator Transformer()
@@ -51,7 +51,7 @@ public class MenuMaskTransformer : MonoBehaviour
         MaskScript.target[0].color = col;
         while (true)
         {
-            rect.anchoredPosition += Vector2.right * _delay;
+            rect.anchoredPosition += Vector2.right * _step;
             yield return null;
             if (rect.anchoredPosition.x > 1200)
             {
