@@ -377,8 +377,7 @@ public class CustomizationUI : MonoBehaviour
 
                     ItemButtons[index].interactable = index == CurrentIndexDisk;
 
-                    Disks[] CarDisks = auto.Disks;
-                    Disks diskData = CarDisks[index];
+                    Disks diskData = auto.Disks[index];
 
                     itemMaterial.SetTexture("_MainTex", Resources.Load("Cars/DiskIcons/" + diskData.Id) as Texture);
                     // Disk icons are forced to 70x70, whatever the prefab's size.
