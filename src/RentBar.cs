@@ -241,14 +241,14 @@ public class RentBar : MonoBehaviour
 	public void AddPrices(Price price5, Price price10, Price priceFull, int carId)
 	{
         Debug.Log("Auto data: " + carId);
-        string count1, count2, countFull;
+        string count5, count10, countFull;
         // Groups digits in threes, for example 1500000 becomes "1 500 000".
-        count1 = string.Format("{0:### ### ###}", price5.PriceCount);
-        count2 = string.Format("{0:### ### ###}", price10.PriceCount);
+        count5 = string.Format("{0:### ### ###}", price5.PriceCount);
+        count10 = string.Format("{0:### ### ###}", price10.PriceCount);
         countFull = string.Format("{0:### ### ###}", priceFull.PriceCount);
 
-        For5Track.textPrice = count1;
-        For10Track.textPrice = count2;
+        For5Track.textPrice = count5;
+        For10Track.textPrice = count10;
         Full.textPrice = countFull;
 
         For5Track.imageCoin = BuyManager.GetButtonPriceIcon(price5);
