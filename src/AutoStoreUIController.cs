@@ -52,8 +52,8 @@ public class AutoStoreUIController : MonoBehaviour, IStatsUpdate
         // During the tutorial the plain sorted order is kept.
         if (!QuestManager.Instance.IsActiveTutorial)
         {
-            List<int> idBought = new List<int>();
-            int cntBought = 0;
+            List<int> idMoved = new List<int>();
+            int cntUnlocked = 0;
             // This walks the list from the end and moves cars forward: unlocked but unpurchased
             // cars go to the front, and purchased ones go right after them. For example, with [A,
             // B, C] where C is unlocked and B is purchased, the result is [C, B, A].
@@ -62,25 +62,25 @@ public class AutoStoreUIController : MonoBehaviour, IStatsUpdate
                 bool isPurchased = ProfileData.Instance.PlayerData.GetCarById(reorderCars[i].Id).IsPurchased;
                 bool isUnlocked = ProfileData.Instance.PlayerData.UnlockedCars[reorderCars[i].NameId];
 
-                // idBought keeps a moved car from being moved again when the walk reaches its new
+                // idMoved keeps a moved car from being moved again when the walk reaches its new
                 // slot.
-                if (isUnlocked && (!isPurchased && !idBought.Contains(reorderCars[i].Id)))
+                if (isUnlocked && (!isPurchased && !idMoved.Contains(reorderCars[i].Id)))
                 {
-                    Automobile bought = reorderCars[i];
+                    Automobile moved = reorderCars[i];
                     reorderCars.RemoveAt(i);
-                    reorderCars.Insert(0, bought);
-                    idBought.Add(bought.Id);
+                    reorderCars.Insert(0, moved);
+                    idMoved.Add(moved.Id);
                     // The removal and insert shift the earlier items right by one, so the car that
                     // was at i-1 is now at i. Undoing the loop's decrement checks that slot again.
                     i++;
-                    cntBought++;
+                    cntUnlocked++;
                 }
-                else if (isPurchased && !idBought.Contains(reorderCars[i].Id))
+                else if (isPurchased && !idMoved.Contains(reorderCars[i].Id))
                 {
-                    Automobile bought = reorderCars[i];
+                    Automobile moved = reorderCars[i];
                     reorderCars.RemoveAt(i);
-                    reorderCars.Insert(cntBought, bought);
-                    idBought.Add(bought.Id);
+                    reorderCars.Insert(cntUnlocked, moved);
+                    idMoved.Add(moved.Id);
                     i++;
                 }
             }
