@@ -60,9 +60,9 @@ public class ChestModelController : MonoBehaviour
     {
         Instance = this;
         Instance.animator.speed = 1f;
-        foreach(var a in Instance.cardsAnimators)
+        foreach(var cardAnimator in Instance.cardsAnimators)
         {
-            a.speed = 1f;
+            cardAnimator.speed = 1f;
         }
     }
 
@@ -73,9 +73,9 @@ public class ChestModelController : MonoBehaviour
             // Skipping runs the chest and card animators at five times normal speed. The last-card
             // animator is left at its own speed.
             Instance.animator.speed = 5f;
-            foreach (var a in Instance.cardsAnimators)
+            foreach (var cardAnimator in Instance.cardsAnimators)
             {
-                a.speed = 5f;
+                cardAnimator.speed = 5f;
             }
         }
     }
@@ -85,9 +85,9 @@ public class ChestModelController : MonoBehaviour
         if(Instance != null)
         {
             Instance.animator.speed = 1f;
-            foreach (var a in Instance.cardsAnimators)
+            foreach (var cardAnimator in Instance.cardsAnimators)
             {
-                a.speed = 1f;
+                cardAnimator.speed = 1f;
             }
         }
     }
@@ -179,9 +179,9 @@ public class ChestModelController : MonoBehaviour
         {
             Instance.animator.SetTrigger("Reset");
         
-            foreach (var a in Instance.cardsAnimators)
+            foreach (var cardAnimator in Instance.cardsAnimators)
             {
-                a.SetTrigger("Reset");
+                cardAnimator.SetTrigger("Reset");
             }
 
             if (Instance.cardsInstances != null)
@@ -276,9 +276,9 @@ public class ChestModelController : MonoBehaviour
         {
             if(Instance.cardsInstances != null)
             {
-                foreach(var a in Instance.cardsInstances)
+                foreach(var card in Instance.cardsInstances)
                 {
-                    a.setPriceActive(false);
+                    card.setPriceActive(false);
                 }
             }
         }
@@ -312,8 +312,7 @@ public class ChestModelController : MonoBehaviour
         {
             // The opening counts as finished once the last card's base layer reaches the "PushMe"
             // state.
-            bool result = Instance.lastCardAnimator.GetCurrentAnimatorStateInfo(0).IsName("PushMe");
-            return result;
+            return Instance.lastCardAnimator.GetCurrentAnimatorStateInfo(0).IsName("PushMe");
         }
         return false;
     }
