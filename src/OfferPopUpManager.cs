@@ -136,11 +136,11 @@ public class OfferPopUpManager : MonoBehaviour
             purchaseTitle.text = Localizator.Get("buy");
 
             // All detail lines are hidden first and only those with a reward are shown.
-            foreach (var d in details)
+            foreach (var detail in details)
             {
-                if (d != null)
+                if (detail != null)
                 {
-                    d.gameObject.SetActive(false);
+                    detail.gameObject.SetActive(false);
                 }
             }
 

@@ -289,7 +289,7 @@ public class OffersButtonsController : MonoBehaviour
         Offer result = null;
         var availableOffers = new List<Offer>();
         // Availability is judged against the install date, not the current time.
-        System.DateTime now = ProfileData.Instance.PlayerData.GetInstallDate();
+        System.DateTime installDate = ProfileData.Instance.PlayerData.GetInstallDate();
         if (!Singleton<GameManager>.Instance.IsActiveTutorial)
         {
             foreach (var offer in GameData.Instance.GameDataBase.Offers)
@@ -301,18 +301,18 @@ public class OffersButtonsController : MonoBehaviour
                 if (offerData == null)
                 {
                     if (ProfileData.Instance.PlayerData.PlayerLevel >= offer.PlayerLevel &&
-                        offer.IsActive(now))
+                        offer.IsActive(installDate))
                     {
                         // The first time an offer qualifies, its start is recorded as install date
                         // plus SecWait.
-                        ProfileData.Instance.PlayerData.AddOfferData(offer.Id, now.AddSeconds(offer.SecWait));
+                        ProfileData.Instance.PlayerData.AddOfferData(offer.Id, installDate.AddSeconds(offer.SecWait));
                         availableOffers.Add(offer);
                     }
                 }
                 else
                 {
                     if (!offerData.taken)
-                        if (offer.IsActive(now))
+                        if (offer.IsActive(installDate))
                         {
                             // A recorded, not taken offer stays available while less than
                             // SecDuration has passed since its start.

@@ -97,10 +97,9 @@ public class SpecialOfferInBank : MonoBehaviour
 
 				Debug.Log(product.Discount + " " + product.Bonus);
 
-				int disc = product.Discount;
 				// Rebuilds the pre-discount price by adding the discount back: IntPrice 100 with
 				// Discount 20 shows 120. This is not an exact inverse of a 20% markdown.
-				oldPrice.text = ((int)(product.IntPrice * (1f + (float)disc / 100))).ToString();
+				oldPrice.text = ((int)(product.IntPrice * (1f + (float)product.Discount / 100))).ToString();
 
 				offerTitle.text = Localizator.Get(specialOffer.Title); 
 
@@ -143,21 +142,21 @@ public class SpecialOfferInBank : MonoBehaviour
 			Debug.Log(1);
 
 			// Parented to the enclosing canvas and moved last so the popup draws above the shop.
-			var click = Instantiate(offerPopupPrefab, base.gameObject.GetComponentInParent<Canvas>().transform);
+			var popup = Instantiate(offerPopupPrefab, base.gameObject.GetComponentInParent<Canvas>().transform);
 
-			click.transform.SetAsLastSibling();
+			popup.transform.SetAsLastSibling();
 
-			click.Initialize(offer);
+			popup.Initialize(offer);
 		}
 		else if (specialOffer != null)
 		{
 			Debug.Log(2);
 
-			var click = Instantiate(SpecialOfferPopupPrefab, base.gameObject.GetComponentInParent<Canvas>().transform);
+			var popup = Instantiate(SpecialOfferPopupPrefab, base.gameObject.GetComponentInParent<Canvas>().transform);
 
-			click.transform.SetAsLastSibling();
+			popup.transform.SetAsLastSibling();
 
-			click.Initialize(specialOffer);
+			popup.Initialize(specialOffer);
 		}
 	}
 
@@ -181,10 +180,10 @@ public class SpecialOfferInBank : MonoBehaviour
 	{
 		if (offer != null && timer != null)
 		{
-			TakenOffer tawl = ProfileData.Instance.PlayerData.GetOfferData(offer.Id);
+			TakenOffer offerData = ProfileData.Instance.PlayerData.GetOfferData(offer.Id);
 			// dateTicks is read as UTC ticks, so the countdown is measured against
 			// DateTime.UtcNow.
-			DateTime takeDate = new DateTime(tawl.dateTicks, DateTimeKind.Utc);
+			DateTime takeDate = new DateTime(offerData.dateTicks, DateTimeKind.Utc);
 			DateTime holdEndDate = takeDate.AddSeconds(offer.SecDuration);
 			double secondsLeft = (holdEndDate - DateTime.UtcNow).TotalSeconds;
 

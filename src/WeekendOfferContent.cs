@@ -43,29 +43,29 @@ gameObject.SetActive(false);
         if (offer!=null)
         {
             this.offer = offer;
-            foreach(Reward r in offer.rewards){
-                switch (r.Type)
+            foreach(Reward reward in offer.rewards){
+                switch (reward.Type)
                 {
                     case GiftType.Detail:
                         if (valuesFields!=null && valuesFields.Length>2)
                         {
-                            valuesFields[2].text = r.Value.ToString();
+                            valuesFields[2].text = reward.Value.ToString();
                         }
-                        carImage.sprite = r.GetDetailCarIcon();
+                        carImage.sprite = reward.GetDetailCarIcon();
                         break;
                     case GiftType.Money:
-                        if (r.SubIndex==0)
+                        if (reward.SubIndex==0)
                         {
                             if (valuesFields!=null && valuesFields.Length>0)
                             {
-                                valuesFields[0].text = r.Value.ToString();
+                                valuesFields[0].text = reward.Value.ToString();
 
                             }
                         }
                         else{
 if (valuesFields!=null && valuesFields.Length>1)
                             {
-                                valuesFields[1].text = r.Value.ToString();
+                                valuesFields[1].text = reward.Value.ToString();
 
                             }
 }
