@@ -126,8 +126,8 @@ public class FuelPanel : PopUp
 
     public void onClick_buyFull()
     {
-        Price fI = GameData.Instance.GameDataBase.FuelData.RestoreFullPrice;
-        if (ProfileData.Instance.PlayerData.CheckMoney(fI.PriceCount, fI.MoneyType))
+        Price restoreFullPrice = GameData.Instance.GameDataBase.FuelData.RestoreFullPrice;
+        if (ProfileData.Instance.PlayerData.CheckMoney(restoreFullPrice.PriceCount, restoreFullPrice.MoneyType))
         {
             PurchasePanel.Show(onPurchseFull);
         }
@@ -152,12 +152,12 @@ public class FuelPanel : PopUp
 
     private void onPurchseFull()
     {
-        Price fI = GameData.Instance.GameDataBase.FuelData.RestoreFullPrice;
+        Price restoreFullPrice = GameData.Instance.GameDataBase.FuelData.RestoreFullPrice;
         // Checked again after confirmation because fuel may have refilled while the purchase
         // dialog was open.
         if (ProfileData.Instance.PlayerData.FuelCount < GameData.Instance.GameDataBase.FuelData.MaxCount)
         {
-            if (ProfileData.Instance.PlayerData.SpendMoney(fI.PriceCount, fI.MoneyType, MoneySource.Unknown))
+            if (ProfileData.Instance.PlayerData.SpendMoney(restoreFullPrice.PriceCount, restoreFullPrice.MoneyType, MoneySource.Unknown))
             {
                 ProfileData.Instance.PlayerData.AddFuel(
                     GameData.Instance.GameDataBase.FuelData.MaxCount - ProfileData.Instance.PlayerData.FuelCount,

@@ -18,9 +18,9 @@ public class InGameBank : MonoBehaviour
 
 	private void Start()
 	{
-		foreach (var x in objectsToDisable)
+		foreach (var objectToDisable in objectsToDisable)
 		{
-			x.SetActive(false);
+			objectToDisable.SetActive(false);
 		}
 	}
 
