@@ -40,10 +40,10 @@ public class Reward
                     // grants nothing.
                     switch (SubIndex)
                     {
-                        case 0: ProfileData.Instance.PlayerData.AddMoney(Value, MoneyType.InGame, source); break;
-                        case 1: ProfileData.Instance.PlayerData.AddMoney(Value, MoneyType.Gold, source); break;
-                        case 4: ProfileData.Instance.PlayerData.AddMoney(Value, MoneyType.ContractFuel, source); break;
-                        case 5: ProfileData.Instance.PlayerData.AddMoney(Value, MoneyType.Key, source); break;
+                        case (int)MoneyType.InGame: ProfileData.Instance.PlayerData.AddMoney(Value, MoneyType.InGame, source); break;
+                        case (int)MoneyType.Gold: ProfileData.Instance.PlayerData.AddMoney(Value, MoneyType.Gold, source); break;
+                        case (int)MoneyType.ContractFuel: ProfileData.Instance.PlayerData.AddMoney(Value, MoneyType.ContractFuel, source); break;
+                        case (int)MoneyType.Key: ProfileData.Instance.PlayerData.AddMoney(Value, MoneyType.Key, source); break;
                     }
 
                     break;
@@ -167,11 +167,11 @@ public class Reward
         switch (Type)
         {
             case GiftType.Money:
-                if (SubIndex == 0)
+                if (SubIndex == (int)MoneyType.InGame)
                     return Localizator.Get("money");
-                if (SubIndex == 1)
+                if (SubIndex == (int)MoneyType.Gold)
                     return Localizator.Get("gold");
-                if (SubIndex == 4)
+                if (SubIndex == (int)MoneyType.ContractFuel)
                     return Localizator.Get("contract_fuel");
                 break;
 
@@ -220,11 +220,11 @@ public class Reward
                 case GiftType.Money:
                     switch (SubIndex)
                     {
-                        case 0:
+                        case (int)MoneyType.InGame:
                             return Resources.Load<Sprite>("UI/MoneyReward/Silver");
-                        case 1:
+                        case (int)MoneyType.Gold:
                             return Resources.Load<Sprite>("UI/MoneyReward/Gold");
-                        case 4:
+                        case (int)MoneyType.ContractFuel:
                             return Resources.Load<Sprite>("UI/MoneyReward/contract_fuel");
                     }
 
@@ -311,11 +311,11 @@ public class Reward
 
                         switch (SubIndex)
                         {
-                            case 0:
+                            case (int)MoneyType.InGame:
                                 return BuyManager.Instance.ButtonMoneyIcon; 
-                            case 1:
+                            case (int)MoneyType.Gold:
                                 return BuyManager.Instance.ButtonPriceIcon; 
-                            case 4:
+                            case (int)MoneyType.ContractFuel:
                                 return BuyManager.Instance.ContractFuelIcon; 
                         }
 

@@ -54,7 +54,7 @@ gameObject.SetActive(false);
                         carImage.sprite = reward.GetDetailCarIcon();
                         break;
                     case GiftType.Money:
-                        if (reward.SubIndex==0)
+                        if (reward.SubIndex==(int)MoneyType.InGame)
                         {
                             if (valuesFields!=null && valuesFields.Length>0)
                             {
