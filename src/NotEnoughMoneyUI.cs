@@ -141,7 +141,7 @@ public class NotEnoughMoneyUI : PopUp
                         {
                             // Players below level 4 go to the Changes panel; level 4 and above go
                             // to tournament selection.
-                            if (ProfileData.Instance.PlayerData.PlayerLevel < 4)
+                            if (ProfileData.Instance.PlayerData.PlayerLevel < MapSelectionUI.leagueLevelLock)
                             {
                                 UIPanelController.Instance.Changes.onClick.Invoke();
                             }

@@ -253,11 +253,11 @@ public class OffersButtonsController : MonoBehaviour
             var isFreeGoldActive = IsFreeGold();
             FreeGold.gameObject.SetActive(isFreeGoldActive);
 
-            Tournament.gameObject.SetActive(!isFreeGoldActive && ProfileData.Instance.PlayerData.PlayerLevel >= 4);
+            Tournament.gameObject.SetActive(!isFreeGoldActive && ProfileData.Instance.PlayerData.PlayerLevel >= MapSelectionUI.leagueLevelLock);
         }
         else
         {
-            Tournament.gameObject.SetActive(ProfileData.Instance.PlayerData.PlayerLevel >= 4);
+            Tournament.gameObject.SetActive(ProfileData.Instance.PlayerData.PlayerLevel >= MapSelectionUI.leagueLevelLock);
             FreeGold.gameObject.SetActive(false);
         }
     }
